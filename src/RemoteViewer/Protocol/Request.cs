@@ -1,0 +1,14 @@
+using HMI.DataHandling;
+
+
+namespace RemoteViewer.Protocol
+{
+  public abstract class Request
+  {
+    public abstract void Execute(ProtocolStream stream);
+
+    public Request()
+    {
+    }
+  }
+}
