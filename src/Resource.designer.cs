@@ -65,6 +65,9 @@ namespace HMI
 			// aapt resource value: 0x7f090000
 			public const int alarm_views = 2131296256;
 			
+			// aapt resource value: 0x7f090001
+			public const int display_modes = 2131296257;
+			
 			static Array()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -284,6 +287,9 @@ namespace HMI
 			
 			// aapt resource value: 0x7f020020
 			public const int warning = 2130837536;
+			
+			// aapt resource value: 0x7f020021
+			public const int jpm_main_background = 2130837537;
 			
 			static Drawable()
 			{
@@ -622,6 +628,54 @@ namespace HMI
 			// aapt resource value: 0x7f0b002c
 			public const int wakelockCheckBox = 2131427372;
 			
+			// aapt resource value: 0x7f0b006c
+			public const int alarm_timestamp = 2131427436;
+			
+			// aapt resource value: 0x7f0b006d
+			public const int alarm_state = 2131427437;
+			
+			// aapt resource value: 0x7f0b006e
+			public const int alarm_message = 2131427438;
+			
+			// aapt resource value: 0x7f0b006f
+			public const int button_ack = 2131427439;
+			
+			// aapt resource value: 0x7f0b0070
+			public const int list_item_background = 2131427440;
+			
+			// aapt resource value: 0x7f0b0071
+			public const int alarmview_viewselect = 2131427441;
+			
+			// aapt resource value: 0x7f0b0072
+			public const int alarmview_groupselect = 2131427442;
+			
+			// aapt resource value: 0x7f0b0073
+			public const int alarmview_ack_all = 2131427443;
+			
+			// aapt resource value: 0x7f0b0074
+			public const int alarm_bar_back = 2131427444;
+			
+			// aapt resource value: 0x7f0b0075
+			public const int list_of_alarms = 2131427445;
+			
+			// aapt resource value: 0x7f0b0076
+			public const int button_label = 2131427446;
+			
+			// aapt resource value: 0x7f0b0077
+			public const int button_operation = 2131427447;
+			
+			// aapt resource value: 0x7f0b0078
+			public const int spinner_label = 2131427448;
+			
+			// aapt resource value: 0x7f0b0079
+			public const int mNotificationListView = 2131427449;
+			
+			// aapt resource value: 0x7f0b007a
+			public const int mTimestampTextView = 2131427450;
+			
+			// aapt resource value: 0x7f0b007b
+			public const int mMessageTextView = 2131427451;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -712,6 +766,24 @@ namespace HMI
 
 			// aapt resource value: 0x7f030019
 			public const int warning_dialog_layout = 2130903065;
+			
+			// aapt resource value: 0x7f03001a
+			public const int alarm_list_item = 2130903066;
+			
+			// aapt resource value: 0x7f03001b
+			public const int alarm_button = 2130903067;
+			
+			// aapt resource value: 0x7f03001c
+			public const int alarm_bar_button = 2130903068;
+			
+			// aapt resource value: 0x7f03001d
+			public const int alarm_spinner = 2130903069;
+			
+			// aapt resource value: 0x7f03001e
+			public const int NotificationDialog = 2130903070;
+			
+			// aapt resource value: 0x7f03001f
+			public const int NotificationListItem = 2130903071;
 
 			static Layout()
 			{
@@ -1176,6 +1248,54 @@ namespace HMI
 			
 			// aapt resource value: 0x7f080053
 			public const int warning_title = 2131230803;
+			
+			// aapt resource value: 0x7f080091
+			public const int ack_all = 2131230865;
+			
+			// aapt resource value: 0x7f080092
+			public const int acknowledge = 2131230866;
+			
+			// aapt resource value: 0x7f080093
+			public const int alerts = 2131230867;
+			
+			// aapt resource value: 0x7f080094
+			public const int alarm_groups_format = 2131230868;
+			
+			// aapt resource value: 0x7f080095
+			public const int alarms_group_loading = 2131230869;
+			
+			// aapt resource value: 0x7f080096
+			public const int dialog_display_title = 2131230870;
+			
+			// aapt resource value: 0x7f080097
+			public const int dialog_groups_title = 2131230871;
+			
+			// aapt resource value: 0x7f080098
+			public const int dialog_groups_okay = 2131230872;
+			
+			// aapt resource value: 0x7f080099
+			public const int Notification_DD_AIR_CONNECTED = 2131230873;
+			
+			// aapt resource value: 0x7f08009a
+			public const int Notification_DD_AIRPLUS_CONNECTED = 2131230874;
+			
+			// aapt resource value: 0x7f08009b
+			public const int Notification_DD_AIRPLUS_DISABLED = 2131230875;
+			
+			// aapt resource value: 0x7f08009c
+			public const int Notification_DD_CONNECTION_FAILURE = 2131230876;
+			
+			// aapt resource value: 0x7f08009d
+			public const int Notification_DD_DIFFERENT_VERSION = 2131230877;
+			
+			// aapt resource value: 0x7f08009e
+			public const int Notification_DD_DNS_FAILURE = 2131230878;
+			
+			// aapt resource value: 0x7f08009f
+			public const int Notification_DD_MAXCONNECTIONS = 2131230879;
+			
+			// aapt resource value: 0x7f0800a0
+			public const int trial_remaining_time = 2131230880;
 			
 			static String()
 			{

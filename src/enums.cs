@@ -38,6 +38,10 @@ namespace HMI
 
     public delegate void DiscoveryCompleteHandler(object sender, DiscoveryCompleteEventArgs e);
 
+    public class DiscoveryCompleteEventArgs : EventArgs
+    {
+    }
+
     /// <summary>
     /// The numbers are explicit. Keep them if values are stored or compared numerically.
     /// </summary>
@@ -82,34 +86,6 @@ namespace HMI.Layouts
         Outer,
         Center,
         Inner
-    }
-}
-
-namespace HMI.Communications
-{
-    public interface IRemoteAlarmUpdateListener
-    {
-        void UpdateAvailable(System.Collections.Generic.List<DsRemoteAlarmDisplayItem> alarms);
-    }
-
-    /// <summary>
-    /// The values are single bits but the enum is not marked Flags.
-    /// </summary>
-    public enum AlarmCountType
-    {
-        ACTIVE_ENABLED = 0x1,
-        ACTIVE_ALL = 0x2,
-        ACKABLE_ENABLED = 0x4,
-        ACKABLE_ALL = 0x8,
-    }
-
-    /// <summary>
-    /// The count type a listener returns also comes back with each update.
-    /// </summary>
-    public interface IRemoteAlarmCountListener
-    {
-        AlarmCountType GetCountType();
-        void NotifyAlarmCountUpdate(AlarmCountType type, int count);
     }
 }
 
@@ -164,7 +140,9 @@ namespace HMI.Core
         PartRef,
         ParentRef,
         LocalVarRef,
-        RemoteVarRef
+        RemoteVarRef,
+        UnevaluatedRef,
+        NotASetRef
     }
 
     public enum CoreObjectRefType

@@ -1,7 +1,6 @@
 using System;
 
 using HMI.Core;
-using HMI.Internal;
 
 namespace HMI.Actions
 {

@@ -1,5 +1,3 @@
-using CoreAction;
-using HMI.Assets;
 using HMI.Core;
 using HMI.Utils;
 using System;

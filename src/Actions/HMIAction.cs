@@ -1,7 +1,6 @@
 using System;
 using HMI.Core;
 using HMI.Views;
-using HMI.Connectivity;
 using HMI.Utils;
 
 namespace HMI.Actions

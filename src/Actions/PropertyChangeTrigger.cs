@@ -1,7 +1,6 @@
 using System;
 
 using HMI.Core;
-using HMI.Internal;
 using HMI.Actions;
 
 namespace HMI.Actions

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using HMI.Core;
 using HMI.Utils;
-using HMI.Widgets;
 using System.Timers;
 using HMI.Actions;
 

@@ -99,6 +99,7 @@ namespace HMI.Actions
 
                 // Wakes the loop from its wait so it sees IsRunning is false.
                 mStopExecution.Set();
+                mSchedulingQueue.Clear();
                 mControl = null;
                 mSchedulerThread = null;
 			}

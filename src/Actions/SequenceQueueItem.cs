@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Timers;
 
 using HMI.Core;
-using HMI.Internal;
 using HMI.Utils;
 
 namespace HMI.Actions

@@ -104,7 +104,7 @@ namespace HMI.Actions
 		/// </summary>
 		protected override bool ConfirmExecute(CoreObject sender)
 		{
-			return !resultValue.IsUnreliable;
+			return base.ConfirmExecute(sender) && !resultValue.IsUnreliable;
 		}
 		
 		protected override void CommitExecute(CoreObject sender)

@@ -1,6 +1,5 @@
 using HMI.DataHandling;
 using HMI.Utils;
-using HMI.Pages;
 
 namespace HMI.Communications
 {

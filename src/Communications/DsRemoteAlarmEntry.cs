@@ -1,4 +1,3 @@
-using HMI.Pages;
 using HMI.Requests;
 using HMI.Utils;
 using System;

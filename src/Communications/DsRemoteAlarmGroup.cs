@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using HMI.DataHandling;
 using HMI.Devices;
 using HMI.Requests;
-using HMI.Support;
 using HMI.Utils;
 
 namespace HMI.Communications
@@ -60,7 +59,7 @@ namespace HMI.Communications
 				DsRemoteAlarmGroupManager.UpdateActiveCounts();
 				
 				if (enqueueResubscribe) // May be false while the device is actually reconnecting; we will resubscribe after the device has been fully updated.
-					Target.EnqueueRequest(new AlarmSubscribeRequest(this), DataSharingDevice.RequestPriority.NORMAL);
+					Target.EnqueueRequest(new AlarmSubscribeRequest(this), RequestPriority.Normal);
 			}
 		}
 
@@ -290,12 +289,12 @@ namespace HMI.Communications
 		
 		public void ClearAllAlarms(int mode)
 		{
-			Target.EnqueueRequest(new AlarmDeleteAllRequest(this, mode), DataSharingDevice.RequestPriority.NORMAL);
+			Target.EnqueueRequest(new AlarmDeleteAllRequest(this, mode), RequestPriority.Normal);
 		}
 
 		public void AckAllAlarms()
 		{
-			Target.EnqueueRequest(new AlarmAckAllRequest(this), DataSharingDevice.RequestPriority.NORMAL);
+			Target.EnqueueRequest(new AlarmAckAllRequest(this), RequestPriority.Normal);
 		}
 
 		//

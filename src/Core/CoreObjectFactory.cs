@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Linq;
 using HMI.Utils;
-using HMI.Screens;
 using HMI.Variables;
 
 namespace HMI.Core

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using HMI.Utils;
-using HMI.Screens;
 
 namespace HMI.Core
 {

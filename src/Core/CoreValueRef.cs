@@ -172,6 +172,7 @@ namespace HMI.Core
             // Only stores lookup inputs. Nothing is resolved or subscribed until ReferencedObject
             // is first read, and Panel starts null.
             refStr = reference;
+            RefType = CoreValueRefType.UnevaluatedRef;
             Part = part;
             Panel = null;
             refCounterCoreValue = 0;

@@ -183,11 +183,11 @@ namespace HMI.CustomViews
                 // acknowledged, 3 for every other state. The text colour is chosen to go with it.
                 switch (alarm.Entry.State)
                 {
-                    case DsConstants.CDS_ALARM_STATE_ACTIVE:
+                    case DsRemoteAlarmConstants.ALRM:
                         alarm_bg.Background.SetLevel(1);
                         textColor = Color.White;
                         break;
-                    case DsConstants.CDS_ALARM_STATE_ACK:
+                    case DsRemoteAlarmConstants.ACK:
                         alarm_bg.Background.SetLevel(2);
                         textColor = new Color(42, 30, 8);
                         break;
@@ -442,13 +442,13 @@ namespace HMI.CustomViews
         /// </summary>
         public void NotificationSend()
         {
-            Notification.Builder builder = new Notification.Builder(Context)
+            Android.App.Notification.Builder builder = new Android.App.Notification.Builder(Context)
                 .SetContentTitle("Sample Notification")
                 .SetContentText("Hello World! This is my first notification!")
                 .SetSmallIcon(Resource.Drawable.jpm_main_background);
             builder.SetDefaults(NotificationDefaults.Sound | NotificationDefaults.Vibrate);
 
-            Notification notification = builder.Build();
+            Android.App.Notification notification = builder.Build();
 
             var manager = Context.GetSystemService(Context.NotificationService) as NotificationManager;
             // The id is always 0, so each call replaces the previous notification instead of

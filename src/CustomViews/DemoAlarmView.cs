@@ -130,11 +130,11 @@ namespace HMI.CustomViews
                 // numbers 1 to 4, so text and colour follow separate mappings.
                 switch (alarm.AlarmState)
                 {
-                    case DsConstants.CDS_ALARM_STATE_ACTIVE:
+                    case DsRemoteAlarmConstants.ALRM:
                         alarm_bg.Background.SetLevel(1);
                         textColor = Color.White;
                         break;
-                    case DsConstants.CDS_ALARM_STATE_ACK:
+                    case DsRemoteAlarmConstants.ACK:
                         alarm_bg.Background.SetLevel(2);
                         textColor = new Color(42, 30, 8);
                         break;

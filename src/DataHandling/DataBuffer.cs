@@ -430,6 +430,11 @@ namespace HMI.DataHandling
             return true;
         }
 
+        public Int32 DecodeInt()
+        {
+            return DecodeInt(ByteOrder.BigEndian);
+        }
+
         public Int32 DecodeInt(ByteOrder byteOrder)
         {
             byte[] b = GetBytes(4);

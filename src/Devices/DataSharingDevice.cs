@@ -370,7 +370,7 @@ namespace HMI.Devices
                 ActionWriteRequest awr = (ActionWriteRequest)request;
                 awr.Action.Execute(awr.Sender);
             }
-            CDsWriteRequestCode writeRequest = new CDsWriteRequestCode((byte)EDsFetchMethods.eDsFetchMethod_None);
+            CDsWriteRequestCode writeRequest = new CDsWriteRequestCode((byte)EDsTransactionMethods.eDsTransMethod_None);
             writeRequest.HasQuality = true;
             writeRequest.HasTimestamp = false;
             writeRequest.HasData = true;
@@ -719,7 +719,7 @@ namespace HMI.Devices
             {
                 // Alarm groups are resubscribed through the request queue at Write priority, after
                 // the variable resubscription.
-                EnqueueRequest(new AlarmSubscribeRequest(group), RequestPriority.Write);
+                EnqueueRequest(new AlarmSubscribeRequest(group), RequestPriority.Normal);
             }
 
             return true;
@@ -746,7 +746,7 @@ namespace HMI.Devices
             // Nine bytes: message type, the client version 0x130004 and the proposed heartbeat
             // interval, both little-endian.
             byte[] message = new byte[9];
-            message[0] = (byte)EDSMessageTypes.DS_INITIALIZE;
+            message[0] = (byte)EDSMessageTypes.DS_INITIALIZE_REQUEST;
             Array.Copy(
                 ByteOrderConverter.EncodeUint(0x130004u, ByteOrder.LittleEndian), 0,
                 message, 1, 4);
@@ -769,7 +769,7 @@ namespace HMI.Devices
             DataBuffer buff = new DataBuffer(InitializeAckLen);
             if (!Receive(buff.Buffer))
                 return false;
-            if (buff.GetByte() != (byte)EDSMessageTypes.DS_INITIALIZE_REPLY) //Wrong header type
+            if (buff.GetByte() != (byte)EDSMessageTypes.DS_INITIALIZE_RESPONSE) //Wrong header type
                 return false;
             uint status = buff.DecodeUint(ByteOrder.LittleEndian);
             // Only status 0 continues. The other listed codes set a user-visible state, and every
@@ -1225,7 +1225,7 @@ namespace HMI.Devices
         /// <summary>
         /// Single-byte acknowledgement sent after each complete data update.
         /// </summary>
-        private static byte[] updateAck = new byte[] { (byte)EDSMessageTypes.DS_DATA_UPDATE_REPLY };
+        private static byte[] updateAck = new byte[] { (byte)EDSMessageTypes.DS_UPDATE_ACK };
 
         /// <summary>
         /// The reply layout depends on the method last sent, so it is parsed according to
@@ -1328,8 +1328,8 @@ namespace HMI.Devices
             {
                 switch (transCode.Failed_Code1)
                 {
-                    case EDsTransactionStatusCodes.eDsTransCode_BadReference:
-                    case EDsTransactionStatusCodes.eDsTransCode_ItemNotFound:
+                    case EDsTransactionStatusCodes.eDsTransCode_InvalidName:
+                    case EDsTransactionStatusCodes.eDsTransCode_InvalidId:
                         currentRequest.Fail(RequestError.InvalidParameter);
                         break;
                     case EDsTransactionStatusCodes.eDsTransCode_AccessDenied:
@@ -1345,7 +1345,7 @@ namespace HMI.Devices
                 RemoteVariable variable = ((WriteRequest)currentRequest).VariableToWrite;
                 variable.IsUnreliable = true;
                 // The read replaces the value set locally when the write was sent.
-                EnqueueRequest(new ReadRequest(variable), RequestPriority.Write);
+                EnqueueRequest(new ReadRequest(variable), RequestPriority.Normal);
                 waitingForReply = EDsTransactionMethods.eDsTransMethod_None;
                 return true;
             }
@@ -1382,8 +1382,8 @@ namespace HMI.Devices
             {
                 switch (transCode.Failed_Code1)
                 {
-                    case EDsTransactionStatusCodes.eDsTransCode_BadReference:
-                    case EDsTransactionStatusCodes.eDsTransCode_ItemNotFound:
+                    case EDsTransactionStatusCodes.eDsTransCode_InvalidName:
+                    case EDsTransactionStatusCodes.eDsTransCode_InvalidId:
                         currentRequest.Fail(RequestError.InvalidParameter);
                         break;
                     case EDsTransactionStatusCodes.eDsTransCode_AccessDenied:

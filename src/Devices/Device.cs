@@ -7,7 +7,6 @@ using HMI.Utils;
 using HMI.DataHandling;
 using HMI.Variables;
 using HMI.Requests;
-using HMI.Drawing;
 using HMI.Views;
 
 namespace HMI.Devices

@@ -9,7 +9,6 @@ using HMI.Utils;
 using HMI.DataHandling;
 using HMI.Variables;
 using HMI.Requests;
-using HMI.Drawing;
 using HMI.Communications;
 using ModbusTCP;
 
@@ -86,7 +85,7 @@ namespace HMI.Devices
 		{
 			SubscribeRequest subscribeRequest = currentRequest as SubscribeRequest;
             // for Modbus
-            string group = subscribeRequest.Group;
+            int group = subscribeRequest.Group;
             // Replaces the whole subscribed list; only one subscription is kept at a time.
             varList = subscribeRequest.Variables;
             return true;

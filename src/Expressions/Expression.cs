@@ -153,8 +153,6 @@ namespace HMI.Expressions
                 {
                     var referenceStr = matches[i].Value.ToString();
 
-                    // Whitespace does not end a match, so "@Var.Speed * 2" yields "@Var.Speed "
-                    // and the trailing space must be trimmed off the key.
                     referenceStr = referenceStr.Trim();
 
                     var coreValue = CreateCoreValueReference(referenceStr);
@@ -179,7 +177,7 @@ namespace HMI.Expressions
             if (!IsExpressionReliable) return null;
 
             // Extract of list of references broken up by operands to the result by our Regex
-            var matches = Regex.Matches(expression, @"[@$](Var.|Project.|Panel.|Part.)[^()|&=!><+\-*/?~%\^,]+([\.][^()|&=!><+\-*/?~%\^,]+)*");
+            var matches = Regex.Matches(expression, @"[@$](Var.|Project.|Panel.|Part.)[^()|&=!><+\-*/?~%\^,:\s]+([\.][^()|&=!><+\-*/?~%\^,:\s]+)*");
             return matches;
         }
 
@@ -564,7 +562,7 @@ namespace HMI.Expressions
         /// </summary>
         public override CoreValue Duplicate()
         {
-            return new Expression(ExpressionString, Type, Part);
+            return new Expression(ExpressionPrefix + ExpressionString, Type, Part);
         }
 
         public void RemoveReferences()

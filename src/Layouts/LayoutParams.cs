@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using System.Json;
 using HMI.Core;
 using HMI.Views;
 

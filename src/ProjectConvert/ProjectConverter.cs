@@ -104,7 +104,7 @@ namespace ProjectConvert
                                 XmlNode digitGroupingNode = doc.CreateElement("Bool");
                                 digitGroupingNode.InnerText = "@Part:Format.DigitGrouping";
                                 XmlAttribute digitGroupingNodeNameAttr = doc.CreateAttribute("name");
-                                digitGroupingNodeNameAttr.Value = "DigitGrouping";
+                                digitGroupingNodeNameAttr.Value = "EnableDigitGrouping";
                                 digitGroupingNode.Attributes.Append(digitGroupingNodeNameAttr);
                                 element.AppendChild(digitGroupingNode.CreateNavigator());
                             }

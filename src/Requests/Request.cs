@@ -13,27 +13,13 @@ namespace HMI.Requests
 	}
 
     /// <summary>
-    /// Request error enum.
-    /// </summary>
-	public enum RequestError
-	{
-		Unknown,
-		SocketFailure,
-		SerializationFailure,
-		DeserializationFailure,
-		ReadEmpty,
-		ReadTimeout,
-		ReadNull
-	}
-
-    /// <summary>
     /// Request.  Tracks the state of a request through start, completion, failure and cancellation,
     /// together with an error and an error message.
     /// </summary>
     public class Request
     {
         /// <summary>
-        /// Unset, State is New and Error is Unknown, the first values of their enums.
+        /// Unset, State is New and Error is LocalQueueError, the first values of their enums.
         /// </summary>
         public RequestState State { get; set; }
         public RequestError Error { get; set; }

@@ -124,20 +124,20 @@ namespace HMI.Utils
 
                 if (Global.Project != null && Global.Project.Variables != null && Global.Project.Variables.Count > 0)
                 {
-                    object varObj = Global.Project.Variables [varName];
+                    object varObj = Global.Project.Variables.ContainsKey (varName) ? Global.Project.Variables [varName] : null;
                     if (null != varObj)
                     {
                         Variable variable = (Variable)varObj;
                         HMI.Core.CoreValue varVal = variable.Value;
-                        if (varVal.Type == "STRING" || varVal.Type == "BOOL")
+                        if (varVal.Type == "String" || varVal.Type == "Bool")
                             return varVal.ValueAsString (false);
                         else
                         {
                             string formatString = BuildFormatString (formatNumber, leadingZeros, totalDigits, decimalDigits);
                             if (subtractBaseValue && totalDigits > 0)
                             {
-                                // REAL values carry their own fraction and are formatted directly.
-                                if (varVal.Type == "REAL")
+                                // Float and Double values carry their own fraction and are formatted directly.
+                                if (varVal.Type == "Float" || varVal.Type == "Double")
                                 {
                                     return varVal.ValueAsDouble().ToString(formatString);
                                 }
@@ -160,6 +160,7 @@ namespace HMI.Utils
                                     return varValStr;
                                 }
                             }
+                            return varVal.ValueAsString (false);
                         }
                     }
                     else

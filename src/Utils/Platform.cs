@@ -31,7 +31,7 @@ namespace HMI.Utils
             {
                 if (vibrator == null)
                 {
-                    vibrator = MainActivity.Context.GetSystemService(Context.VibratorService) as Vibrator;
+                    vibrator = Global.Context.GetSystemService(Context.VibratorService) as Vibrator;
                 }
 
                 if (vibrator != null)

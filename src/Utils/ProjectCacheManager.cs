@@ -46,7 +46,7 @@ namespace HMI.Utils
 			}
             // If an index entry has no project.xml, both the files and the record are dropped, and
             // CacheRemoved fires.
-            if (!File.Exists(Path.Combine(Util.GetProjectFolder (app), "8") + "/project.xml"))
+            if (!File.Exists(Path.Combine(Util.GetProjectFolder (app), app.Version.ToString ()) + "/project.xml"))
             {
 				CleanCache (app, updateRecord: true);
 				return CacheStatus.NoCacheAvailable;
@@ -60,7 +60,7 @@ namespace HMI.Utils
 
 		public static void CleanCache (AirPlusApplication app, bool updateRecord = true)
 		{
-            var cacheFolder = Path.Combine(Util.GetProjectFolder (app), "8");
+            var cacheFolder = Path.Combine(Util.GetProjectFolder (app), app.Version.ToString ());
 			if (Directory.Exists (cacheFolder)) {
 				try {
 					Util.EmptyFolder (new DirectoryInfo (cacheFolder));
@@ -404,7 +404,7 @@ namespace HMI.Utils
 				if (freeSpace > 0) {
 					long requiredSpace = -1;
 
-					var req = new HttpWebRequest (new Uri (Util.GetServerUrl (app, app.ProjectZip)));
+					var req = (HttpWebRequest)WebRequest.Create (new Uri (Util.GetServerUrl (app, app.ProjectZip)));
 					req.Timeout = 1000;
 					req.Method = "HEAD";
 					if (authHeader != null)

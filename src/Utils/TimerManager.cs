@@ -175,6 +175,7 @@ namespace HMI.Utils
         {
             if (timerCheck != null)
             {
+                timerCheck.Cancel();
                 timerCheck.Dispose();
                 timerCheck = null;
             }

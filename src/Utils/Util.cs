@@ -4,17 +4,15 @@ namespace HMI.Utils
 {
     using System;
     using System.IO;
+    using Path = System.IO.Path;
     using Android.Graphics;
     using System.Diagnostics;
     using Core;
     using System.Net.NetworkInformation;
     using System.Collections.Generic;
     using System.Xml;
-    using LoaderDriver;
     using Java.Util;
-    using LoaderClient;
     using DataHandling;
-    using System.Json;
     using System.Text;
 
     /// <summary>
@@ -758,7 +756,7 @@ namespace HMI.Utils
                 // For a by-name reference, the referenced object holds the target's name as text.
                 // That text becomes refStr before re-resolving, so the link follows whatever name
                 // it holds now.
-                if (refVal.RefType == ValueRefType.REF_BY_NAME)
+                if (refVal.RefType == CoreValueRefType.UnevaluatedRef)
                 {
                     refVal.refStr = refVal.ReferencedObject.ValueAsString(false);
                     refVal.ReReferenceValue();

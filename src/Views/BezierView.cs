@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.Util;
 using HMI.Core;
+using HMI.Utils;
 
 namespace HMI.Views
 {

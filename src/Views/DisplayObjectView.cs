@@ -18,7 +18,6 @@ using Android.App;
 using DispatcherTimer = System.Timers.Timer;
 using DispatcherPriority = System.Threading.SynchronizationContext;
 
-using HMI.Actions.Transitions;
 
 namespace HMI.Views
 {

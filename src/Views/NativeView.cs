@@ -1,5 +1,4 @@
 using System.Linq;
-using HMI.GestureEngine;
 using HMI.Utils;
 using HMI.Core;
 using Android.Views;

@@ -3,7 +3,6 @@ using System.Linq;
 using HMI.Core;
 using HMI.Utils;
 using Android.Graphics;
-using HMI.GestureEngine;
 
 namespace HMI.Views {
   /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using HMI.Utils;
-using HMI.Timers;
 using HMI.Core;
 
 namespace HMI.Views

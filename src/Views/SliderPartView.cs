@@ -819,13 +819,13 @@ namespace HMI.Views
 		}
 
 		/// <summary>
-		/// Anything but Bottom puts a horizontal slider's callout on Top. Anything but Right puts a
+		/// Anything but Above puts a horizontal slider's callout on Top. Anything but Right puts a
 		/// vertical slider's callout on Left.
 		/// </summary>
 		protected Side GetCalloutSide()
 		{
 			if (orientation == Orientation.Horizontal) {
-				if (calloutVertPos == VertPositionAB.Bottom) {
+				if (calloutVertPos == VertPositionAB.Above) {
 					return Side.Bottom;
 				} else {
 					return Side.Top;

@@ -37,9 +37,7 @@ namespace HMI.Views
 
             // Set up Actions
             panelView.ActionTriggerManager = new TriggerManager(panel);
-            CoreArray animationCoreArray = panel.GetMember("Animations") as CoreArray;
-
-            Global.Project.AnimationManager.AddAnimationCoreArray(animationCoreArray);
+            panelView.AnimationManager = new SEAnimationManager(panel);
 
             return panelView;
         }
@@ -448,6 +446,7 @@ namespace HMI.Views
         /// </summary>
         protected static void FinalizeProjectEvents()
         {
+            Global.Project.AnimationManager.Start();
         }
 
     }

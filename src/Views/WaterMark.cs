@@ -13,7 +13,7 @@ namespace HMI.Views
     /// With a nonzero strokeWidth, draws the text as an outline, optionally filled, sized to fit
     /// the screen width; otherwise it draws as a plain TextView.
     /// </summary>
-    public class WaterMark : TextView
+    public class WaterMark : Android.Widget.TextView
     {
         float strokeWidth;
         bool ifFillColor;

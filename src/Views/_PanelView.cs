@@ -14,6 +14,7 @@ using Android.Media;
 
 using HMI.Activities;
 using HMI.Core;
+using HMI.Events;
 using HMI.Utils;
 
 namespace HMI.Views
@@ -242,7 +243,7 @@ namespace HMI.Views
 
             if (AnimationManager != null)
             {
-                AnimationManager.Start();
+                AnimationManager.Stop();
             }
         }
 

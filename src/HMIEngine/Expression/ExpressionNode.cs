@@ -669,8 +669,7 @@ namespace HMIEngine.Expression
 			List<string> strArray = new List<string>();
 			List<ushort> offsetArr = new List<ushort>();
 
-			// Eliminate the leading & the trailing parenthese
-			for (int i = 1; i < content.Length - 1; i++)
+			for (int i = 0; i < content.Length; i++)
 			{
 				if (content[i] == ParentheseLeft)
 				{
@@ -762,6 +761,12 @@ namespace HMIEngine.Expression
 						this.type = NodeType.FALSE;
 						break;
 					default:
+						// An empty operand, as in "max(1, )", is a syntax error
+						if (expression.Length == 0)
+						{
+							return (uint)Error.EXP_SYNTAX_SYMBOL | (ushort)this.startPos;
+						}
+
 						// May be a number
 						if (char.IsDigit(expression[0]))
 						{
@@ -770,7 +775,7 @@ namespace HMIEngine.Expression
 							{
 								float f = 0.0F;
 
-								if (!float.TryParse(expression, out f))
+								if (!float.TryParse(expression, NumberStyles.Float, CultureInfo.InvariantCulture, out f))
 								{
 									return (uint)Error.EXP_SYNTAX_NUMBER | (ushort)this.startPos;
 								}
@@ -781,7 +786,7 @@ namespace HMIEngine.Expression
 							{
 								int val = 0;
 
-								if (!int.TryParse(expression, out val))
+								if (!int.TryParse(expression, NumberStyles.Integer, CultureInfo.InvariantCulture, out val))
 								{
 									return (uint)Error.EXP_SYNTAX_NUMBER | (ushort)this.startPos;
 								}
@@ -2949,7 +2954,7 @@ namespace HMIEngine.Expression
 			if (type == NodeType.INT || type == NodeType.FLOAT)
 			{
 				// Convert to double
-				if (double.TryParse(this.expression, out d))
+				if (double.TryParse(this.expression, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
 				{
 					result = d;
 				}

@@ -50,7 +50,13 @@ namespace HMIEngine.Expression
         /// in none of these groups.
         /// </summary>
         All_Num = (All_Int | Real | LReal),
-        All_Valid = (All_Num | String | Bool | WString)
+        All_Valid = (All_Num | String | Bool | WString),
+        // Operator masks: '+' also joins strings
+        Valid = All_Valid,
+        Assignable = All_Valid,
+        Number = (All_Num | String),
+        Arithmetic = All_Num,
+        Integer = All_Int
     }
 
 

@@ -248,7 +248,9 @@ namespace RemoteViewer.Protocol
       {
           lock (requests)
           {
-              requests.Enqueue(new RefreshRequest() { });
+              RefreshRequest refreshRequest = new RefreshRequest();
+              SetupUpdateOrRefreshRequest(refreshRequest);
+              requests.Enqueue(refreshRequest);
           }
       }
 
@@ -336,12 +338,14 @@ namespace RemoteViewer.Protocol
 
           try
           {
-              if (! tcpClient.BeginConnect(HostAddress, Port, null, null).AsyncWaitHandle.WaitOne(ConnectTimeoutMS, false) )
+              IAsyncResult connectResult = tcpClient.BeginConnect(HostAddress, Port, null, null);
+              if (! connectResult.AsyncWaitHandle.WaitOne(ConnectTimeoutMS, false) )
               {
                   throw new ProtocolException(ProtocolError.Timeout);
               }
+              tcpClient.EndConnect(connectResult);
           }
-          catch
+          catch (Exception e) when (!(e is ProtocolException))
           {
               throw new ProtocolException(ProtocolError.ConnectionError);
           }

@@ -45,7 +45,7 @@ namespace RemoteViewer.Protocol
 
                       totNumBytesRead += numBytesRead;
                   }
-                  catch
+                  catch (Exception e) when (!(e is ProtocolException))
                   {
                       throw new ProtocolException(ProtocolError.ProtocolError);
                   }

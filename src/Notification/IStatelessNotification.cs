@@ -1,0 +1,6 @@
+namespace HMI.Notification
+{
+    public interface IStatelessNotification : INotification
+    {
+    }
+}

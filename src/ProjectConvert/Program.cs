@@ -1,0 +1,10 @@
+namespace ProjectConvert
+{
+	public class Program
+	{
+		public static void Main(string[] args)
+		{
+			ProjectConverter.ConvertProject(args);
+		}
+	}
+}
