@@ -756,9 +756,10 @@ namespace HMI.Utils
                 // For a by-name reference, the referenced object holds the target's name as text.
                 // That text becomes refStr before re-resolving, so the link follows whatever name
                 // it holds now.
-                if (refVal.RefType == CoreValueRefType.UnevaluatedRef)
+                if (refVal.RefType == CoreValueRefType.InvalidRef && refVal.ReferencedObject != null)
                 {
                     refVal.refStr = refVal.ReferencedObject.ValueAsString(false);
+                    refVal.RefType = CoreValueRefType.UnevaluatedRef;
                     refVal.ReReferenceValue();
                 }
             }

@@ -1,4 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Threading;
 using Android.App;
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Device;
 using HMI.Activities;
 using HMI.Utils;
 
@@ -11,11 +20,14 @@ namespace HMI.Tests
 	public static class TestApp
 	{
 		static readonly object gate = new object();
+		static int launches;
 
 		public static void Start()
 		{
 			lock (gate)
 			{
+				if (Looper.MainLooper == null)
+					Screen.StartUiThread();
 				if (!(Application.Current is TabletHMIApplication))
 					new TabletHMIApplication().OnCreate();
 				Global.Context = Application.Current;
@@ -23,6 +35,48 @@ namespace HMI.Tests
 					Global.Activity = new HMIActivity();
 				Global.ScreenScale = 1;
 			}
+		}
+
+		/// <summary>
+		/// Zips the project files (path in the project folder, text) into an app asset and starts
+		/// HMIActivity on it as the demo start does, waiting until its first panel shows.
+		/// </summary>
+		public static Screen Open(IDictionary<string, string> files, int width = 1280, int height = 800)
+		{
+			Start();
+			string name = "test" + Interlocked.Increment(ref launches);
+			string zip = Path.Combine(AssetManager.Root, name + ".mp3");
+			using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+				foreach (KeyValuePair<string, string> file in files)
+					using (StreamWriter w = new StreamWriter(archive.CreateEntry(file.Key).Open()))
+						w.Write(file.Value);
+			lock (Dialog.Shown)
+				Dialog.Shown.Clear();
+			Screen screen = Screen.Launch("HMI.Activities.HMIActivity", new Dictionary<string, string> {
+				{ "Demo", "true" }, { "ProjectZip", name }, { "DeviceUuid", Guid.NewGuid().ToString() },
+				{ "ApplicationUuid", name }, { "DeviceDirectoryName", name }, { "Version", "3" }, { "Timestamp", "1" } }, width, height);
+			WaitFor(() => Global.Activity.currPanelView != null);
+			return screen;
+		}
+
+		/// <summary>Waits (at most a few seconds) until the condition, read on the UI thread, holds.</summary>
+		public static bool WaitFor(Func<bool> condition, int timeoutMs = 5000)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+			while (DateTime.Now < end) {
+				bool ok = false;
+				Looper.MainLooper.Invoke(() => ok = condition());
+				if (ok)
+					return true;
+				Thread.Sleep(20);
+			}
+			throw new TimeoutException("condition not met");
+		}
+
+		/// <summary>Runs the action on the UI thread.</summary>
+		public static void OnUi(Action action)
+		{
+			Looper.MainLooper.Invoke(action);
 		}
 	}
 }
