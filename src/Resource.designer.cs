@@ -1297,6 +1297,15 @@ namespace HMI
 			// aapt resource value: 0x7f0800a0
 			public const int trial_remaining_time = 2131230880;
 			
+			// aapt resource value: 0x7f0800a1
+			public const int ok = 2131230881;
+			
+			// aapt resource value: 0x7f0800a2
+			public const int cancel = 2131230882;
+			
+			// aapt resource value: 0x7f0800a3
+			public const int invalid_value = 2131230883;
+			
 			static String()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -43,6 +43,7 @@ namespace HMI.Activities
 		bool settingPage;
 		WaterMark freeText;
 		TimerManager trialTimer;
+		CustomViews.AbstractAlarmView alarmView;
 
 		protected override void OnCreate(Bundle savedInstanceState)
 		{
@@ -158,14 +159,104 @@ namespace HMI.Activities
 		public void OnShowPanel(string panelName, Transition transition, EaseType easeType)
 		{
 			RunOnUiThread(() => {
+				if (panelName == Project.ALARM_PANEL_NAME) {
+					ShowAlarmView();
+					return;
+				}
+				HideAlarmView();
 				switchingPanel = true;
 				panelCache.SetCurrentPanel(panelName, pv => RunOnUiThread(() => ShowPanelView(pv)));
 			});
 		}
 
+		/// <summary>
+		/// The alarm screen (the demo one when the project has demo alarms) shows above the pager;
+		/// its Back button and the Back key return to the panel under it.
+		/// </summary>
+		void ShowAlarmView()
+		{
+			if (alarmView == null) {
+				Communications.DemoAlarmManager demo = Global.Project.DemoAlarms;
+				alarmView = (CustomViews.AbstractAlarmView)LayoutInflater.From(this).Inflate(demo != null ? Resource.Layout.demo_alarm_viewer : Resource.Layout.alarm_viewer, null);
+				if (demo != null)
+					((CustomViews.DemoAlarmView)alarmView).SetDemoAlarmManager(demo);
+				alarmView.SetBackButtonAction(HideAlarmView);
+				alarmView.Visibility = ViewStates.Gone;
+				FindViewById<FrameLayout>(Resource.Id.rootLayout).AddView(alarmView, 1);
+			}
+			if (alarmView.Visibility == ViewStates.Visible)
+				return;
+			alarmView.Visibility = ViewStates.Visible;
+			alarmView.Start();
+		}
+
+		void HideAlarmView()
+		{
+			if (alarmView == null || alarmView.Visibility != ViewStates.Visible)
+				return;
+			alarmView.Stop();
+			alarmView.Visibility = ViewStates.Gone;
+		}
+
+		public override void OnBackPressed()
+		{
+			if (alarmView != null && alarmView.Visibility == ViewStates.Visible)
+				HideAlarmView();
+			else
+				base.OnBackPressed();
+		}
+
 		public void OnNotification(string notification)
 		{
 			Toast.MakeText(this, notification, ToastLength.Short).Show();
+		}
+
+		/// <summary>
+		/// Dialog 1 is the value editor that EditValueWithKeyboardAction opens for ValueToEdit.
+		/// </summary>
+		protected override Dialog OnCreateDialog(int id)
+		{
+			if (id != 1)
+				return base.OnCreateDialog(id);
+			AlertDialog dialog = new AlertDialog.Builder(this)
+				.SetView(LayoutInflater.From(this).Inflate(Resource.Layout.alert_dialog_edit_value, null)).Create();
+			dialog.SetButton(GetString(Resource.String.ok), (s, e) => {
+				dialog.Dismiss();
+				string text = dialog.FindViewById<EditText>(Resource.Id.editValueEditText).Text;
+				Variables.Variable variable = EditedVariable();
+				if (variable != null && !variable.CanParse(text, DecimalDigits)) {
+					Toast.MakeText(this, GetString(Resource.String.invalid_value), ToastLength.Short).Show();
+					return;
+				}
+				ValueToEdit.SetStringValue(variable != null ? variable.GetInvariantString(text) : text);
+			});
+			dialog.SetButton2(GetString(Resource.String.cancel), (s, e) => dialog.Dismiss());
+			dialog.DismissEvent += (s, e) => {
+				IsEditDialogShowing = false;
+				currPanelView.nativeView.mIsGestureLocked = false;
+			};
+			return dialog;
+		}
+
+		protected override void OnPrepareDialog(int id, Dialog dialog)
+		{
+			if (id != 1)
+				return;
+			IsEditDialogShowing = true;
+			dialog.SetTitle(string.IsNullOrEmpty(EditVariableTitle) ? GetString(Resource.String.edit_value) : EditVariableTitle);
+			bool number = KeyboardType != KeyboardType.String && KeyboardType != KeyboardType.Boolean;
+			dialog.FindViewById<EditText>(Resource.Id.editValueEditText).Text = number
+				? Util.FormatNumberInvariant(ValueToEdit.ValueAsDouble(), DecimalDigits, EnableDigitGrouping) : ValueToEdit.ValueAsString();
+			Variables.Variable variable = EditedVariable();
+			dialog.FindViewById<Android.Widget.TextView>(Resource.Id.editValueMinText).Text = variable != null && variable.MinValue != null ? "Min: " + variable.MinValue.ValueAsString() : "";
+			dialog.FindViewById<Android.Widget.TextView>(Resource.Id.editValueMaxText).Text = variable != null && variable.MaxValue != null ? "Max: " + variable.MaxValue.ValueAsString() : "";
+		}
+
+		/// <summary>The variable behind the edited value, whose type and limits check the typed text.</summary>
+		Variables.Variable EditedVariable()
+		{
+			CoreValueRef reference = ValueToEdit as CoreValueRef;
+			return reference == null ? null : reference.ReferencedObject as Variables.Variable;
 		}
 
 		public void TriggerAudioFeedback()
@@ -175,6 +266,7 @@ namespace HMI.Activities
 
 		protected override void OnDestroy()
 		{
+			HideAlarmView();
 			if (Global.Project != null) {
 				Global.Project.StopPeriodicActions();
 				Device.StopCommunications();

@@ -570,8 +570,8 @@ namespace HMI.Views
 		#region Touch
 		public virtual bool OnTouchEvent(MotionEvent ev)
 		{
-			// A disabled view cannot be touched
-			if (!View.Enabled) {
+			// A disabled view cannot be touched; views inside a layer group have no View of their own
+			if (View != null && !View.Enabled) {
 				return false;
 			}
 

@@ -212,6 +212,7 @@ namespace Device
 		public static int Main(string[] args)
 		{
 			int width = 1280, height = 800, i = 0;
+			Context.DataDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "hmi-device");
 			for (; i < args.Length && args[i].StartsWith("--"); i += 2) {
 				if (args[i] == "--screen") {
 					string[] size = args[i + 1].Split('x');

@@ -44,7 +44,7 @@ namespace HMI.Tests
 		public static Screen Open(IDictionary<string, string> files, int width = 1280, int height = 800)
 		{
 			Start();
-			string name = "test" + Interlocked.Increment(ref launches);
+			string name = "test" + System.Environment.ProcessId + "-" + Interlocked.Increment(ref launches);
 			string zip = Path.Combine(AssetManager.Root, name + ".mp3");
 			using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
 				foreach (KeyValuePair<string, string> file in files)

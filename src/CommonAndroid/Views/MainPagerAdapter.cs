@@ -60,7 +60,7 @@ namespace HMI.CommonAndroid.Views
         public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object)
         {
             if (@object != null)
-                container.RemoveView((View)views[position]);
+                container.RemoveView((View)@object);
         }
         
         public override int Count

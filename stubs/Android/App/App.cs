@@ -359,14 +359,24 @@ namespace Android.App
 			SetContentView(new TextView(context) { Text = message });
 		}
 
+		readonly Dictionary<int, Button> buttons = new Dictionary<int, Button>();
+
 		public void SetButton(string text, EventHandler<DialogClickEventArgs> handler)
 		{
-			AddButton(text, () => handler(this, new DialogClickEventArgs(-1)));
+			buttons[-1] = AddButton(text, () => handler(this, new DialogClickEventArgs(-1)));
 		}
 
 		public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler)
 		{
-			AddButton(text, () => handler(this, new DialogClickEventArgs(-2)));
+			buttons[-2] = AddButton(text, () => handler(this, new DialogClickEventArgs(-2)));
+		}
+
+		/// <summary>The positive (-1) or negative (-2) button.</summary>
+		public Button GetButton(int whichButton)
+		{
+			Button button;
+			buttons.TryGetValue(whichButton, out button);
+			return button;
 		}
 
 		public class Builder : Java.Lang.Object

@@ -26,7 +26,7 @@ namespace Android.Content
 		public const string SensorService = "sensor";
 
 		/// <summary>The device's data folder, under which the cache and files folders lie.</summary>
-		public static string DataDirectory = Path.Combine(Path.GetTempPath(), "hmi-device");
+		public static string DataDirectory = Path.Combine(Path.GetTempPath(), "hmi-" + System.Environment.ProcessId);
 
 		static readonly Dictionary<string, ISharedPreferences> preferences = new Dictionary<string, ISharedPreferences>();
 		static readonly Resources resources = new Resources();
