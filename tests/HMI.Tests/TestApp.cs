@@ -45,18 +45,32 @@ namespace HMI.Tests
 		{
 			Start();
 			string name = "test" + System.Environment.ProcessId + "-" + Interlocked.Increment(ref launches);
-			string zip = Path.Combine(AssetManager.Root, name + ".mp3");
-			using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-				foreach (KeyValuePair<string, string> file in files)
-					using (StreamWriter w = new StreamWriter(archive.CreateEntry(file.Key).Open()))
-						w.Write(file.Value);
-			lock (Dialog.Shown)
-				Dialog.Shown.Clear();
-			Screen screen = Screen.Launch("HMI.Activities.HMIActivity", new Dictionary<string, string> {
+			Zip(Path.Combine(AssetManager.Root, name + ".mp3"), files);
+			Screen screen = Launch(new Dictionary<string, string> {
 				{ "Demo", "true" }, { "ProjectZip", name }, { "DeviceUuid", Guid.NewGuid().ToString() },
 				{ "ApplicationUuid", name }, { "DeviceDirectoryName", name }, { "Version", "3" }, { "Timestamp", "1" } }, width, height);
 			WaitFor(() => Global.Activity.currPanelView != null);
 			return screen;
+		}
+
+		/// <summary>Starts HMIActivity with these Intent extras, as the device stand-in does.</summary>
+		public static Screen Launch(IDictionary<string, string> extras, int width = 1280, int height = 800)
+		{
+			Start();
+			lock (Dialog.Shown)
+				Dialog.Shown.Clear();
+			return Screen.Launch("HMI.Activities.HMIActivity", extras, width, height);
+		}
+
+		/// <summary>Writes a zip of the project files (path in the project folder, text).</summary>
+		public static void Zip(string zip, IDictionary<string, string> files)
+		{
+			if (File.Exists(zip))
+				File.Delete(zip);
+			using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+				foreach (KeyValuePair<string, string> file in files)
+					using (StreamWriter w = new StreamWriter(archive.CreateEntry(file.Key).Open()))
+						w.Write(file.Value);
 		}
 
 		/// <summary>Waits (at most a few seconds) until the condition, read on the UI thread, holds.</summary>

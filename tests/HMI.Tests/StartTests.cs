@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Device;
+using HMI.Utils;
+using RemoteDevice;
+using Xunit;
+
+namespace HMI.Tests
+{
+	/// <summary>
+	/// The start: HMIActivity downloads the project the Intent names into the cache, opens it and
+	/// shows its first panel.
+	/// </summary>
+	[Collection("Global")]
+	public class StartTests
+	{
+		static Dictionary<string, string> Project(string color)
+		{
+			return new Dictionary<string, string> {
+				{ "project.xml", "<Project Version=\"3\"><String name=\"FirstPanel\">main1</String><Int name=\"ScreenWidth\">800</Int><Int name=\"ScreenHeight\">600</Int></Project>" },
+				{ "panels/main1.xml", "<Panel><Color name=\"Color\">" + color + "</Color><Array name=\"Contents\"></Array></Panel>" },
+			};
+		}
+
+		static uint Start(string zip, string timestamp, int port, string uuid)
+		{
+			Screen screen = TestApp.Launch(new Dictionary<string, string> {
+				{ "HostString", "127.0.0.1" }, { "HttpPort", port.ToString() }, { "ProjectZip", zip }, { "DeviceUuid", uuid },
+				{ "ApplicationUuid", "app" }, { "DeviceDirectoryName", "dev" + uuid }, { "Version", "3" }, { "Timestamp", timestamp } });
+			try {
+				TestApp.WaitFor(() => Global.Activity.currPanelView != null || Global.Activity.IsFinishing);
+				return Global.Activity.IsFinishing ? 0 : (uint)screen.Draw().GetPixel(400, 300);
+			} finally {
+				screen.Quit();
+			}
+		}
+
+		[Fact]
+		public void DownloadsIntoTheCacheOpensFromItAndDownloadsAgainWhenChanged()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "hmi-served-" + Guid.NewGuid());
+			Directory.CreateDirectory(folder);
+			string uuid = Guid.NewGuid().ToString();
+			TestApp.Zip(Path.Combine(folder, "p.zip"), Project("0xFF112233"));
+			HttpFileServer server = new HttpFileServer(folder, 0);
+			server.Start();
+			int port = server.Port;
+			Assert.Equal(0xFF112233u, Start("p.zip", "1", port, uuid));
+
+			// With the server gone the same start opens the cached copy.
+			server.Stop();
+			Assert.Equal(0xFF112233u, Start("p.zip", "1", port, uuid));
+
+			// A changed timestamp downloads the project again.
+			server = new HttpFileServer(folder, port);
+			server.Start();
+			TestApp.Zip(Path.Combine(folder, "p.zip"), Project("0xFF445566"));
+			Assert.Equal(0xFF445566u, Start("p.zip", "2", port, uuid));
+
+			// A zip the server does not have ends the activity.
+			Assert.Equal(0u, Start("missing.zip", "1", port, Guid.NewGuid().ToString()));
+			server.Stop();
+		}
+
+		[Fact]
+		public void ExtractUnzipsIntoTheProjectFolderAndRefusesEntriesOutsideIt()
+		{
+			TestApp.Start();
+			string zip = Path.Combine(Path.GetTempPath(), "hmi-extract-" + Guid.NewGuid() + ".zip");
+			TestApp.Zip(zip, Project("0xFF000000"));
+			Assert.True(Util.Extract(zip, "dev", "proj"));
+			Assert.True(File.Exists(Util.GetProjectFolder() + "/dev/proj/panels/main1.xml"));
+
+			TestApp.Zip(zip, new Dictionary<string, string> { { "../escape.xml", "x" } });
+			Assert.False(Util.Extract(zip, "dev", "proj"));
+			Assert.False(Directory.Exists(Util.GetProjectFolder() + "/dev/proj"));
+			Assert.False(Util.Extract(zip + ".none", "dev", "proj"));
+		}
+	}
+}
