@@ -30,6 +30,10 @@ namespace RemoteViewer.Protocol
         protected DataBuffer Buffer;
         protected ByteOrder ByteOrder;
 
+        // The request and reply ids; UpdateRequest asks for the same frame under its own ids.
+        protected virtual ushort RequestId { get { return REFRESH_REQUEST_ID; } }
+        protected virtual ushort ResponseId { get { return REFRESH_RESPONSE_ID; } }
+
         public RefreshRequest()
         {
             ByteOrder = ByteOrder.LittleEndian;  // Hard-code for now
@@ -46,13 +50,13 @@ namespace RemoteViewer.Protocol
 
             Buffer = new DataBuffer(REFRESH_REQUEST_LENGTH);
 
-            Buffer.EncodeUshort(REFRESH_REQUEST_ID, ByteOrder);
+            Buffer.EncodeUshort(RequestId, ByteOrder);
             Stream.WriteBytes(Buffer);
 
             Buffer.Reset();
 
             Stream.ReadBytes(Buffer, REFRESH_RESPONSE_HEADER_LENGTH);
-            if (Buffer.DecodeUshort(ByteOrder) != REFRESH_RESPONSE_ID)
+            if (Buffer.DecodeUshort(ByteOrder) != ResponseId)
             {
                 Trace.Debug("Invalid Message ID for Refresh response");
                 throw new ProtocolException(ProtocolError.ProtocolError);
