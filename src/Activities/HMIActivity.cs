@@ -144,7 +144,7 @@ namespace HMI.Activities
 		/// </summary>
 		void StartTrial()
 		{
-			Util.PrepareFreeText(this, FindViewById<LinearLayout>(Resource.Id.freeTextLinearLayout), ref freeText, Resource.Drawable.jpm_main_background, Resource.String.trial);
+			Util.PrepareFreeText(this, FindViewById<LinearLayout>(Resource.Id.freeTextLinearLayout), ref freeText, Resource.Drawable.jpm_main_background, Resource.String.trial, -30);
 			trialTimer = new TimerManager(this, TimerManager.RUN_TIME_MAX, FindViewById<Android.Widget.TextView>(Resource.Id.cooldownText), Resource.String.trial_remaining_time, TimerIndex.TIMER_2);
 			trialTimer.StartTimer();
 		}

@@ -57,10 +57,9 @@ namespace HMI.Communications
 				_ackCount = 0;
 				_dirtyAckCount = false;
 				DsRemoteAlarmGroupManager.UpdateActiveCounts();
-				
-				if (enqueueResubscribe) // May be false while the device is actually reconnecting; we will resubscribe after the device has been fully updated.
-					Target.EnqueueRequest(new AlarmSubscribeRequest(this), RequestPriority.Normal);
 			}
+			if (enqueueResubscribe) // May be false while the device is actually reconnecting; we will resubscribe after the device has been fully updated.
+				Target.EnqueueRequest(new AlarmSubscribeRequest(this), RequestPriority.Normal);
 		}
 
 		//

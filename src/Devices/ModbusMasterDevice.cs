@@ -140,7 +140,7 @@ namespace HMI.Devices
                     v.IsUnreliable = false;
                     v.Value.SetIntValue(value);
                 }
-                if (v.DataType == DataType.DINT)
+                if (v.DataType == DataType.DINT || v.DataType == DataType.Integer)
                 {
                     // Four bytes with the high register first: 00 01 00 02 gives 65538.
                     Int32 value = IPAddress.HostToNetworkOrder(BitConverter.ToInt32(returnValue, 0));
@@ -149,8 +149,6 @@ namespace HMI.Devices
                 }
                 else if (v.DataType == DataType.STRING)
                 {
-                    ByteOrderConverter.SwapBytes(returnValue);
-
                     String value = Encoding.ASCII.GetString(returnValue);
 
                     v.IsUnreliable = false;

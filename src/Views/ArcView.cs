@@ -25,9 +25,11 @@ namespace HMI.Views
 				{
 				case "StartAngle":
 					startAngle = ((CoreValue)member).ValueAsFloat();
+					PathIsDirty = true;
 					break;
 				case "SweepAngle":
 					sweepAngle = ((CoreValue)member).ValueAsFloat();
+					PathIsDirty = true;
 					break;
 				}
 			}

@@ -318,7 +318,7 @@ namespace HMI.Views
 							percent = -percent;
 						center = (clipRect.Top + clipRect.Bottom) / 2.0f;
 						pos = clipRect.Top + (((float)percent + k) / 100.0f) * clipRect.Height();
-						if (percent > 0)
+						if (percent < 0)
 						{
 							clipRect.Top = pos;
 							clipRect.Bottom = center;

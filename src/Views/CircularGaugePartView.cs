@@ -309,7 +309,6 @@ namespace HMI.Views
             {
                percentHEnd = percentHHIni;
                percentHIni = CalculatePercentFromValue(thresholdValueHi);
-               percentThresholdMaxValue = percentHIni;
                GetAnglesFromPercents(percentHIni, percentHEnd, out startAngle, out sweepAngle);
 
                coreThresholdHi.BeginTransaction();
@@ -321,7 +320,7 @@ namespace HMI.Views
             if (showThresholdNormal)
             {
                percentThresholdMinValue = percentLoEnd;
-               percentThresholdMaxValue = percentHHIni;
+               percentThresholdMaxValue = percentHIni;
                GetAnglesFromPercents(percentThresholdMinValue, percentThresholdMaxValue, out startAngle, out sweepAngle);
 
                coreThresholdNormal.BeginTransaction();

@@ -76,6 +76,8 @@ namespace HMI.Views
 
 				webView.SetWebChromeClient (new MyWebChromeClient ());
 				webView.SetWebViewClient (new HelloWebViewClient ());
+				webView.LayoutParameters = new AbsoluteLayout.LayoutParams ((int)width, (int)height, 0, 0);
+				GetPanelView ().AddOverlayView (webView);
 			}
 		}
 

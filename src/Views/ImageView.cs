@@ -96,7 +96,7 @@ namespace HMI.Views
 				//stroke (border) around image?
 				if (strokePaint != null)
 				{
-					canvas.DrawRect(rect, strokePaint);
+					canvas.DrawRect(drawRect, strokePaint);
 				}
 			}
 		}

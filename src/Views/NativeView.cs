@@ -80,14 +80,16 @@ namespace HMI.Views {
 
     protected override void OnDraw(Canvas canvas) {
       // Order matters: BeforeDraw, then Draw, then AfterDraw, and only then the base drawing.
-      displayObjectView.BeforeDraw(canvas);
+      canvas.Save();
       if (displayObjectView.IsContentView) {
         // Content views are shifted by the layer border size on both axes, so their drawing starts
-        // inside the border.
+        // inside the border and turns and scales about the element's own centre.
         canvas.Translate(displayObjectView.LayerBorderSize(), displayObjectView.LayerBorderSize());
       }
+      displayObjectView.BeforeDraw(canvas);
       displayObjectView.Draw(canvas);
       displayObjectView.AfterDraw(canvas);
+      canvas.Restore();
       base.OnDraw(canvas);
     }
 

@@ -57,8 +57,8 @@ namespace HMI.Views {
       if(PathIsDirty) {
   			CreatePath();
         PathIsDirty = false;
-        // The rebuilt path only appears once a redraw is flagged.
         NeedsRedraw = true;
+        ScheduleRedraw();
       }
     }
 

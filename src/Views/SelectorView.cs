@@ -64,6 +64,7 @@ namespace HMI.Views
             {
                 //set visible
                 newChildView.coreStruct.SetMemberBoolValue("IsVisible", true);
+                this.renderIndex = currentIndex;
             }
             else
             {

@@ -35,7 +35,7 @@ namespace HMI.Views
 			// Do the base class initialization
 			base.Initialize ();
 
-			coreStruct.SetMemberFloatValue ("ImageScale", 100.0f);
+			coreStruct.AddMember (new CoreValueFloat ("ImageScale", 100.0f));
 		}
 
 		protected override void CreateChildViews()

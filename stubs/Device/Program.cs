@@ -245,6 +245,8 @@ namespace Device
 				}
 			}
 			screen.Quit();
+			// The app's own worker threads (panel cache, schedulers) do not end the process.
+			System.Environment.Exit(0);
 			return 0;
 		}
 	}

@@ -33,7 +33,7 @@ namespace Android.Graphics
 			return !SkCanvas.LocalClipBounds.IsEmpty;
 		}
 
-		public void DrawColor(Color color) => SkCanvas.DrawColor(new SKColor((uint)color.ToArgb()));
+		public void DrawColor(Color color) => SkCanvas.DrawColor(new SKColor((uint)color.ToArgb()), SKBlendMode.SrcOver);
 		public void DrawRect(RectF rect, Paint paint) => SkCanvas.DrawRect(rect.Sk, P(paint));
 		public void DrawRect(float left, float top, float right, float bottom, Paint paint) => SkCanvas.DrawRect(new SKRect(left, top, right, bottom), P(paint));
 		public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) => SkCanvas.DrawLine(startX, startY, stopX, stopY, P(paint));

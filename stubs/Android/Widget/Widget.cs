@@ -245,9 +245,15 @@ namespace Android.Widget
 		{
 			if (attrs != null && attrs.GetAttributeValue(null, "orientation") == "vertical")
 				Orientation = Orientation.Vertical;
+			string gravity = attrs == null ? null : attrs.GetAttributeValue(null, "gravity");
+			if (gravity != null)
+				foreach (string g in gravity.Split('|'))
+					Gravity |= g == "center" ? GravityFlags.Center : g == "center_horizontal" ? GravityFlags.CenterHorizontal : g == "center_vertical" ? GravityFlags.CenterVertical : 0;
 		}
 
 		public Orientation Orientation { get; set; }
+		public GravityFlags Gravity { get; set; }
+		public void SetGravity(GravityFlags gravity) { Gravity = gravity; }
 
 		/// <summary>The size a child asks for along an axis: fixed, the parent's, or its own wish.</summary>
 		internal static int Wanted(View child, int size, int parentSize, bool horizontal)
@@ -270,32 +276,37 @@ namespace Android.Widget
 			int along = horizontal ? r - l : b - t, across = horizontal ? b - t : r - l;
 			int used = 0;
 			float weights = 0;
+			// A child added without parameters gets Android's defaults: a vertical layout fills across.
+			ViewGroup.LayoutParams defaults = new LayoutParams(horizontal ? ViewGroup.LayoutParams.WrapContent : ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 			List<View> shown = new List<View>();
 			for (int i = 0; i < ChildCount; i++) {
 				View child = GetChildAt(i);
 				if (child.Visibility == ViewStates.Gone)
 					continue;
 				shown.Add(child);
-				ViewGroup.LayoutParams p = child.LayoutParameters ?? new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+				ViewGroup.LayoutParams p = child.LayoutParameters ?? defaults;
 				LayoutParams lp = p as LayoutParams;
 				if (lp != null && lp.Weight > 0)
 					weights += lp.Weight;
 				else
 					used += Wanted(child, horizontal ? p.Width : p.Height, along, horizontal);
 			}
-			int pos = 0;
+			GravityFlags alongCenter = horizontal ? GravityFlags.CenterHorizontal : GravityFlags.CenterVertical;
+			GravityFlags acrossCenter = horizontal ? GravityFlags.CenterVertical : GravityFlags.CenterHorizontal;
+			int pos = weights == 0 && (Gravity & alongCenter) == alongCenter ? (along - used) / 2 : 0;
 			foreach (View child in shown) {
-				ViewGroup.LayoutParams p = child.LayoutParameters ?? new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+				ViewGroup.LayoutParams p = child.LayoutParameters ?? defaults;
 				LayoutParams lp = p as LayoutParams;
 				int size = lp != null && lp.Weight > 0 ? (int)(Math.Max(0, along - used) * lp.Weight / weights)
 					: Wanted(child, horizontal ? p.Width : p.Height, along, horizontal);
 				int cross = Math.Min(across, Wanted(child, horizontal ? p.Height : p.Width, across, !horizontal));
 				if (cross <= 0)
 					cross = across;
+				int off = (Gravity & acrossCenter) == acrossCenter ? (across - cross) / 2 : 0;
 				if (horizontal)
-					child.Layout(pos, 0, pos + size, cross);
+					child.Layout(pos, off, pos + size, off + cross);
 				else
-					child.Layout(0, pos, cross, pos + size);
+					child.Layout(off, pos, off + cross, pos + size);
 				pos += size;
 			}
 		}
