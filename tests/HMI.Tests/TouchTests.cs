@@ -157,6 +157,29 @@ namespace HMI.Tests
 		}
 
 		[Fact]
+		public void SliderFollowsTheFingerAndWritesTheSnappedValue()
+		{
+			// A 400 x 100 slider at (0, 0) over 0..100 in steps of 10; its 40 px thumb travels 360 px.
+			screen = TestApp.Open(Project(Panel("0xFF000000",
+				"<SliderPart name=\"Slider\"><Float name=\"X\">0</Float><Float name=\"Y\">0</Float><Float name=\"Width\">400</Float><Float name=\"Height\">100</Float>"
+				+ "<String name=\"Variable\">@Var:A</String><Float name=\"Min\">0</Float><Float name=\"Max\">100</Float><String name=\"Orientation\">Horizontal</String>"
+				+ "<Float name=\"SnapInterval\">10</Float><Path name=\"MarkerPath\">#Part:Children.Inset.Children.Marker</Path><Path name=\"BarPath\">#Part:Children.Inset.Children.Bar</Path>"
+				+ "<Path name=\"InsetPath\">#Part:Children.Inset</Path><Array name=\"Children\"><Group name=\"Inset\"><Float name=\"X\">0</Float><Float name=\"Y\">0</Float>"
+				+ "<Float name=\"Width\">400</Float><Float name=\"Height\">100</Float><Array name=\"Children\"><Rectangle name=\"Bar\"><Color name=\"Color\">0xFF3AD88F</Color></Rectangle>"
+				+ "<Ellipse name=\"Marker\"><Float name=\"Width\">40</Float><Float name=\"Height\">40</Float><Color name=\"Color\">0xFFFFFFFF</Color></Ellipse>"
+				+ "</Array></Group></Array></SliderPart>")));
+			screen.Touch("down", 0, 20, 50);
+			screen.Touch("move", 0, 120, 50);
+			screen.Touch("move", 0, 200, 50);
+			bool pressed = false;
+			TestApp.OnUi(() => pressed = ((SliderPartView)Global.Activity.currPanelView.childViews[0]).ThumbIsPressed);
+			Assert.True(pressed);
+			screen.Touch("up", 0, 200, 50);
+			// 180 px of 360 is 50.
+			Assert.Equal(50, Var("A"));
+		}
+
+		[Fact]
 		public void ValueEditorWritesWhatTheVariableTakesAndRefusesTheRest()
 		{
 			screen = TestApp.Open(Project(Panel("0xFF000000",
