@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Android.Graphics;
-using Android.Widget;
 using Device;
 using HMI.Utils;
 using HMI.Views;
