@@ -145,17 +145,23 @@ namespace Device
 		{
 			Bitmap bitmap = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
 			Looper.MainLooper.Invoke(() => {
-				LayOut();
-				Canvas canvas = new Canvas(bitmap);
-				canvas.DrawColor(Color.White);
-				if (activity.ContentView != null)
-					activity.ContentView.Draw(canvas);
-				Dialog[] dialogs;
-				lock (Dialog.Shown)
-					dialogs = Dialog.Shown.ToArray();
-				foreach (Dialog dialog in dialogs) {
-					canvas.DrawColor(Color.Argb(100, 0, 0, 0));
-					dialog.DecorView.Draw(canvas);
+				// A frame that asks to be drawn again while drawing (a view sizing itself) gets the next frame.
+				for (int frame = 0; frame < 3; frame++) {
+					View.WindowDirty = false;
+					LayOut();
+					Canvas canvas = new Canvas(bitmap);
+					canvas.DrawColor(Color.White);
+					if (activity.ContentView != null)
+						activity.ContentView.Draw(canvas);
+					Dialog[] dialogs;
+					lock (Dialog.Shown)
+						dialogs = Dialog.Shown.ToArray();
+					foreach (Dialog dialog in dialogs) {
+						canvas.DrawColor(Color.Argb(100, 0, 0, 0));
+						dialog.DecorView.Draw(canvas);
+					}
+					if (!View.WindowDirty)
+						break;
 				}
 			});
 			return bitmap;

@@ -18,7 +18,7 @@ namespace RemoteDevice
     /// "clear GROUP ID"; blank lines and lines starting with # are skipped.
     /// Types: BOOL INT UINT DINT UDINT INTEGER REAL STRING.
     /// </summary>
-    public class DataSharingServer
+    public class DataSharingServer : TcpServer
     {
         /// <summary>Handshake status: 0 accepts; 3 different version, 6 maximum connections, 7 disabled,
         /// 8 or 9 already connected answer that status and close.</summary>
@@ -27,7 +27,6 @@ namespace RemoteDevice
         public uint Version = 0x00130004;
         /// <summary>Heartbeat interval (ms) answered in the handshake; 0 turns heartbeats off.</summary>
         public int Heartbeat = 1000;
-        public int Port { get; private set; }
 
         const int Cap = 1000, ALRM = 1, ACK = 2, RTN = 3, UNACK = 4;
         const int StOk = 0x30, StOkData = 0x330, StNoName = 0x101, StWriteFailed = 0x1001;
@@ -37,37 +36,17 @@ namespace RemoteDevice
         readonly Dictionary<string, Group> groups = new Dictionary<string, Group>();
         readonly List<Conn> conns = new List<Conn>();
         readonly TextWriter log;
-        readonly int port;
-        TcpListener listener;
 
-        public DataSharingServer(int port = 0, TextWriter log = null)
+        public DataSharingServer(int port = 0, TextWriter log = null) : base(IPAddress.Any, port)
         {
-            this.port = port;
             this.log = TextWriter.Synchronized(log ?? Console.Out);
         }
 
-        public void Start()
+        protected override void Serve(TcpClient client)
         {
-            listener = new TcpListener(IPAddress.Any, port);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    Socket s;
-                    try { s = listener.AcceptSocket(); } catch { return; }
-                    var c = new Conn(this, s);
-                    lock (sync) conns.Add(c);
-                    new Thread(c.Run) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
-        }
-
-        public void Stop()
-        {
-            listener?.Stop();
-            lock (sync) foreach (var c in conns.ToArray()) c.Close();
+            var c = new Conn(this, client.Client);
+            lock (sync) conns.Add(c);
+            c.Run();
         }
 
         public void AddVariable(string name, string type, string value)

@@ -7,90 +7,46 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace RemoteDevice
 {
-	public class HttpFileServer
+	public class HttpFileServer : TcpServer
 	{
 		readonly string folder;
-		readonly List<TcpClient> clients = new List<TcpClient>();
-		TcpListener listener;
 
-		/// <summary>The port listened on; after Start, the actual one when 0 was given.</summary>
-		public int Port { get; private set; }
-
-		public HttpFileServer(string folder, int port)
+		public HttpFileServer(string folder, int port) : base(IPAddress.Loopback, port)
 		{
 			this.folder = Path.GetFullPath(folder);
-			Port = port;
 		}
 
-		public void Start()
+		protected override void Serve(TcpClient client)
 		{
-			listener = new TcpListener(IPAddress.Loopback, Port);
-			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-			listener.Start();
-			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			TcpListener l = listener;
-			new Thread(() => {
-				try {
-					while (true) {
-						TcpClient client = l.AcceptTcpClient();
-						lock (clients) clients.Add(client);
-						new Thread(() => Serve(client)) { IsBackground = true }.Start();
+			using (NetworkStream stream = client.GetStream()) {
+				bool keepAlive = true;
+				while (keepAlive) {
+					string head = ReadHead(stream);
+					if (head == null)
+						break;
+					string[] lines = head.Split("\r\n");
+					string[] request = lines[0].Split(' ');
+					if (request.Length != 3)
+						break;
+					var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+					foreach (string line in lines[1..]) {
+						int colon = line.IndexOf(':');
+						if (colon > 0)
+							headers[line[..colon].Trim()] = line[(colon + 1)..].Trim();
 					}
+					if (headers.TryGetValue("Content-Length", out string bodyLength))
+						for (long n = long.Parse(bodyLength); n > 0; n--)
+							if (stream.ReadByte() < 0)
+								return;
+					headers.TryGetValue("Connection", out string connection);
+					keepAlive = request[2] == "HTTP/1.1"
+						? !"close".Equals(connection, StringComparison.OrdinalIgnoreCase)
+						: "keep-alive".Equals(connection, StringComparison.OrdinalIgnoreCase);
+					Respond(stream, request[0], request[1], keepAlive);
 				}
-				catch (Exception) { } // the listener was stopped
-			}) { IsBackground = true }.Start();
-		}
-
-		/// <summary>Closes the listener and every open connection.</summary>
-		public void Stop()
-		{
-			listener?.Stop();
-			lock (clients) {
-				foreach (TcpClient c in clients)
-					c.Dispose();
-				clients.Clear();
-			}
-		}
-
-		void Serve(TcpClient client)
-		{
-			try {
-				using (NetworkStream stream = client.GetStream()) {
-					bool keepAlive = true;
-					while (keepAlive) {
-						string head = ReadHead(stream);
-						if (head == null)
-							break;
-						string[] lines = head.Split("\r\n");
-						string[] request = lines[0].Split(' ');
-						if (request.Length != 3)
-							break;
-						var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-						foreach (string line in lines[1..]) {
-							int colon = line.IndexOf(':');
-							if (colon > 0)
-								headers[line[..colon].Trim()] = line[(colon + 1)..].Trim();
-						}
-						if (headers.TryGetValue("Content-Length", out string bodyLength))
-							for (long n = long.Parse(bodyLength); n > 0; n--)
-								if (stream.ReadByte() < 0)
-									return;
-						headers.TryGetValue("Connection", out string connection);
-						keepAlive = request[2] == "HTTP/1.1"
-							? !"close".Equals(connection, StringComparison.OrdinalIgnoreCase)
-							: "keep-alive".Equals(connection, StringComparison.OrdinalIgnoreCase);
-						Respond(stream, request[0], request[1], keepAlive);
-					}
-				}
-			}
-			catch (Exception) { }
-			finally {
-				lock (clients) clients.Remove(client);
-				client.Dispose();
 			}
 		}
 

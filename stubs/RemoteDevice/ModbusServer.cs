@@ -1,29 +1,19 @@
 // Stands in for a PLC the app reads and writes over Modbus TCP: a server holding 65536 holding
 // registers in memory, answering functions 3, 6 and 16 and printing every write it receives.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace RemoteDevice
 {
-	public class ModbusServer
+	public class ModbusServer : TcpServer
 	{
 		readonly ushort[] registers = new ushort[65536];
-		readonly List<Socket> clients = new List<Socket>();
-		readonly IPAddress address;
 		readonly TextWriter log;
-		TcpListener listener;
 
-		/// <summary>The port listened on; after Start, the actual one when 0 was given.</summary>
-		public int Port { get; private set; }
-
-		public ModbusServer(int port = 502, IPAddress address = null, TextWriter log = null)
+		public ModbusServer(int port = 502, IPAddress address = null, TextWriter log = null) : base(address ?? IPAddress.Loopback, port)
 		{
-			Port = port;
-			this.address = address ?? IPAddress.Loopback;
 			this.log = log ?? Console.Out;
 		}
 
@@ -48,56 +38,20 @@ namespace RemoteDevice
 			return true;
 		}
 
-		public void Start()
+		protected override void Serve(TcpClient client)
 		{
-			listener = new TcpListener(address, Port);
-			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-			listener.Start();
-			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			TcpListener l = listener;
-			new Thread(() => {
-				try {
-					while (true) {
-						Socket client = l.AcceptSocket();
-						lock (clients) clients.Add(client);
-						new Thread(() => Serve(client)) { IsBackground = true }.Start();
-					}
-				}
-				catch (Exception) { } // the listener was stopped
-			}) { IsBackground = true }.Start();
-		}
-
-		/// <summary>Closes the listener and every client connection.</summary>
-		public void Stop()
-		{
-			listener?.Stop();
-			lock (clients) {
-				foreach (Socket c in clients)
-					c.Dispose();
-				clients.Clear();
-			}
-		}
-
-		void Serve(Socket client)
-		{
-			try {
-				while (true) {
-					byte[] header = Receive(client, 7);
-					byte[] pdu = Receive(client, (header[4] << 8 | header[5]) - 1);
-					byte[] reply = pdu.Length > 0 ? Answer(pdu) : new byte[] { 0x80, 3 };
-					byte[] frame = new byte[7 + reply.Length];
-					Array.Copy(header, frame, 4);
-					frame[4] = (byte)((reply.Length + 1) >> 8);
-					frame[5] = (byte)(reply.Length + 1);
-					frame[6] = header[6];
-					reply.CopyTo(frame, 7);
-					client.Send(frame);
-				}
-			}
-			catch (Exception) { }
-			finally {
-				lock (clients) clients.Remove(client);
-				client.Dispose();
+			Socket s = client.Client;
+			while (true) {
+				byte[] header = Receive(s, 7);
+				byte[] pdu = Receive(s, (header[4] << 8 | header[5]) - 1);
+				byte[] reply = pdu.Length > 0 ? Answer(pdu) : new byte[] { 0x80, 3 };
+				byte[] frame = new byte[7 + reply.Length];
+				Array.Copy(header, frame, 4);
+				frame[4] = (byte)((reply.Length + 1) >> 8);
+				frame[5] = (byte)(reply.Length + 1);
+				frame[6] = header[6];
+				reply.CopyTo(frame, 7);
+				s.Send(frame);
 			}
 		}
 

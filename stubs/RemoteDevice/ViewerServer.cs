@@ -2,7 +2,6 @@
 // CONFIG, REFRESH, UPDATE; all integers little-endian, each reply id = request id + 256) with frames it
 // draws, and prints each TOUCH it receives.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -14,7 +13,7 @@ namespace RemoteDevice
     // INIT status the server answers with; None accepts the connection.
     public enum ViewerRefusal { None = 0, DisabledByUser = 1, MaximumConnections = 2, RemoteError = 3, AirPlusConnected = 4 }
 
-    public class ViewerServer
+    public class ViewerServer : TcpServer
     {
         const uint ProtocolId = 0x6E4F95A7;
         const ushort Version = 6;
@@ -22,19 +21,16 @@ namespace RemoteDevice
         readonly int width, height, colorMode;
         readonly string user, password;
         readonly TextWriter log;
-        readonly List<TcpClient> clients = new List<TcpClient>();
-        TcpListener listener;
         int frameNumber;
 
         public ViewerRefusal Refusal = ViewerRefusal.None;
         public int FrameIntervalMS = 40;
-        public int Port { get; private set; }
 
         // colorMode: 1 greyscale 8-bit, 2 RGB565, 3 RGB888, 4 JPEG (sent as RGB888 bytes, as the client reads it).
         // A non-null user makes INIT ask for a login, checked against user and password.
         public ViewerServer(int port, int width = 640, int height = 480, int colorMode = 1, string user = null, string password = null, TextWriter log = null)
+            : base(IPAddress.Loopback, port)
         {
-            Port = port;
             this.width = width;
             this.height = height;
             this.colorMode = colorMode;
@@ -43,101 +39,59 @@ namespace RemoteDevice
             this.log = TextWriter.Synchronized(log ?? Console.Out);
         }
 
-        public void Start()
+        protected override void Serve(TcpClient client)
         {
-            listener = new TcpListener(IPAddress.Loopback, Port);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
-        }
-
-        public void Stop()
-        {
-            listener?.Stop();
-            lock (clients)
+            client.NoDelay = true;
+            NetworkStream stream = client.GetStream();
+            BinaryReader reader = new BinaryReader(stream);
+            BinaryWriter writer = new BinaryWriter(stream);
+            bool loggedIn = user == null;
+            for (; ; )
             {
-                foreach (TcpClient c in clients) c.Close();
-                clients.Clear();
-            }
-        }
-
-        void AcceptLoop()
-        {
-            try
-            {
-                for (; ; )
+                ushort id = reader.ReadUInt16();
+                if (!loggedIn && id > 2) break;
+                if (id == 6)
                 {
-                    TcpClient client = listener.AcceptTcpClient();
-                    client.NoDelay = true;
-                    lock (clients) clients.Add(client);
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                    reader.ReadUInt16();    // reserved
+                    ushort kind = reader.ReadUInt16();
+                    ushort x = reader.ReadUInt16(), y = reader.ReadUInt16();
+                    log.WriteLine("viewer touch " + (kind == 1 ? "down" : "up") + " " + x + " " + y);
+                    continue;   // no reply
                 }
-            }
-            catch (Exception) { }   // Stop ends the loop
-        }
-
-        void Serve(TcpClient client)
-        {
-            try
-            {
-                NetworkStream stream = client.GetStream();
-                BinaryReader reader = new BinaryReader(stream);
-                BinaryWriter writer = new BinaryWriter(stream);
-                bool loggedIn = user == null;
-                for (; ; )
+                if (id < 1 || id > 5) break;
+                writer.Write((ushort)(id + 256));
+                if (id == 1)
                 {
-                    ushort id = reader.ReadUInt16();
-                    if (!loggedIn && id > 2) break;
-                    if (id == 6)
-                    {
-                        reader.ReadUInt16();    // reserved
-                        ushort kind = reader.ReadUInt16();
-                        ushort x = reader.ReadUInt16(), y = reader.ReadUInt16();
-                        log.WriteLine("viewer touch " + (kind == 1 ? "down" : "up") + " " + x + " " + y);
-                        continue;   // no reply
-                    }
-                    if (id < 1 || id > 5) break;
-                    writer.Write((ushort)(id + 256));
-                    if (id == 1)
-                    {
-                        uint protocolId = reader.ReadUInt32();
-                        reader.ReadUInt16();    // client version
-                        reader.ReadUInt64();
-                        if (protocolId != ProtocolId) break;
-                        writer.Write(Version);
-                        writer.Write((ushort)Refusal);
-                        writer.Write((ushort)(user == null ? 0 : 1));   // login required
-                        writer.Write(0UL);      // no encryption key
-                        if (Refusal != ViewerRefusal.None) break;
-                    }
-                    else if (id == 2)
-                    {
-                        string u = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadUInt16() * 2));
-                        string p = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadUInt16() * 2));
-                        loggedIn = u == user && p == password;
-                        writer.Write((ushort)(loggedIn ? 0 : 1));
-                    }
-                    else if (id == 3)
-                    {
-                        reader.ReadBytes(6);    // preferred width, height, colour mode: the server keeps its own
-                        writer.Write((ushort)width);
-                        writer.Write((ushort)height);
-                        writer.Write((ushort)colorMode);
-                    }
-                    else
-                    {
-                        if (id == 4) log.WriteLine("viewer refresh");
-                        else Thread.Sleep(FrameIntervalMS);
-                        writer.Write(DrawFrame());
-                    }
+                    uint protocolId = reader.ReadUInt32();
+                    reader.ReadUInt16();    // client version
+                    reader.ReadUInt64();
+                    if (protocolId != ProtocolId) break;
+                    writer.Write(Version);
+                    writer.Write((ushort)Refusal);
+                    writer.Write((ushort)(user == null ? 0 : 1));   // login required
+                    writer.Write(0UL);      // no encryption key
+                    if (Refusal != ViewerRefusal.None) break;
                 }
-            }
-            catch (IOException) { }
-            catch (ObjectDisposedException) { }
-            finally
-            {
-                lock (clients) clients.Remove(client);
-                client.Close();
+                else if (id == 2)
+                {
+                    string u = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadUInt16() * 2));
+                    string p = Encoding.Unicode.GetString(reader.ReadBytes(reader.ReadUInt16() * 2));
+                    loggedIn = u == user && p == password;
+                    writer.Write((ushort)(loggedIn ? 0 : 1));
+                }
+                else if (id == 3)
+                {
+                    reader.ReadBytes(6);    // preferred width, height, colour mode: the server keeps its own
+                    writer.Write((ushort)width);
+                    writer.Write((ushort)height);
+                    writer.Write((ushort)colorMode);
+                }
+                else
+                {
+                    if (id == 4) log.WriteLine("viewer refresh");
+                    else Thread.Sleep(FrameIntervalMS);
+                    writer.Write(DrawFrame());
+                }
             }
         }
 

@@ -77,16 +77,14 @@ namespace HMI.Tests
 				Collect(group.GetChildAt(i), texts);
 		}
 
+		// Taps the dialog's Acknowledge button where it lies on the screen.
 		void Acknowledge()
 		{
-			View button = null;
-			TestApp.OnUi(() => button = Alerts().GetButton(-1));
-			int[] at = new int[2];
+			int x = 20, y = 20;
 			TestApp.OnUi(() => {
-				View v = button;
-				for (; v != null; v = v.Parent as View) { at[0] += v.Left; at[1] += v.Top; }
+				for (View v = Alerts().GetButton(-1); v != null; v = v.Parent as View) { x += v.Left; y += v.Top; }
 			});
-			screen.Tap(at[0] + 20, at[1] + 20);
+			screen.Tap(x, y);
 		}
 
 		[Fact]
@@ -126,6 +124,13 @@ namespace HMI.Tests
 			Assert.Empty(Global.Project.NotificationDB.GetCurrentNotifications());
 			System.Threading.Thread.Sleep(2500);
 			Assert.Null(Alerts());
+
+			// Back acknowledges the same way.
+			Global.Project.NotificationDB.CreateStatelessNotification("Door open");
+			TestApp.WaitFor(() => Messages().SequenceEqual(new[] { "Door open" }));
+			screen.Back();
+			TestApp.WaitFor(() => Alerts() == null);
+			Assert.Empty(Global.Project.NotificationDB.GetCurrentNotifications());
 		}
 	}
 }

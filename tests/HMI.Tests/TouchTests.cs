@@ -100,7 +100,7 @@ namespace HMI.Tests
 				Button("Go", 0, "<ChangePanelAction name=\"g\"><String name=\"PanelName\">other1</String></ChangePanelAction>"))));
 			screen.Tap(50, 50);
 			TestApp.WaitFor(() => Global.Activity.currPanelView.coreStruct.Name == "other1" && !Global.Activity.switchingPanel);
-			Assert.Equal(0xFFAA0000u, (uint)screen.Draw().GetPixel(640, 400));
+			Assert.Equal(0xFFAA0000u, (uint)screen.Draw().GetPixel(100, 700));
 
 			screen = TestApp.Open(Project(Panel("0xFF000000", Button("Close", 0, "<CloseProjectAction name=\"c\"></CloseProjectAction>"))));
 			screen.Tap(50, 50);
@@ -132,7 +132,7 @@ namespace HMI.Tests
 			TestApp.OnUi(() => first.nativeView.SetViewGroupPosition(new Android.Graphics.PointF(), new Android.Graphics.PointF(), 1));
 			Drag(1000, 300);
 			TestApp.WaitFor(() => Global.Activity.currPanelView.coreStruct.Name == "main2");
-			Assert.Equal(0xFF00AA00u, (uint)screen.Draw().GetPixel(640, 400));
+			Assert.Equal(0xFF00AA00u, (uint)screen.Draw().GetPixel(100, 700));
 			Drag(300, 1000);
 			TestApp.WaitFor(() => Global.Activity.currPanelView == first);
 		}
