@@ -187,17 +187,25 @@ namespace HMI.Tests
 		}
 
 		[Theory]
-		[InlineData("TTS.Init()")]
-		[InlineData("TTS.Speak(\"Pump on\")")]
-		[InlineData("TTS.SetRate(1.5)")]
-		[InlineData("TTS.SetPitch(0.8)")]
-		[InlineData("Sensor.Init(1)")]
-		[InlineData("Sound.Stop()")]
-		[InlineData("Vibrate(100)")]
-		public void PlatformFunctionsReachThePlatform(string text)
+		[InlineData("TTS.Init()", "")]
+		[InlineData("TTS.Speak(\"Pump on\")", "TextToSpeech: speak \"Pump on\"")]
+		[InlineData("TTS.SetRate(1.5)", "TextToSpeech: rate 1.5")]
+		[InlineData("TTS.SetPitch(0.8)", "TextToSpeech: pitch 0.8")]
+		[InlineData("Sensor.Init(1)", "SensorManager: listen Accelerometer")]
+		[InlineData("Sound.Stop()", "MediaPlayer: stop")]
+		[InlineData("Vibrate(100)", "Vibrator: vibrate 100 ms")]
+		public void PlatformFunctionsReachThePlatform(string text, string logLine)
 		{
-			// Each gives the platform call's own bool result
-			Assert.IsType<bool>(Exp(text).EvaluateExpression());
+			// Each gives the platform call's own bool result, and the device prints what it was asked
+			TextWriter console = Console.Out;
+			StringWriter log = new StringWriter();
+			Console.SetOut(log);
+			try {
+				Assert.IsType<bool>(Exp(text).EvaluateExpression());
+			} finally {
+				Console.SetOut(console);
+			}
+			Assert.Contains(logLine, log.ToString());
 		}
 
 		[Fact]
