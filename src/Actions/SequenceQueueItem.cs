@@ -158,6 +158,18 @@ namespace HMI.Actions
 		}
 
 
+		/// <summary>
+		/// Links the variables its actions read and write, once the project's variables exist.
+		/// </summary>
+		public void EstablishVariableLinks()
+		{
+			lock (mActions)
+			{
+				foreach (HMIAction action in mActions)
+					action.EstablishVariableLink();
+			}
+		}
+
 		protected virtual void CommitExecute()
 		{
 			lock(mActions)

@@ -1,5 +1,6 @@
 using HMI.Actions;
 using HMI.Core;
+using HMI.Utils;
 using HMI.Variables;
 
 namespace HMI.Events
@@ -28,24 +29,9 @@ namespace HMI.Events
 		/// </summary>
 		public bool TryEstablishVariableReference()
 		{
+			Util.EstablishVariableLink(Variable);
 			CoreValueRef varRef = Variable as CoreValueRef;
-			if (varRef == null || varRef.ReferencedObject == null) { return false; }
-			if (!(varRef.ReferencedObject is Variable))
-			{
-				varRef.refStr = varRef.ReferencedObject.ValueAsString();
-				varRef.RefType = CoreValueRefType.UnevaluatedRef;
-				varRef.ReReferenceValue();
-			}
-			return varRef.ReferencedObject is Variable;
-		}
-
-		public void EstablishVariableLinks()
-		{
-			lock (mActions)
-			{
-				foreach (HMIAction action in mActions)
-					action.EstablishVariableLink();
-			}
+			return varRef != null && varRef.ReferencedObject is Variable;
 		}
 
 		public bool TryMatchCondition(IValue newValue)

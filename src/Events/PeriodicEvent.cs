@@ -10,14 +10,5 @@ namespace HMI.Events
 	public class PeriodicEvent : PeriodicTrigger
 	{
 		public PeriodicEvent(CoreStruct coreStruct) : base(coreStruct) { }
-
-		public void EstablishVariableLinks()
-		{
-			lock (mActions)
-			{
-				foreach (HMIAction action in mActions)
-					action.EstablishVariableLink();
-			}
-		}
 	}
 }

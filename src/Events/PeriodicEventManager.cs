@@ -25,7 +25,7 @@ namespace HMI.Events
 		public void EstablishVariableLinks()
 		{
 			foreach (SequenceQueueItem item in mItems)
-				((PeriodicEvent)item).EstablishVariableLinks();
+				item.EstablishVariableLinks();
 		}
 	}
 }
