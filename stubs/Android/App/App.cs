@@ -72,14 +72,12 @@ namespace Android.App
 		protected virtual void OnStart() { }
 		protected virtual void OnResume() { }
 		protected virtual void OnPause() { }
-		protected virtual void OnStop() { }
 		protected virtual void OnDestroy() { }
 
 		public void PerformCreate(Bundle state) { OnCreate(state); }
 		public void PerformStart() { OnStart(); }
 		public void PerformResume() { OnResume(); }
 		public void PerformPause() { OnPause(); }
-		public void PerformStop() { OnStop(); }
 		public void PerformDestroy() { OnDestroy(); }
 
 		public void SetContentView(int layoutResId)
@@ -141,13 +139,6 @@ namespace Android.App
 			}
 			OnPrepareDialog(id, dialog);
 			dialog.Show();
-		}
-
-		public void DismissDialog(int id)
-		{
-			Dialog dialog;
-			if (dialogs.TryGetValue(id, out dialog))
-				dialog.Dismiss();
 		}
 
 		protected virtual Dialog OnCreateDialog(int id)
@@ -354,11 +345,6 @@ namespace Android.App
 			SetContentView(view);
 		}
 
-		public void SetMessage(string message)
-		{
-			SetContentView(new TextView(context) { Text = message });
-		}
-
 		readonly Dictionary<int, Button> buttons = new Dictionary<int, Button>();
 
 		public void SetButton(string text, EventHandler<DialogClickEventArgs> handler)
@@ -409,11 +395,6 @@ namespace Android.App
 			public Builder SetPositiveButton(int resId, EventHandler<DialogClickEventArgs> handler)
 			{
 				return SetPositiveButton(context.GetString(resId), handler);
-			}
-
-			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
-			{
-				return SetPositiveButton(text, handler);
 			}
 
 			public Builder SetSingleChoiceItems(int itemsId, int checkedItem, EventHandler<DialogClickEventArgs> handler)

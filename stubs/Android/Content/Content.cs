@@ -22,7 +22,6 @@ namespace Android.Content
 		public const string LayoutInflaterService = "layout_inflater";
 		public const string VibratorService = "vibrator";
 		public const string NotificationService = "notification";
-		public const string WindowService = "window";
 		public const string SensorService = "sensor";
 
 		/// <summary>The device's data folder, under which the cache and files folders lie.</summary>
@@ -285,10 +284,7 @@ namespace Android.Util
 		public int WidthPixels;
 		public int HeightPixels;
 		public float Density = 1;
-		public float ScaledDensity = 1;
-		public int DensityDpi = 160;
 		public float Xdpi = 160;
-		public float Ydpi = 160;
 	}
 }
 

@@ -117,11 +117,6 @@ namespace Java.Util
 				cancelled = true;
 		}
 
-		public int Purge()
-		{
-			return 0;
-		}
-
 		/// <summary>A disposed timer keeps running what it has; only a new Schedule throws.</summary>
 		protected override void Dispose(bool disposing)
 		{

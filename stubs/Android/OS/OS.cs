@@ -23,11 +23,6 @@ namespace Android.OS
 			main = new Looper { thread = Thread.CurrentThread };
 		}
 
-		public static Looper MyLooper()
-		{
-			return main != null && main.thread == Thread.CurrentThread ? main : null;
-		}
-
 		public Thread Thread { get { return thread; } }
 
 		public bool IsCurrentThread { get { return thread == System.Threading.Thread.CurrentThread; } }
@@ -184,8 +179,6 @@ namespace Android.Runtime
 		}
 
 		public string Name { get; private set; }
-		public string Signature { get; set; }
-		public string Connector { get; set; }
 	}
 
 	public static class ResourceIdManager

@@ -30,11 +30,6 @@ namespace Android.Views
 			void OnClick(View v);
 		}
 
-		public interface IOnTouchListener
-		{
-			bool OnTouch(View v, MotionEvent e);
-		}
-
 		public static class MeasureSpec
 		{
 			public static int MakeMeasureSpec(int size, MeasureSpecMode mode)
@@ -62,7 +57,6 @@ namespace Android.Views
 		ViewStates visibility;
 		bool willNotDraw;
 		IOnClickListener clickListener;
-		IOnTouchListener touchListener;
 		internal bool attached;
 
 		public View(Context context)
@@ -124,7 +118,6 @@ namespace Android.Views
 		public Java.Lang.Object GetTag(int key) { Java.Lang.Object t; tags.TryGetValue(key, out t); return t; }
 		public void SetWillNotDraw(bool value) { willNotDraw = value; }
 		public void SetOnClickListener(IOnClickListener l) { clickListener = l; Clickable = true; }
-		public void SetOnTouchListener(IOnTouchListener l) { touchListener = l; }
 		public void SetBackgroundColor(Color color) { Background = new ColorDrawable(color); Invalidate(); }
 		public void SetBackgroundResource(int resId) { Invalidate(); }
 		public void SetX(float x) { TranslationX = x - Left; Invalidate(); }
@@ -136,11 +129,6 @@ namespace Android.Views
 		public virtual void Invalidate()
 		{
 			WindowDirty = true;
-		}
-
-		public void PostInvalidate()
-		{
-			Invalidate();
 		}
 
 		public bool Post(Action action)
@@ -171,11 +159,6 @@ namespace Android.Views
 		internal virtual View FindViewTraversal(int id)
 		{
 			return Id == id ? this : null;
-		}
-
-		public void Measure(int widthMeasureSpec, int heightMeasureSpec)
-		{
-			OnMeasure(widthMeasureSpec, heightMeasureSpec);
 		}
 
 		protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
@@ -278,8 +261,6 @@ namespace Android.Views
 
 		public virtual bool DispatchTouchEvent(MotionEvent e)
 		{
-			if (touchListener != null && Enabled && touchListener.OnTouch(this, e))
-				return true;
 			if (Touch != null && Enabled) {
 				TouchEventArgs args = new TouchEventArgs(true, e);
 				Touch(this, args);
@@ -322,7 +303,6 @@ namespace Android.Views
 		public class LayoutParams : Java.Lang.Object
 		{
 			public const int MatchParent = -1;
-			public const int FillParent = -1;
 			public const int WrapContent = -2;
 
 			public LayoutParams(int width, int height)
@@ -556,7 +536,6 @@ namespace Android.Views
 		public long EventTime { get; private set; }
 		public int PointerCount { get { return ids.Length; } }
 		public int ActionIndex { get { return ((int)Action & (int)MotionEventActions.PointerIndexMask) >> 8; } }
-		public MotionEventActions ActionMasked { get { return Action & MotionEventActions.Mask; } }
 
 		public static MotionEvent Obtain(MotionEvent other)
 		{
@@ -758,7 +737,6 @@ namespace Android.Views
 		public float FocusX { get; private set; }
 		public float FocusY { get; private set; }
 		public float ScaleFactor { get { return previousSpan > 0 ? currentSpan / previousSpan : 1; } }
-		public bool IsInProgress { get { return inProgress; } }
 
 		public bool OnTouchEvent(MotionEvent e)
 		{

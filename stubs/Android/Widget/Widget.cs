@@ -143,20 +143,10 @@ namespace Android.Widget
 			Clickable = true;
 		}
 
-		public Android.Text.InputTypes InputType { get; set; }
-
 		public override bool OnTouchEvent(MotionEvent e)
 		{
 			Focused = this;
 			return base.OnTouchEvent(e);
-		}
-
-		public void SetSelection(int index)
-		{
-		}
-
-		public void SelectAll()
-		{
 		}
 	}
 
@@ -253,7 +243,6 @@ namespace Android.Widget
 
 		public Orientation Orientation { get; set; }
 		public GravityFlags Gravity { get; set; }
-		public void SetGravity(GravityFlags gravity) { Gravity = gravity; }
 
 		/// <summary>The size a child asks for along an axis: fixed, the parent's, or its own wish.</summary>
 		internal static int Wanted(View child, int size, int parentSize, bool horizontal)
@@ -429,17 +418,5 @@ namespace Android.Widget
 		{
 			Console.WriteLine("Toast: " + text);
 		}
-	}
-}
-
-namespace Android.Text
-{
-	[Flags]
-	public enum InputTypes
-	{
-		ClassText = 1,
-		ClassNumber = 2,
-		NumberFlagSigned = 4096,
-		NumberFlagDecimal = 8192
 	}
 }
