@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Xml;
 using HMI.Actions;
@@ -44,13 +43,6 @@ namespace HMI.Tests
 			return "<IncrementAction name=\"Inc\"><Int name=\"Result\">@Var:" + variable + "</Int></IncrementAction>";
 		}
 
-		static object Factory(string method, params object[] args)
-		{
-			// ViewFactory is internal to the app
-			return typeof(PanelView).Assembly.GetType("HMI.Views.ViewFactory")
-				.GetMethod(method, BindingFlags.Public | BindingFlags.Static).Invoke(null, args);
-		}
-
 		/// <summary>
 		/// Opens the project as HMIActivity.OpenProject does and shows the panel main1 if given.
 		/// </summary>
@@ -67,7 +59,7 @@ namespace HMI.Tests
 			project = new Project("events-tests", uuid, "1");
 			Global.Project = project;
 			project.ScanPanels();
-			Factory("CreateProjectViews");
+			ViewFactory.CreateProjectViews();
 			project.AddProjectListener(this);
 			project.EstablishPeriodicEventVariableLinks();
 			project.EstablishConditionalEventVariableLinks();
@@ -75,7 +67,7 @@ namespace HMI.Tests
 
 			if (panelBody != null)
 			{
-				panel = (PanelView)Factory("CreateViewForPanel", project.LoadPanel("main1"));
+				panel = ViewFactory.CreateViewForPanel(project.LoadPanel("main1"));
 				project.SetCurrentPanel(panel);
 				panel.BeforeShow();
 			}
