@@ -79,6 +79,20 @@ namespace HMI.Tests
 			Assert.Equal(5, Exp("min(@Var:B, (@Var:A+1)*2)").ValueAsDouble());
 		}
 
+		[Theory]
+		[InlineData("max((@Var:A+1), 2)", 8)]
+		[InlineData("max(@Var:A, (2))", 7)]
+		[InlineData("(@Var:A + 1)", 8)]
+		[InlineData("-2 * -3", 6)]
+		[InlineData("@Var:A * -1", -7)]
+		[InlineData("@Var:A - -1", 8)]
+		public void BracketedOperandsAndSignsAfterABlank(string text, double expected)
+		{
+			AddVariable("A", "INT").Value.SetIntValue(7);
+
+			Assert.Equal(expected, Exp(text).ValueAsDouble());
+		}
+
 		[Fact]
 		public void StringLiteralsKeepEscapesAndOperatorCharacters()
 		{

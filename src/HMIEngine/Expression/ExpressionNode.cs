@@ -836,11 +836,11 @@ namespace HMIEngine.Expression
 					this.childrenNode = new ExpressionNode[exps.Length];
 					for (int i = 0; i < this.childrenNode.Length; i++)
 					{
-						this.childrenNode[i] = new ExpressionNode(exps[i]);
+						this.childrenNode[i] = new ExpressionNode(RemoveBracket(exps[i]));
 						// Child positions add 1 for the '('. For "max(a, b)" at position 0, the
 						// second segment " b" has offset 2, so its startPos is 0 + 3 + 1 + 2 = 6.
-						// The child's own Parse then moves it past the blank to 7.
-						this.childrenNode[i].startPos = this.startPos + funcName.Length + 1 + offsets[i];
+						// Adding the blanks that RemoveBracket trims moves it past the blank to 7.
+						this.childrenNode[i].startPos = this.startPos + funcName.Length + 1 + offsets[i] + CountLeadingWhiteSpace(exps[i]);
 						code = this.childrenNode[i].Parse(dict);
 						if (code != (ushort)Error.NO_ERROR)
 						{
@@ -953,7 +953,7 @@ namespace HMIEngine.Expression
 		/// character. Unbalanced text such as "((a)" yields an empty string, which callers report
 		/// as a missing operand.
 		/// </summary>
-		private static string RemoveBracket(string str)
+		protected static string RemoveBracket(string str)
 		{
 			int parentheseCount = 0;
 			string result = str.Trim();
@@ -1180,6 +1180,11 @@ namespace HMIEngine.Expression
 			{
 				if (expression[exp_len] == ' ' || expression[exp_len] == '\t')
 				{
+					if (exp_len == lstIdx)
+					{
+						lstIdx++;
+					}
+
 					exp_len++;
 					continue;
 				}
@@ -1201,10 +1206,9 @@ namespace HMIEngine.Expression
 				// Try to match the operator
 				if (TryMatch(expression.Substring(exp_len), out ushort op, out string func))
 				{
-					// lstIdx is the index just past the previous operator, so a sign is unary only
-					// when it is the first character or directly touches the operator before it.
-					// In "a*-b" the '-' becomes NEGATIVE (priority 13) and the split is at '*'. In
-					// "a * - b" the blank in between makes it binary MINUS.
+					// lstIdx is the index just past the previous operator and the blanks after it, so
+					// a sign is unary when it is the first character or follows an operator. In
+					// "a*-b" and "a * - b" the '-' becomes NEGATIVE (priority 13) and the split is at '*'.
 					if (exp_len == 0 || exp_len == lstIdx)
 					{
 						// The 1st char or the last matched operator is the prefix of this operator

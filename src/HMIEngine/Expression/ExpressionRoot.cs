@@ -68,7 +68,7 @@ namespace HMIEngine.Expression
 				text.Append(key);
 			}
 
-			expression = text.ToString();
+			expression = RemoveBracket(text.ToString());
 			return parseCode = Parse(dict);
 		}
 
