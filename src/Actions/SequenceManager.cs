@@ -42,6 +42,12 @@ namespace HMI.Actions
 			get {return mItems; }
 			private set {mItems = value;}
 		}
+
+		public void EstablishVariableLinks()
+		{
+			foreach (SequenceQueueItem item in mItems)
+				item.EstablishVariableLinks();
+		}
 		
 		// notify this item at the given time
 		// Called by SequenceQueueItem

@@ -168,6 +168,11 @@ namespace HMI.Actions
 				foreach (HMIAction action in mActions)
 					action.EstablishVariableLink();
 			}
+			lock (mOnFinishActions)
+			{
+				foreach (HMIAction action in mOnFinishActions)
+					action.EstablishVariableLink();
+			}
 		}
 
 		protected virtual void CommitExecute()

@@ -87,6 +87,7 @@ namespace HMI.Activities
 
 		void OpenProject(AirPlusApplication app)
 		{
+			StartTrial();
 			Project project = new Project(app.DeviceDirectoryName, app.ApplicationUuid, app.Version);
 			Global.Project = project;
 			project.NotificationDB = new NotificationDatabase();
@@ -95,6 +96,8 @@ namespace HMI.Activities
 			ViewFactory.CreateProjectViews();
 			project.AddProjectListener(this);
 			project.EstablishPeriodicEventVariableLinks();
+			project.ActionTriggerManager.EstablishVariableLinks();
+			project.AnimationManager.EstablishVariableLinks();
 			project.EstablishConditionalEventVariableLinks();
 			Device.StartCommunications();
 			project.StartPeriodicActions();
@@ -134,12 +137,10 @@ namespace HMI.Activities
 			currPanelView = pv;
 			Global.Project.SetCurrentPanel(pv);
 			pv.BeforeShow();
-			if (freeText == null)
-				StartTrial();
 		}
 
 		/// <summary>
-		/// The trial runs from the first panel shown: the watermark over the panels and the run
+		/// The trial runs from the project's opening, whatever shows first: the watermark over the panels and the run
 		/// countdown, which ends the activity.
 		/// </summary>
 		void StartTrial()

@@ -138,14 +138,14 @@ namespace HMI.Devices
                     // into the wire value, so bytes 01 02 give 258.
                     Int16 value = IPAddress.HostToNetworkOrder(BitConverter.ToInt16(returnValue, 0));
                     v.IsUnreliable = false;
-                    v.Value.SetIntValue(value);
+                    v.SetIntValue(value, false);
                 }
                 if (v.DataType == DataType.DINT || v.DataType == DataType.Integer)
                 {
                     // Four bytes with the high register first: 00 01 00 02 gives 65538.
                     Int32 value = IPAddress.HostToNetworkOrder(BitConverter.ToInt32(returnValue, 0));
                     v.IsUnreliable = false;
-                    v.Value.SetIntValue(value);
+                    v.SetIntValue(value, false);
                 }
                 else if (v.DataType == DataType.STRING)
                 {
@@ -160,7 +160,7 @@ namespace HMI.Devices
                         value = value.Substring(0, index);
                     }
 
-                    v.Value.SetStringValue(value);
+                    v.SetStringValue(value, false);
                 }
             }
             return true;

@@ -18,6 +18,9 @@ namespace HMI.Events
 
 		public CoreValue Variable { get; private set; }
 
+		// Whether the last value met the condition: the event runs when a change makes it come true.
+		bool conditionMet;
+
 		public ConditionalEvent(CoreStruct coreStruct) : base(coreStruct)
 		{
 			Variable = coreStruct.GetMemberValue(PROP_VARIABLE);
@@ -39,16 +42,19 @@ namespace HMI.Events
 			IValue value = mCoreStruct.GetMemberValue(PROP_VALUE);
 			CoreValue condition = mCoreStruct.GetMemberValue(PROP_CONDITION);
 			if (newValue == null || value == null || condition == null) { return false; }
-			switch (condition.ValueAsString())
+			bool met = condition.ValueAsString() switch
 			{
-				case "EqualTo": return newValue.IsEqualTo(value);
-				case "NotEqualTo": return newValue.IsNotEqualTo(value);
-				case "GreaterThan": return newValue.IsGreaterThan(value);
-				case "GreaterThanOrEqualTo": return newValue.IsGreaterThanOrEqualTo(value);
-				case "LessThan": return newValue.IsLessThan(value);
-				case "LessThanOrEqualTo": return newValue.IsLessThanOrEqualTo(value);
-				default: return false;
-			}
+				"EqualTo" => newValue.IsEqualTo(value),
+				"NotEqualTo" => newValue.IsNotEqualTo(value),
+				"GreaterThan" => newValue.IsGreaterThan(value),
+				"GreaterThanOrEqualTo" => newValue.IsGreaterThanOrEqualTo(value),
+				"LessThan" => newValue.IsLessThan(value),
+				"LessThanOrEqualTo" => newValue.IsLessThanOrEqualTo(value),
+				_ => false,
+			};
+			bool cameTrue = met && !conditionMet;
+			conditionMet = met;
+			return cameTrue;
 		}
 	}
 }

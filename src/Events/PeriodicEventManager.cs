@@ -21,11 +21,5 @@ namespace HMI.Events
 		{
 			AddItem(periodicEvent);
 		}
-
-		public void EstablishVariableLinks()
-		{
-			foreach (SequenceQueueItem item in mItems)
-				item.EstablishVariableLinks();
-		}
 	}
 }

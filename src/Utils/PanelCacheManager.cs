@@ -538,6 +538,8 @@ namespace HMI.Utils
       private void BuildCacheQueue()
       {
         ClearCacheQueue();
+        if (currentPanel == null)
+          return;
 
         PanelCachePriority currentPriority = parent.hashTable[currentPanel];
         lock (currentPriority)

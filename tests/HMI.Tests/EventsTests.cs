@@ -2,13 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Threading;
 using System.Xml;
+using Device;
 using HMI.Actions;
 using HMI.Core;
 using HMI.Projects;
 using HMI.Utils;
 using HMI.Views;
+using RemoteDevice;
 using Xunit;
 
 namespace HMI.Tests
@@ -24,6 +27,7 @@ namespace HMI.Tests
 
 		Project project;
 		PanelView panel;
+		Screen screen;
 		readonly List<string> shownPanels = new List<string>();
 
 		public void OnShowPanel(string panelName, Transition transition, EaseType easeType)
@@ -75,6 +79,7 @@ namespace HMI.Tests
 
 		public void Dispose()
 		{
+			screen?.Quit();
 			if (panel != null)
 				panel.BeforeHide();
 			if (project != null)
@@ -86,7 +91,15 @@ namespace HMI.Tests
 
 		int Value(string variable)
 		{
-			return project.Variables[variable].ValueAsInt();
+			return Global.Project.Variables[variable].ValueAsInt();
+		}
+
+		/// <summary>Opens project.xml (its body) with the panel main1 (its contents) through HMIActivity.</summary>
+		void OpenInApp(string projectBody, string contents)
+		{
+			screen = TestApp.Open(new Dictionary<string, string> {
+				{ "project.xml", "<Project Version=\"3\"><String name=\"FirstPanel\">main1</String><Int name=\"ScreenWidth\">1280</Int><Int name=\"ScreenHeight\">800</Int>" + projectBody + "</Project>" },
+				{ "panels/main1.xml", "<Panel><Array name=\"Contents\">" + contents + "</Array></Panel>" } });
 		}
 
 		static void WaitUntil(Func<bool> done, int ms = 3000)
@@ -191,6 +204,65 @@ namespace HMI.Tests
 			Run("<Action name=\"StartAnimation\"><String name=\"AnimationName\">Gate</String></Action>");
 			WaitUntil(() => Value("GatedDone") == 2);
 			Assert.Equal(100, project.Variables["Gated"].ValueAsFloat());
+		}
+
+		[Fact]
+		public void ProjectTriggerAndAnimationStartedByATouchWriteTheirVariables()
+		{
+			string frame = "<Action name=\"SetAnimationFrameValueAction\"><Float name=\"Result\">@Var:Level</Float>" +
+				"<Float name=\"StartValue\">0</Float><Float name=\"EndValue\">100</Float><String name=\"EaseType\">Linear</String></Action>";
+			OpenInApp("<Array name=\"Variables\">" + Var("N", "INT") + Var("Level", "REAL") + Var("Done", "INT") + "</Array>" +
+				"<Triggers><Trigger name=\"Default\"><String name=\"Name\">Bump</String><Actions>" +
+				"<AddAction name=\"Add\"><Int name=\"Result\">@Var:N</Int><Int name=\"Operand\">100</Int></AddAction></Actions></Trigger></Triggers>" +
+				"<Animations><Animation name=\"Default\"><String name=\"Name\">Fill</String><Float name=\"DurationInMs\">100</Float>" +
+				"<Actions>" + frame + "</Actions><OnFinishActions>" + Inc("Done") + "</OnFinishActions></Animation></Animations>",
+				TouchTests.Button("Bump", 0, "<Action name=\"StartTrigger\"><String name=\"TriggerName\">Bump</String></Action>") +
+				TouchTests.Button("Fill", 200, "<Action name=\"StartAnimation\"><String name=\"AnimationName\">Fill</String></Action>"));
+
+			screen.Tap(50, 50);
+			TestApp.WaitFor(() => Value("N") == 100);
+			screen.Tap(250, 50);
+			TestApp.WaitFor(() => Value("Done") == 1);
+			Assert.Equal(100, Global.Project.Variables["Level"].ValueAsFloat());
+			screen.Tap(50, 50);
+			TestApp.WaitFor(() => Value("N") == 200);
+		}
+
+		[Fact]
+		public void ConditionalEventsOnDeviceVariablesRunWhenTheirConditionComesTrue()
+		{
+			StringWriter log = new StringWriter();
+			DataSharingServer ds = new DataSharingServer(0, log);
+			ModbusServer plc = new ModbusServer(502, IPAddress.Loopback, log);
+			ds.AddVariable("Level", "INT", "0");
+			ds.Start();
+			plc.Start();
+			try {
+				string high = "<ConditionalEvent name=\"High\"><Int name=\"Variable\">@Var:{0}</Int><String name=\"Condition\">GreaterThan</String>" +
+					"<Int name=\"Value\">2</Int><Actions>" + Inc("{0}Runs") + "</Actions></ConditionalEvent>";
+				string text = "<Text name=\"{0}\"><Float name=\"X\">0</Float><Float name=\"Y\">0</Float><Float name=\"Width\">100</Float><Float name=\"Height\">50</Float><Color name=\"Color\">0xFFFFFFFF</Color><Float name=\"TextSize\">30</Float><String name=\"Value\">@Var:{0}</String></Text>";
+				OpenInApp("<Array name=\"Devices\"><Device name=\"HMI1\"><String name=\"Protocol\">DataSharing</String><String name=\"IPAddress\">127.0.0.1</String>" +
+					"<Int name=\"Port\">" + ds.Port + "</Int></Device><Device name=\"PLC\"><String name=\"Protocol\">Modbus</String><String name=\"IPAddress\">127.0.0.1</String></Device></Array>" +
+					"<Array name=\"Variables\"><Variable name=\"Level\"><String name=\"DataType\">INT</String><String name=\"Device\">HMI1</String><String name=\"Address\">Level</String></Variable>" +
+					"<Variable name=\"Speed\"><String name=\"DataType\">INT</String><String name=\"Device\">PLC</String><String name=\"Address\">100</String></Variable>" +
+					Var("LevelRuns", "INT") + Var("SpeedRuns", "INT") + "</Array>" +
+					"<Array name=\"Events\">" + string.Format(high, "Level") + string.Format(high, "Speed") + "</Array>",
+					// The devices read the variables that the panel shows
+					string.Format(text, "Level") + string.Format(text, "Speed"));
+
+				// 3, 4, 3 run each once; back under and over again runs it again
+				foreach (int v in new[] { 3, 4, 3, 1, 5 }) {
+					ds.Command("set Level " + v);
+					plc.Command("reg 100 " + v);
+					TestApp.WaitFor(() => Value("Level") == v && Value("Speed") == v);
+					Thread.Sleep(100);
+				}
+				Assert.Equal(2, Value("LevelRuns"));
+				Assert.Equal(2, Value("SpeedRuns"));
+			} finally {
+				ds.Stop();
+				plc.Stop();
+			}
 		}
 
 		[Fact]

@@ -41,15 +41,19 @@ namespace HMI.Tests
 		/// Zips the project files (path in the project folder, text) into an app asset and starts
 		/// HMIActivity on it as the demo start does, waiting until its first panel shows.
 		/// </summary>
-		public static Screen Open(IDictionary<string, string> files, int width = 1280, int height = 800)
+		public static Screen Open(IDictionary<string, string> files, int width = 1280, int height = 800, bool waitForPanel = true, string urlDataPath = null)
 		{
 			Start();
 			string name = "test" + System.Environment.ProcessId + "-" + Interlocked.Increment(ref launches);
 			Zip(Path.Combine(AssetManager.Root, name + ".mp3"), files);
-			Screen screen = Launch(new Dictionary<string, string> {
+			Dictionary<string, string> extras = new Dictionary<string, string> {
 				{ "Demo", "true" }, { "ProjectZip", name }, { "DeviceUuid", Guid.NewGuid().ToString() },
-				{ "ApplicationUuid", name }, { "DeviceDirectoryName", name }, { "Version", "3" }, { "Timestamp", "1" } }, width, height);
-			WaitFor(() => Global.Activity.currPanelView != null);
+				{ "ApplicationUuid", name }, { "DeviceDirectoryName", name }, { "Version", "3" }, { "Timestamp", "1" } };
+			if (urlDataPath != null)
+				extras["UrlDataPath"] = urlDataPath;
+			Screen screen = Launch(extras, width, height);
+			if (waitForPanel)
+				WaitFor(() => Global.Activity.currPanelView != null);
 			return screen;
 		}
 
@@ -59,6 +63,8 @@ namespace HMI.Tests
 			Start();
 			lock (Dialog.Shown)
 				Dialog.Shown.Clear();
+			// As in a new process: project.xml's references do not resolve against an earlier test's project
+			Global.Project = null;
 			return Screen.Launch("HMI.Activities.HMIActivity", extras, width, height);
 		}
 

@@ -19,7 +19,7 @@ namespace HMI.Tests
 		Screen screen;
 
 		// A 100 x 100 button at (x, 0) whose OnTouchUp holds the given actions.
-		static string Button(string name, int x, string actions, string key = "OnTouchUp")
+		internal static string Button(string name, int x, string actions, string key = "OnTouchUp")
 		{
 			return "<Rectangle name=\"" + name + "\"><Float name=\"X\">" + x + "</Float><Float name=\"Y\">0</Float>"
 				+ "<Float name=\"Width\">100</Float><Float name=\"Height\">100</Float><Color name=\"Color\">0xFF3A8FD8</Color>"

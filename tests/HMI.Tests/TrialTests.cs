@@ -93,6 +93,30 @@ namespace HMI.Tests
 			Assert.True(activity.ResultData.GetBooleanExtra("ASK_PURCHASE", false));
 		}
 
+		[Theory]
+		[InlineData(null)]
+		[InlineData("/alarm")]
+		public void TrialRunsFromTheProjectWhenNoPanelShows(string urlDataPath)
+		{
+			int runTime = TimerManager.RUN_TIME_MAX;
+			TimerManager.RUN_TIME_MAX = 3;
+			try {
+				// FirstPanel names no panel file: the panel cache has no current panel to build around
+				screen = TestApp.Open(new Dictionary<string, string> {
+					{ "project.xml", "<Project Version=\"3\"><String name=\"FirstPanel\">none</String><Int name=\"ScreenWidth\">1280</Int><Int name=\"ScreenHeight\">800</Int></Project>" },
+					{ "panels/other.xml", "<Panel><Array name=\"Contents\"></Array></Panel>" } },
+					waitForPanel: false, urlDataPath: urlDataPath);
+				Activity activity = Global.Activity;
+				Android.Widget.TextView countdown = activity.FindViewById<Android.Widget.TextView>(Resource.Id.cooldownText);
+				TestApp.WaitFor(() => countdown.Text.StartsWith("Trial: "));
+				TestApp.WaitFor(() => activity.IsFinishing, 8000);
+				Assert.Null(Global.Activity.currPanelView);
+				Assert.True(activity.ResultData.GetBooleanExtra("ASK_PURCHASE", false));
+			} finally {
+				TimerManager.RUN_TIME_MAX = runTime;
+			}
+		}
+
 		[Fact]
 		public void CoolDownStoresRemainingTimeAndHidesText()
 		{
