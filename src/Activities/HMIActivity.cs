@@ -225,11 +225,18 @@ namespace HMI.Activities
 				dialog.Dismiss();
 				string text = dialog.FindViewById<EditText>(Resource.Id.editValueEditText).Text;
 				Variables.Variable variable = EditedVariable();
+				// An integer holds the shown value scaled by DecimalDigits: Util.FormatNumber shows it, DeFormatNumber takes it back
+				bool scaled = variable != null && variable.IsInteger();
+				if (scaled)
+					text = Util.DeFormatNumber(text, DecimalDigits);
 				if (variable != null && !variable.CanParse(text, DecimalDigits)) {
 					Toast.MakeText(this, GetString(Resource.String.invalid_value), ToastLength.Short).Show();
 					return;
 				}
-				ValueToEdit.SetStringValue(variable != null ? variable.GetInvariantString(text) : text);
+				if (scaled)
+					ValueToEdit.SetDoubleValue(double.Parse(text));
+				else
+					ValueToEdit.SetStringValue(variable != null ? variable.GetInvariantString(text) : text);
 			});
 			dialog.SetButton2(GetString(Resource.String.cancel), (s, e) => dialog.Dismiss());
 			dialog.DismissEvent += (s, e) => {
@@ -247,7 +254,7 @@ namespace HMI.Activities
 			dialog.SetTitle(string.IsNullOrEmpty(EditVariableTitle) ? GetString(Resource.String.edit_value) : EditVariableTitle);
 			bool number = KeyboardType != KeyboardType.String && KeyboardType != KeyboardType.Boolean;
 			dialog.FindViewById<EditText>(Resource.Id.editValueEditText).Text = number
-				? Util.FormatNumberInvariant(ValueToEdit.ValueAsDouble(), DecimalDigits, EnableDigitGrouping) : ValueToEdit.ValueAsString();
+				? Util.FormatNumber(ValueToEdit.ValueAsDouble(), DecimalDigits, EnableDigitGrouping, Util.GetDataType(ValueToEdit)) : ValueToEdit.ValueAsString();
 			Variables.Variable variable = EditedVariable();
 			dialog.FindViewById<Android.Widget.TextView>(Resource.Id.editValueMinText).Text = variable != null && variable.MinValue != null ? "Min: " + variable.MinValue.ValueAsString() : "";
 			dialog.FindViewById<Android.Widget.TextView>(Resource.Id.editValueMaxText).Text = variable != null && variable.MaxValue != null ? "Max: " + variable.MaxValue.ValueAsString() : "";

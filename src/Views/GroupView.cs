@@ -209,7 +209,8 @@ namespace HMI.Views
 			{
 				DisplayObjectView childView = childViews[childIndex];
 
-				if (childView.Contains(childTouchEvent.x, childTouchEvent.y)) 
+				// A hidden child, such as a selector's unselected one, takes no touch
+				if (childView.isVisible && childView.Contains(childTouchEvent.x, childTouchEvent.y)) 
 				{
 					// found a child of this group that wants the event
 

@@ -39,6 +39,7 @@ namespace HMI.Tests
 					+ "<Variable name=\"A\"><String name=\"DataType\">INT</String><Int name=\"MinValue\">0</Int><Int name=\"MaxValue\">100</Int></Variable>"
 					+ "<Variable name=\"B\"><String name=\"DataType\">BOOL</String></Variable>"
 					+ "<Variable name=\"C\"><String name=\"DataType\">INT</String></Variable>"
+					+ "<Variable name=\"D\"><String name=\"DataType\">DINT</String></Variable>"
 					+ "</Array></Project>" },
 				{ "panels/main1.xml", main1 },
 				{ "panels/main2.xml", Panel("0xFF00AA00", "") },
@@ -76,7 +77,12 @@ namespace HMI.Tests
 				+ Button("Off", 300, "<SetValueAction name=\"s\"><Bool name=\"ExecuteCondition\">false</Bool><Int name=\"Result\">@Var:C</Int><Int name=\"Operand\">99</Int></SetValueAction>")
 				+ Button("Down", 400, "<DecrementAction name=\"d\"><Int name=\"Result\">@Var:A</Int></DecrementAction>", "OnTouchDown")
 				+ "<LayerGroup name=\"Layer\"><Float name=\"X\">0</Float><Float name=\"Y\">200</Float><Float name=\"Width\">200</Float><Float name=\"Height\">200</Float>"
-				+ "<Array name=\"Children\">" + Button("InLayer", 0, "<AddAction name=\"l\"><Int name=\"Result\">@Var:C</Int><Int name=\"Operand\">100</Int></AddAction>") + "</Array></LayerGroup>")));
+				+ "<Array name=\"Children\">" + Button("InLayer", 0, "<AddAction name=\"l\"><Int name=\"Result\">@Var:C</Int><Int name=\"Operand\">100</Int></AddAction>") + "</Array></LayerGroup>"
+				// Only the selector's shown child takes the touch
+				+ "<Selector name=\"Sel\"><Float name=\"X\">300</Float><Float name=\"Y\">200</Float><Float name=\"Width\">100</Float><Float name=\"Height\">100</Float>"
+				+ "<Int name=\"SelectedIndex\">0</Int><Array name=\"Selections\">"
+				+ Button("Shown", 0, "<AddAction name=\"s0\"><Int name=\"Result\">@Var:C</Int><Int name=\"Operand\">1000</Int></AddAction>")
+				+ Button("Hidden", 0, "<AddAction name=\"s1\"><Int name=\"Result\">@Var:C</Int><Int name=\"Operand\">10000</Int></AddAction>") + "</Array></Selector>")));
 
 			screen.Tap(50, 50);
 			screen.Tap(50, 50);
@@ -87,10 +93,11 @@ namespace HMI.Tests
 			Assert.Equal(1, Var("A"));
 			screen.Touch("up", 0, 450, 50);
 			screen.Tap(50, 250);
+			screen.Tap(350, 250);
 
 			Assert.Equal(1, Var("A"));
 			Assert.Equal(1, Var("B"));
-			Assert.Equal(105, Var("C"));
+			Assert.Equal(1105, Var("C"));
 		}
 
 		[Fact]
@@ -202,6 +209,32 @@ namespace HMI.Tests
 			screen.Type("250");
 			TapView(((AlertDialog)dialog).GetButton(-1));
 			Assert.Equal(42, Var("A"));
+		}
+
+		[Fact]
+		public void ValueEditorShowsIntegersAsThePanelAndWritesThemBackScaled()
+		{
+			screen = TestApp.Open(Project(Panel("0xFF000000",
+				Button("Scaled", 0, "<EditValueWithKeyboardAction name=\"e\"><Bool name=\"IsActive\">true</Bool><Int name=\"DecimalDigits\">2</Int>"
+					+ "<Int name=\"Value\">@Var:C</Int></EditValueWithKeyboardAction>")
+				+ Button("Grouped", 100, "<EditValueWithKeyboardAction name=\"e\"><Bool name=\"IsActive\">true</Bool><Bool name=\"EnableDigitGrouping\">true</Bool>"
+					+ "<Int name=\"Value\">@Var:D</Int></EditValueWithKeyboardAction>"))));
+			TestApp.OnUi(() => { Global.Project.Variables["C"].SetIntValue(1234); Global.Project.Variables["D"].SetIntValue(1234567); });
+			screen.Tap(50, 50);
+			Dialog dialog = null;
+			TestApp.WaitFor(() => (dialog = Dialog.Shown.Count > 0 ? Dialog.Shown[0] : null) != null);
+			EditText edit = dialog.FindViewById<EditText>(Resource.Id.editValueEditText);
+			Assert.Equal("12.34", edit.Text);
+			screen.Type("15.5");
+			TapView(((AlertDialog)dialog).GetButton(-1));
+			Assert.Equal(1550, Var("C"));
+
+			// OK on the grouped text as shown writes it back, over a change made meanwhile
+			screen.Tap(150, 50);
+			Assert.Equal("1,234,567", edit.Text);
+			TestApp.OnUi(() => Global.Project.Variables["D"].SetIntValue(5));
+			TapView(((AlertDialog)dialog).GetButton(-1));
+			Assert.Equal(1234567, Var("D"));
 		}
 	}
 }
