@@ -193,6 +193,7 @@ namespace HMI.Devices
                         master.WriteSingleRegister(id++, registerAddress, (Int16)request.ValueToWrite.ValueAsInt(), ref returnValue);
                     }
                     break;
+                case DataType.Integer:
                 case DataType.DINT:
                     {
                         // Big-endian four bytes, high register first, across two registers.
@@ -203,6 +204,8 @@ namespace HMI.Devices
                 case DataType.STRING:
                     {
                         Byte[] valueBytes = System.Text.Encoding.ASCII.GetBytes(request.ValueToWrite.ValueAsString());
+                        // NUL-padded to the variable's length, so no old characters stay after a shorter text
+                        Array.Resize(ref valueBytes, Math.Max(valueBytes.Length, request.VariableToWrite.DataLength));
                         master.WriteMultipleRegister(id++, registerAddress, valueBytes, ref returnValue);
                     }
                     break;

@@ -78,7 +78,14 @@ namespace HMI.Tests
 			<Float name=""X"">880</Float><Float name=""Y"">400</Float><Float name=""Width"">400</Float><Float name=""Height"">100</Float>
 			<Color name=""Color"">0xFF3A8FD8</Color>
 			<Array name=""Events""><Array name=""OnTouchUp"">
-				<SetValueAction name=""Set""><String name=""Result"">@Var:Label</String><String name=""Operand"">Run</String></SetValueAction>
+				<SetValueAction name=""Set""><String name=""Result"">@Var:Label</String><String name=""Operand"">AB</String></SetValueAction>
+			</Array></Array>
+		</Rectangle>
+		<Rectangle name=""SetTotal"">
+			<Float name=""X"">0</Float><Float name=""Y"">520</Float><Float name=""Width"">400</Float><Float name=""Height"">100</Float>
+			<Color name=""Color"">0xFF3A8FD8</Color>
+			<Array name=""Events""><Array name=""OnTouchUp"">
+				<SetValueAction name=""Set""><Int name=""Result"">@Var:Total</Int><Int name=""Operand"">70000</Int></SetValueAction>
 			</Array></Array>
 		</Rectangle>
 	</Array>
@@ -173,11 +180,17 @@ namespace HMI.Tests
 			TestApp.WaitFor(() => Logged("modbus write 102 = 34465") && Text("Count") == "100001");
 			Assert.True(Logged("modbus write 101 = 1"));
 
-			// An odd length is padded with a zero byte; the text reads back as written.
+			// A shorter text is padded with zero bytes to the variable's 8; it reads back as written.
 			screen.Tap(1080, 450);
-			TestApp.WaitFor(() => Logged("modbus write 111 = 28160") && Value("Label") == "Run");
-			Assert.Equal(0x5275, server.GetRegister(110));
-			TestApp.WaitFor(() => Text("Label") == "Run");
+			TestApp.WaitFor(() => Logged("modbus write 113 = 0") && Value("Label") == "AB");
+			Assert.Equal(0x4142, server.GetRegister(110));
+			Assert.Equal(0, server.GetRegister(111));
+			TestApp.WaitFor(() => Text("Label") == "AB");
+
+			// An Integer is written as a DINT, high register first
+			screen.Tap(200, 570);
+			TestApp.WaitFor(() => Logged("modbus write 121 = 4464") && Text("Total") == "70000");
+			Assert.True(Logged("modbus write 120 = 1"));
 		}
 
 		[Fact]
