@@ -57,21 +57,25 @@ namespace HMI.Views
                             bitmap = Util.GetCachedBitmap(filePath, width, height);
                             setLayoutScaling();
                         }
+                        NeedsRedraw = true;
                         break;
 
 					case "ScaleToFit":
 						scaleToFit = ((CoreValue)member).ValueAsBool();
 						setLayoutScaling();
+						NeedsRedraw = true;
 						break;
 
 					case "ImageRotation":
 						// Truncated to int. Only 90, 180 and 270 change the drawing; any other
 						// value draws the image unrotated.
 						rotate = (int)((CoreValue)member).ValueAsFloat();
+						NeedsRedraw = true;
 						break;
 
 					case "Flip":
 						flipStr = ((CoreValue)member).ValueAsString(false);
+						NeedsRedraw = true;
 						break;
 				}
 			}

@@ -70,6 +70,7 @@ namespace HMI.Views {
             fillColor = cf as CoreValueColor;
           }
           isFillColorDirty = true;
+          NeedsRedraw = true;
         }
   			else if("Alpha".Equals(attribute)) {
           alpha = ((CoreValue) member).ValueAsFloat();
@@ -90,6 +91,7 @@ namespace HMI.Views {
             strokeColor = cf as CoreValueColor;
           }
           isStrokeColorDirty = true;
+          NeedsRedraw = true;
   			}
   			else if("StrokeCap".Equals(attribute)) {
   				AllocateStrokePaint();

@@ -54,11 +54,14 @@ namespace HMI.Tests
 			+ W("Image", "Turned90", 260, 380, 100, 100, S("Source", "@Var:Pic") + "<Bool name=\"ScaleToFit\">true</Bool>" + F("ImageRotation", "90"))
 			+ W("Part", "Themed", 380, 380, 100, 100, S("Theme", "Dark") + "<Array name=\"Children\">"
 				+ W("Image", "ThemedImage", 0, 0, 100, 100, S("Source", "@Var:Pic") + "<Bool name=\"ScaleToFit\">true</Bool>") + "</Array>")
-			+ W("SlicedImage", "Sliced", 500, 380, 280, 100, S("Source", "@Var:Frame") + "<Array name=\"Slices\" of=\"Int\">2,2,2,2</Array>");
+			+ W("SlicedImage", "Sliced", 500, 380, 280, 100, S("Source", "@Var:Frame") + "<Array name=\"Slices\" of=\"Int\">2,2,2,2</Array>")
+			+ W("Rectangle", "Recoloured", 680, 20, 100, 30, C("Color", "@Var:Fill") + C("StrokeColor", "@Var:Edge") + F("StrokeWidth", "2"))
+			+ W("Image", "Rebound", 680, 60, 100, 40, S("Source", "@Var:Pic2") + "<Bool name=\"ScaleToFit\">@Var:Fit</Bool>" + S("Flip", "@Var:FlipTo") + F("ImageRotation", "@Var:Turn"));
 
 		static readonly Dictionary<string, string> Files = new Dictionary<string, string> {
 			{ "project.xml", "<Project Version=\"3\"><String name=\"FirstPanel\">main1</String><Int name=\"ScreenWidth\">800</Int><Int name=\"ScreenHeight\">500</Int>"
-				+ "<Array name=\"Variables\">" + V("Angle", "REAL") + V("Level", "INT") + V("Pic", "STRING") + V("Frame", "STRING") + "</Array></Project>" },
+				+ "<Array name=\"Variables\">" + V("Angle", "REAL") + V("Level", "INT") + V("Pic", "STRING") + V("Frame", "STRING")
+				+ V("Fill", "STRING") + V("Edge", "STRING") + V("Pic2", "STRING") + V("Fit", "BOOL") + V("FlipTo", "STRING") + V("Turn", "REAL") + "</Array></Project>" },
 			{ "panels/main1.xml", "<Panel><Color name=\"Color\">0xFF404040</Color><Array name=\"Contents\">" + Contents + "</Array></Panel>" },
 		};
 
@@ -184,6 +187,27 @@ namespace HMI.Tests
 			Set("Angle", v => v.SetFloatValue(-180));
 			Check(screen.Draw(), 35, 275, 0xFFFF00FF);
 			Check(screen.Draw(), 105, 345, Back);
+		}
+
+		[Theory]
+		[InlineData("Fill", "0xFF00FF00", "0xFF0000FF")]
+		[InlineData("Edge", "0xFF00FF00", "0xFF0000FF")]
+		[InlineData("Pic2", "q.png", "frame.png")]
+		[InlineData("Fit", "true", "false")]
+		[InlineData("FlipTo", "Both", "Vertical")]
+		[InlineData("Turn", "90", "180")]
+		public void BoundColourImageAndFlipAskForARedraw(string variable, string first, string second)
+		{
+			ShowImages();
+			bool dirty = false;
+			TestApp.OnUi(() => {
+				// the first change may still find a redraw due from the load
+				Global.Project.Variables[variable].SetStringValue(first);
+				Android.Views.View.WindowDirty = false;
+				Global.Project.Variables[variable].SetStringValue(second);
+				dirty = Android.Views.View.WindowDirty;
+			});
+			Assert.True(dirty);
 		}
 
 		static string Shown(string name)
