@@ -140,8 +140,8 @@ namespace HMI.Activities
 		}
 
 		/// <summary>
-		/// The trial runs from the project's opening, whatever shows first: the watermark over the panels and the run
-		/// countdown, which ends the activity.
+		/// The trial runs from the project's opening, whatever shows first: the watermark over the
+		/// panels and the run countdown, which ends the activity.
 		/// </summary>
 		void StartTrial()
 		{
@@ -225,7 +225,8 @@ namespace HMI.Activities
 				dialog.Dismiss();
 				string text = dialog.FindViewById<EditText>(Resource.Id.editValueEditText).Text;
 				Variables.Variable variable = EditedVariable();
-				// An integer holds the shown value scaled by DecimalDigits: Util.FormatNumber shows it, DeFormatNumber takes it back
+				// An integer holds the shown value scaled by DecimalDigits, as Util.FormatNumber shows
+				// it; DeFormatNumber takes it back.
 				bool scaled = variable != null && variable.IsInteger();
 				if (scaled)
 					text = Util.DeFormatNumber(text, DecimalDigits);
