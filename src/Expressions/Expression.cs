@@ -310,7 +310,7 @@ namespace HMI.Expressions
 
         public override string ValueAsString(bool localized = false)
         {
-            return Value.ToString();
+            return Value?.ToString() ?? String.Empty;
         }
 
         /// <summary>

@@ -9,6 +9,7 @@ using HMI.Projects;
 using HMI.Utils;
 using HMI.Utils.Tables;
 using HMI.Variables;
+using HMIEngine.Expression;
 using Xunit;
 
 namespace HMI.Tests
@@ -61,6 +62,8 @@ namespace HMI.Tests
 		[InlineData("round(Math.PI * 100) / 100", 3.14)]
 		[InlineData("1 < 2 && !false ? 10 : 20", 10)]
 		[InlineData("2 == 3 ? 10 : 20", 20)]
+		[InlineData("- -2", 2)]
+		[InlineData("!!true ? 10 : 20", 10)]
 		public void ComputesArithmeticFunctionsAndConditionals(string text, double expected)
 		{
 			Expression e = Exp(text);
@@ -133,6 +136,27 @@ namespace HMI.Tests
 
 			Assert.True(e.IsUnreliable);
 			Assert.Null(e.EvaluateExpression());
+			Assert.Equal(string.Empty, e.ValueAsString());
+		}
+
+		[Fact]
+		public void UnresolvedReferenceReadsAsEmptyText()
+		{
+			Expression e = Exp("@Var:Nope * 2");
+
+			Assert.Equal(string.Empty, e.ValueAsString());
+			Assert.False(e.IsEqualTo(new CoreValueString("S", "1")));
+		}
+
+		[Fact]
+		public void RandomIsAFractionAndAWideStringMixesWithNothing()
+		{
+			double r = Exp("random()").ValueAsDouble();
+			ExpressionRoot root = new ExpressionRoot("w + 1");
+
+			Assert.True(r >= 0 && r < 1, r.ToString());
+			root.Parse();
+			Assert.Equal(VariableTypes.Invalid, root.Evaluate(name => VariableTypes.WString));
 		}
 
 		[Fact]

@@ -381,6 +381,7 @@ namespace HMIEngine.Expression
 			{ VariableTypes.Real, 9 },
 			{ VariableTypes.LReal, 10 },
 			{ VariableTypes.String, 0 },
+			{ VariableTypes.WString, 0 },
 			{ VariableTypes.Void, 0 }
 		};
 
@@ -1153,9 +1154,10 @@ namespace HMIEngine.Expression
 		/// <summary>
 		/// Picks the operator to split on: the one with the lowest priority outside all
 		/// parentheses. Equal priorities resolve to the rightmost, so "a - b - c" splits at the
-		/// second '-' and becomes (a - b) - c. A function is chosen only when no operator lies at
-		/// depth 0, since MAX_PRIORITY is above every operator's priority. Returns the index in
-		/// expression, or -1 when nothing matches, in which case the text is a leaf.
+		/// second '-' and becomes (a - b) - c; for a sign or inversion to the leftmost, so "- -a" is
+		/// -(-a). A function is chosen only when no operator lies at depth 0, since MAX_PRIORITY is
+		/// above every operator's priority. Returns the index in expression, or -1 when nothing
+		/// matches, in which case the text is a leaf.
 		/// </summary>
 		private static int GetOperatorPos(string expression, out ushort opIndex, out string funcName)
 		{
@@ -1240,9 +1242,11 @@ namespace HMIEngine.Expression
 						// not replace it.
 						if ((opIndex == (ushort)Ops.FUNCTION && op == (ushort)Ops.FUNCTION) == false)
 						{
-							// * ? : should always consider right to left
+							// * ? : should always consider right to left, and so should a sign or an
+							// inversion before another, as in "- -a" or "!!a"
 							if (!((opIndex == (ushort)Ops.IF || opIndex == (ushort)Ops.ELSE)
-								&& (op == (ushort)Ops.IF || op == (ushort)Ops.ELSE)))
+								&& (op == (ushort)Ops.IF || op == (ushort)Ops.ELSE))
+								&& !(tmpPriority == priority && operators[op].OpCount == (ushort)OpCount.UNARY))
 							{
 								priority = tmpPriority;
 								pos = exp_len;
@@ -2022,10 +2026,9 @@ namespace HMIEngine.Expression
 							break;
 						case FuncID.RAND:
 							code = (ushort)Error.NO_ERROR;
-							Random rnd = new Random();
-							// Random.Next() gives a whole number from 0 up to, but not including,
-							// Int32.MaxValue, not a fraction below 1.
-							numResult = rnd.Next();
+							Random rnd = Random.Shared;
+							// A fraction from 0 up to, but not including, 1.
+							numResult = rnd.NextDouble();
 							result = numResult;
 							break;
 						case FuncID.RINT:
