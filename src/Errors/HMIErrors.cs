@@ -110,9 +110,9 @@ namespace HMI.Errors
         /// </summary>
         public void Clear()
         {
-            // Only flips the flag. No listener is called from here, so a channel's
-            // ActiveErrorCount changes only when the channel recounts or sets it.
+            // The listeners, a channel that logged it among them, are told so that it recounts.
             IsActive = false;
+            NotifyCleared();
         }
 
         /// <summary>
@@ -286,12 +286,15 @@ namespace HMI.Errors
         {
             // Log an error with code 0 to indicate the channel has been cleared.
             Error error = new Error(0, 0, clearMessage);
-            // Keys are unique by Time, so an error with the same Time as one already held makes
-            // Add throw.
+            // Keys are unique by Time, so an error stamped no later than the newest one held
+            // (the same clock tick) is moved just after it.
+            Error lastError = LastError();
+            if (lastError != null && error.Time <= lastError.Time)
+                error.Time = lastError.Time.AddTicks(1);
             Errors.Add(error,error);
 
-            // The code-0 marker just added is cleared here as well. No error or channel listener
-            // is notified.
+            // The code-0 marker just added is cleared here as well. Each logged error tells this
+            // channel, whose listeners hear of it.
             foreach (var error_one in Errors.Values)
             {
                 ((Error)error_one).Clear();
@@ -334,14 +337,17 @@ namespace HMI.Errors
         {
             Error lastError = LastError();
 
-            // Suppresses only a repeat of the newest error's code, active or not. Codes 5,5,7,5
+            // Suppresses only a repeat of the newest error's code while it is active. Codes 5,5,7,5
             // log as 5,7,5. After Clear the newest code is 0, so the pre-clear code logs again.
-            if (lastError != null && lastError.ErrorCode == errorCode)
+            if (lastError != null && lastError.ErrorCode == errorCode && lastError.IsActive)
             {
                 return;
             }
 
             Error error = new Error(errorCode, severity, context);
+            // Keys are unique by Time: one stamped no later than the newest goes just after it.
+            if (lastError != null && error.Time <= lastError.Time)
+                error.Time = lastError.Time.AddTicks(1);
             Errors.Add(error, error);
 
             // Allow the error to tell us when it's been cleared

@@ -52,6 +52,12 @@ namespace HMI.Tests
 			Assert.Equal("pump", first.Context);
 			Assert.True(first.IsActive);
 			Assert.False(first.IsAcknowledged);
+
+			// A repeat of the newest once it is cleared is a new error.
+			channel[0].Clear();
+			Log(5);
+			Assert.Equal(new[] { 5, 5, 7, 5 }, Codes());
+			Assert.Equal(3, channel.ActiveErrorCount);
 		}
 
 		[Fact]
@@ -62,8 +68,6 @@ namespace HMI.Tests
 			Log(2);
 			Error error = channel[1];
 			error.Clear();
-			Assert.Equal(2, channel.ActiveErrorCount);
-			channel.OnErrorCleared(error);
 			Assert.Equal(1, channel.ActiveErrorCount);
 			channel.RemoveListener(this);
 			Log(3);
@@ -90,7 +94,7 @@ namespace HMI.Tests
 			Assert.False(channel[0].IsActive || channel[1].IsActive || channel[2].IsActive);
 			Assert.Equal(0, channel.ActiveErrorCount);
 			Assert.False(channel.IsInError());
-			Assert.Empty(heard);
+			Assert.Equal(new[] { "cleared 6 active 1", "cleared 4 active 0" }, heard);
 
 			// After the clear marker the code seen before logs again.
 			Log(6);
