@@ -75,8 +75,8 @@ namespace HMI.Communications
 			removed = null;
 
 			List<RemoteVariable> oldList;
-			// An unknown group id leaves removed as null.
-			if (!subscribeLists.TryGetValue(groupId, out oldList))
+			// An unknown group id leaves removed as null. The group's entry goes with its counts.
+			if (!subscribeLists.Remove(groupId, out oldList))
 				return;
 			if (oldList != null)
 			{
@@ -146,7 +146,7 @@ namespace HMI.Communications
 		public void RemoveSubscriptionGroup(int groupId)
 		{
 			List<RemoteVariable> oldList;
-			if (!subscribeLists.TryGetValue(groupId, out oldList))
+			if (!subscribeLists.Remove(groupId, out oldList))
 				return;
 			if (oldList != null)
 			{

@@ -15,6 +15,7 @@ using HMI.CustomViews;
 using HMI.DataHandling;
 using HMI.Devices;
 using HMI.Utils;
+using HMI.Variables;
 using RemoteDevice;
 using Xunit;
 
@@ -347,6 +348,29 @@ namespace HMI.Tests
 			Assert.True(DsRemoteAlarmGroupManager.ParseDsUpdate(new DataBuffer(packet.ToArray())));
 			Assert.Equal(1, device.Queued);
 			DsRemoteAlarmGroupManager.ResetGroupManager();
+		}
+
+		[Fact]
+		public void RemovedSubscriptionGroupIsForgotten()
+		{
+			RemoteVariable level = new RemoteVariable(new CoreStruct("Level", "Variable"));
+			RemoteVariable count = new RemoteVariable(new CoreStruct("Count", "Variable"));
+			SubscribeListController subscriptions = new SubscribeListController();
+			List<VarRefCounter> added, removed;
+			subscriptions.SetSubscriptionGroup(1, new List<RemoteVariable> { level, count }, out added, out removed);
+			subscriptions.SetSubscriptionGroup(2, new List<RemoteVariable> { level }, out added, out removed);
+			subscriptions.RemoveSubscriptionGroup(1, out removed);
+			Assert.Equal(new[] { count }, removed.Select(v => v.TheVariable));
+
+			// Group 1 again: only Count comes back, and Level, still in group 2, stays.
+			subscriptions.SetSubscriptionGroup(1, new List<RemoteVariable> { count }, out added, out removed);
+			Assert.Equal(new[] { count }, added.Select(v => v.TheVariable));
+			Assert.Null(removed);
+			// The same through the calls that keep no account of what changed.
+			subscriptions.SetSubscriptionGroup(1, new List<RemoteVariable> { level, count });
+			subscriptions.RemoveSubscriptionGroup(1);
+			subscriptions.RemoveSubscriptionGroup(1);
+			Assert.Equal(new[] { level }, subscriptions.GetCurrentInterestList().Select(v => v.TheVariable));
 		}
 	}
 }
