@@ -61,13 +61,15 @@ namespace HMI.Notification
                 mDialog.Dismiss();
             });
 
-            // Back acknowledges everything, the same as the button.
+            // Back acknowledges everything, the same as the button. The key is passed on (Handled
+            // starts true), so Back still closes the dialog.
             mDialog.KeyPress += (s, e) =>
             {
                 if (e.KeyCode == Keycode.Back)
                 {
                     mAdapter.AcknowledgeAllNotifications();
                 }
+                e.Handled = false;
             };
             // Touching outside must not close the dialog, because that path would skip
             // acknowledgement.

@@ -125,11 +125,11 @@ namespace HMI.Tests
 			System.Threading.Thread.Sleep(2500);
 			Assert.Null(Alerts());
 
-			// Back acknowledges the same way.
+			// Back acknowledges the same way and closes the dialog at once.
 			Global.Project.NotificationDB.CreateStatelessNotification("Door open");
 			TestApp.WaitFor(() => Messages().SequenceEqual(new[] { "Door open" }));
 			screen.Back();
-			TestApp.WaitFor(() => Alerts() == null);
+			Assert.Null(Alerts());
 			Assert.Empty(Global.Project.NotificationDB.GetCurrentNotifications());
 		}
 	}

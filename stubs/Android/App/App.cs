@@ -185,8 +185,9 @@ namespace Android.App
 
 	public class DialogKeyEventArgs : EventArgs
 	{
-		public DialogKeyEventArgs(Keycode keyCode, KeyEvent e)
+		public DialogKeyEventArgs(bool handled, Keycode keyCode, KeyEvent e)
 		{
+			Handled = handled;
 			KeyCode = keyCode;
 			Event = e;
 		}
@@ -303,12 +304,16 @@ namespace Android.App
 			Dismiss();
 		}
 
-		/// <summary>The Back key: the key event first, then the dialog closes.</summary>
+		/// <summary>The Back key: the key event first, then the dialog closes unless a KeyPress handler
+		/// kept the key. As on Android, Handled starts true; a handler sets it false to pass the key on.</summary>
 		public void OnBackPressed()
 		{
-			DialogKeyEventArgs args = new DialogKeyEventArgs(Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
-			if (KeyPress != null)
+			DialogKeyEventArgs args = new DialogKeyEventArgs(true, Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back));
+			if (KeyPress != null) {
 				KeyPress(this, args);
+				if (args.Handled)
+					return;
+			}
 			Cancel();
 		}
 
