@@ -32,9 +32,8 @@ namespace HMI.Communications
         {
             AckableCount = 0;
             GroupList = new string[] { };
-            // Enumerable.Repeat repeats one reference, so all three slots hold the same List
-            // instance. An item added through any slot appears in every mode.
-            AlarmRecords = Enumerable.Repeat(new List<DemoAlarmDisplayItem>(), 3).ToArray();
+            // One list of its own per mode.
+            AlarmRecords = Enumerable.Range(0, 3).Select(i => new List<DemoAlarmDisplayItem>()).ToArray();
         }
     }
 

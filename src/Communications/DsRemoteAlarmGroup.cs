@@ -54,10 +54,10 @@ namespace HMI.Communications
 					dirty[i] = true;
 					DsRemoteAlarmGroupManager.NotifyAlarmUpdate(this, i);
 				}
-				_ackCount = 0;
-				_dirtyAckCount = false;
-				DsRemoteAlarmGroupManager.UpdateActiveCounts();
 			}
+			_ackCount = 0;
+			_dirtyAckCount = false;
+			DsRemoteAlarmGroupManager.UpdateActiveCounts();
 			if (enqueueResubscribe) // May be false while the device is actually reconnecting; we will resubscribe after the device has been fully updated.
 				Target.EnqueueRequest(new AlarmSubscribeRequest(this), RequestPriority.Normal);
 		}

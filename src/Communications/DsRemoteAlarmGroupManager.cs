@@ -180,7 +180,7 @@ namespace HMI.Communications
 
 		public static void RegisterCountListener(IRemoteAlarmCountListener listener)
 		{
-			lock (updateSemaphore)
+			lock (countListeners)
 			{
 				countListeners.Add(listener);
 			}
@@ -188,7 +188,7 @@ namespace HMI.Communications
 
 		public static void UnregisterCountListener(IRemoteAlarmCountListener listener)
 		{
-			lock (updateSemaphore)
+			lock (countListeners)
 			{
 				countListeners.Remove(listener);
 			}

@@ -42,7 +42,7 @@ namespace HMI.Protocols
 		{
 			// The element count is a big-endian 16-bit prefix, and each element is a DS string
 			// read in order.
-			string[] returnArray = new string[buff.DecodeShort(ByteOrder.BigEndian)];
+			string[] returnArray = new string[buff.DecodeUshort(ByteOrder.BigEndian)];
 
 			for (int i=0; i<returnArray.Length; i++)
 			{

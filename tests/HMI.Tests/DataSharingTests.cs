@@ -326,6 +326,14 @@ namespace HMI.Tests
 			public int Queued { get { return requests.Count; } }
 		}
 
+		/// <summary>Counts the active-alarm counts it is told.</summary>
+		class CountListener : IRemoteAlarmCountListener
+		{
+			public int Updates;
+			public void NotifyAlarmCountUpdate(AlarmCountType type, int count) { Updates++; }
+			public AlarmCountType GetCountType() { return AlarmCountType.ACTIVE_ALL; }
+		}
+
 		[Fact]
 		public void OutOfSequenceAlarmPacketResubscribesOnce()
 		{
@@ -333,6 +341,8 @@ namespace HMI.Tests
 			DsRemoteAlarmGroupManager.ResetGroupManager();
 			QueueCountingDevice device = new QueueCountingDevice();
 			device.SubscribeRemoteAlarmGroup("Line1");
+			CountListener counts = new CountListener();
+			DsRemoteAlarmGroupManager.RegisterCountListener(counts);
 
 			// Session, opcode 2 (update), server and client group names, then packet id 5 where 0 is due.
 			MemoryStream packet = new MemoryStream();
@@ -347,6 +357,7 @@ namespace HMI.Tests
 			packet.Write(new byte[] { 0, 0, 0, 5 }, 0, 4);
 			Assert.True(DsRemoteAlarmGroupManager.ParseDsUpdate(new DataBuffer(packet.ToArray())));
 			Assert.Equal(1, device.Queued);
+			Assert.Equal(1, counts.Updates);
 			DsRemoteAlarmGroupManager.ResetGroupManager();
 		}
 
