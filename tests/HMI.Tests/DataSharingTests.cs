@@ -15,6 +15,7 @@ using HMI.CustomViews;
 using HMI.DataHandling;
 using HMI.Devices;
 using HMI.Utils;
+using HMI.Variables;
 using RemoteDevice;
 using Xunit;
 
@@ -325,6 +326,14 @@ namespace HMI.Tests
 			public int Queued { get { return requests.Count; } }
 		}
 
+		/// <summary>Counts the active-alarm counts it is told.</summary>
+		class CountListener : IRemoteAlarmCountListener
+		{
+			public int Updates;
+			public void NotifyAlarmCountUpdate(AlarmCountType type, int count) { Updates++; }
+			public AlarmCountType GetCountType() { return AlarmCountType.ACTIVE_ALL; }
+		}
+
 		[Fact]
 		public void OutOfSequenceAlarmPacketResubscribesOnce()
 		{
@@ -332,6 +341,8 @@ namespace HMI.Tests
 			DsRemoteAlarmGroupManager.ResetGroupManager();
 			QueueCountingDevice device = new QueueCountingDevice();
 			device.SubscribeRemoteAlarmGroup("Line1");
+			CountListener counts = new CountListener();
+			DsRemoteAlarmGroupManager.RegisterCountListener(counts);
 
 			// Session, opcode 2 (update), server and client group names, then packet id 5 where 0 is due.
 			MemoryStream packet = new MemoryStream();
@@ -346,7 +357,31 @@ namespace HMI.Tests
 			packet.Write(new byte[] { 0, 0, 0, 5 }, 0, 4);
 			Assert.True(DsRemoteAlarmGroupManager.ParseDsUpdate(new DataBuffer(packet.ToArray())));
 			Assert.Equal(1, device.Queued);
+			Assert.Equal(1, counts.Updates);
 			DsRemoteAlarmGroupManager.ResetGroupManager();
+		}
+
+		[Fact]
+		public void RemovedSubscriptionGroupIsForgotten()
+		{
+			RemoteVariable level = new RemoteVariable(new CoreStruct("Level", "Variable"));
+			RemoteVariable count = new RemoteVariable(new CoreStruct("Count", "Variable"));
+			SubscribeListController subscriptions = new SubscribeListController();
+			List<VarRefCounter> added, removed;
+			subscriptions.SetSubscriptionGroup(1, new List<RemoteVariable> { level, count }, out added, out removed);
+			subscriptions.SetSubscriptionGroup(2, new List<RemoteVariable> { level }, out added, out removed);
+			subscriptions.RemoveSubscriptionGroup(1, out removed);
+			Assert.Equal(new[] { count }, removed.Select(v => v.TheVariable));
+
+			// Group 1 again: only Count comes back, and Level, still in group 2, stays.
+			subscriptions.SetSubscriptionGroup(1, new List<RemoteVariable> { count }, out added, out removed);
+			Assert.Equal(new[] { count }, added.Select(v => v.TheVariable));
+			Assert.Null(removed);
+			// The same through the calls that keep no account of what changed.
+			subscriptions.SetSubscriptionGroup(1, new List<RemoteVariable> { level, count });
+			subscriptions.RemoveSubscriptionGroup(1);
+			subscriptions.RemoveSubscriptionGroup(1);
+			Assert.Equal(new[] { level }, subscriptions.GetCurrentInterestList().Select(v => v.TheVariable));
 		}
 	}
 }
