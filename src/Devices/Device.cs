@@ -170,7 +170,13 @@ namespace HMI.Devices
 			while(!timeToExit)
 			{
 				// device cycle is defined by derived class
-				DeviceCycle();
+				try {
+					DeviceCycle();
+				}
+				catch (Exception) {
+					// A cycle that throws (an address that is not a number, a socket error) ends
+					// there; the next cycle tries again.
+				}
 			}
 			// Cleared only after the last DeviceCycle has returned, so StopCommunications never
 			// disposes a device mid-cycle.

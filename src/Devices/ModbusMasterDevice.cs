@@ -24,7 +24,7 @@ namespace HMI.Devices
 		ushort id = 1;
 		ModbusTCP.Master master;
 		private string target;
-		private int port;
+		private int port = 502;
 		private List<RemoteVariable> varList;
 
 		private SubscribeListController subscriptions = new SubscribeListController();
@@ -297,9 +297,9 @@ namespace HMI.Devices
 
             try
 			{
-                // Always port 502. If construction throws, master stays null and the next cycle
-                // tries again.
-                master = new ModbusTCP.Master(target, 502);
+                // The configured Port, 502 when the project sets none. If construction throws,
+                // master stays null and the next cycle tries again.
+                master = new ModbusTCP.Master(target, (ushort)port);
 
             }
             catch

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using Device;
@@ -15,8 +16,8 @@ using Xunit;
 namespace HMI.Tests
 {
 	/// <summary>
-	/// A project with a Modbus device on 127.0.0.1 (the app always uses port 502) against the PLC
-	/// stand-in, opened through HMIActivity.
+	/// A project with a Modbus device on 127.0.0.1 and the port it sets against the PLC stand-in,
+	/// opened through HMIActivity.
 	/// </summary>
 	[Collection("Global")]
 	public class ModbusTests : IDisposable
@@ -29,6 +30,7 @@ namespace HMI.Tests
 		<Device name=""PLC"">
 			<String name=""Protocol"">Modbus</String>
 			<String name=""IPAddress"">127.0.0.1</String>
+			<Int name=""Port"">{0}</Int>
 		</Device>
 	</Array>
 	<Array name=""Variables"">
@@ -52,6 +54,11 @@ namespace HMI.Tests
 			<String name=""DataType"">Integer</String>
 			<String name=""Device"">PLC</String>
 			<String name=""Address"">120</String>
+		</Variable>
+		<Variable name=""Bad"">
+			<String name=""DataType"">INT</String>
+			<String name=""Device"">PLC</String>
+			<String name=""Address"">D100</String>
 		</Variable>
 	</Array>
 </Project>";
@@ -99,7 +106,7 @@ namespace HMI.Tests
 
 		public ModbusTests()
 		{
-			server = new ModbusServer(502, IPAddress.Loopback, log);
+			server = new ModbusServer(0, IPAddress.Loopback, log);
 			server.SetRegister(100, unchecked((ushort)-5));  // INT -5
 			server.SetRegister(101, 1);                       // DINT 100000 = 0x000186A0
 			server.SetRegister(102, 0x86A0);
@@ -116,15 +123,16 @@ namespace HMI.Tests
 			server.Stop();
 		}
 
-		void Open()
+		void Open(params string[] alsoShown)
 		{
+			string[] shown = Shown.Concat(alsoShown).ToArray();
 			string texts = "";
-			for (int i = 0; i < Shown.Length; i++)
-				texts += "<Text name=\"" + Shown[i] + "Text\"><Float name=\"X\">" + (i * 320) + "</Float><Float name=\"Y\">100</Float>"
+			for (int i = 0; i < shown.Length; i++)
+				texts += "<Text name=\"" + shown[i] + "Text\"><Float name=\"X\">" + (i * 320) + "</Float><Float name=\"Y\">100</Float>"
 					+ "<Float name=\"Width\">300</Float><Float name=\"Height\">80</Float><Color name=\"Color\">0xFFFFFFFF</Color>"
-					+ "<Float name=\"TextSize\">30</Float><String name=\"Value\">@Var:" + Shown[i] + "</String></Text>";
+					+ "<Float name=\"TextSize\">30</Float><String name=\"Value\">@Var:" + shown[i] + "</String></Text>";
 			screen = TestApp.Open(new Dictionary<string, string> {
-				{ "project.xml", ProjectXml }, { "panels/main1.xml", string.Format(PanelXml, texts) } });
+				{ "project.xml", string.Format(ProjectXml, server.Port) }, { "panels/main1.xml", string.Format(PanelXml, texts) } });
 		}
 
 		// The text the panel's Text widget bound to the variable shows.
@@ -207,6 +215,16 @@ namespace HMI.Tests
 			TestApp.WaitFor(() => Text("Speed") == "7" && Text("Total") == "9");
 			server.Command("reg 100 8");
 			TestApp.WaitFor(() => Text("Speed") == "8");
+		}
+
+		[Fact]
+		public void AddressThatIsNoNumberLeavesTheOthersRead()
+		{
+			// Bad (address D100) is read after the others each cycle, and its read throws
+			Open("Bad");
+			WaitForPanel("-5", "100000", "PLC", "-2");
+			server.Command("reg 100 42");
+			TestApp.WaitFor(() => Text("Speed") == "42");
 		}
 
 		[Fact]
