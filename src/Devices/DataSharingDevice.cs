@@ -72,7 +72,7 @@ namespace HMI.Devices
         /// </summary>
         private bool AttemptConnect()
         {
-            tcp = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            tcp = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             IAsyncResult asyncResult = tcp.BeginConnect(address, port, null, null);
             if (asyncResult.AsyncWaitHandle.WaitOne(ConnectTimeout, false))
             {
@@ -923,7 +923,23 @@ namespace HMI.Devices
                 tcp.Dispose();
                 tcp = null;
             }
+            // The request being served fails as the queued ones below do. Its subscribe or
+            // unsubscribe messages are dropped with the other pending ones: the subscription list
+            // already holds its change, and the next Connect subscribes the current interests.
+            if (currentRequest is ReadRequest)
+            {
+                ((ReadRequest)currentRequest).VariableToRead.IsUnreliable = true;
+            }
+            else if (currentRequest is WriteRequest)
+            {
+                ((WriteRequest)currentRequest).VariableToWrite.IsUnreliable = true;
+            }
+            if (currentRequest != null)
+            {
+                currentRequest.Fail(RequestError.CommunicationError);
+            }
             currentRequest = null;
+            pendingMessages.Clear();
             currentObjectBuffer = null;
             waitingForReply = EDsTransactionMethods.eDsTransMethod_None;
 

@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using Android.App;
@@ -14,7 +17,9 @@ using HMI.Core;
 using HMI.CustomViews;
 using HMI.DataHandling;
 using HMI.Devices;
+using HMI.Requests;
 using HMI.Utils;
+using HMI.Variables;
 using RemoteDevice;
 using Xunit;
 
@@ -46,7 +51,7 @@ namespace HMI.Tests
 	<Array name=""Devices"">
 		<Device name=""HMI1"">
 			<String name=""Protocol"">DataSharing</String>
-			<String name=""IPAddress"">127.0.0.1</String>
+			<String name=""IPAddress"">{2}</String>
 			<Int name=""Port"">{0}</Int>
 		</Device>
 	</Array>
@@ -84,7 +89,7 @@ namespace HMI.Tests
 			server.Stop();
 		}
 
-		void Open()
+		void Open(string address = "127.0.0.1", int port = 0)
 		{
 			string vars = "", texts = "";
 			for (int i = 0; i < Vars.Length; i++) {
@@ -100,7 +105,7 @@ namespace HMI.Tests
 				+ string.Format(Button, "ToggleFlag", 750, "<ToggleAction name=\"Toggle\"><Bool name=\"Result\">@Var:Flag</Bool></ToggleAction>")
 				+ string.Format(Button, "Alarms", 1000, "<ChangePanelAction name=\"Go\"><String name=\"PanelName\">alarmpanel</String></ChangePanelAction>");
 			screen = TestApp.Open(new Dictionary<string, string> {
-				{ "project.xml", string.Format(ProjectXml, server.Port, vars) },
+				{ "project.xml", string.Format(ProjectXml, port == 0 ? server.Port : port, vars, address) },
 				{ "panels/main1.xml", "<Panel><Color name=\"Color\">0xFF1E2A36</Color><Array name=\"Contents\">" + texts + buttons + "</Array></Panel>" } });
 		}
 
@@ -222,6 +227,22 @@ namespace HMI.Tests
 		}
 
 		[Fact]
+		public void DeviceConnectsToAnIPv6Address()
+		{
+			TcpListener v6 = new TcpListener(IPAddress.IPv6Loopback, 0);
+			v6.Start();
+			try
+			{
+				Open("::1", ((IPEndPoint)v6.LocalEndpoint).Port);
+				TestApp.WaitFor(() => v6.Pending());
+			}
+			finally
+			{
+				v6.Stop();
+			}
+		}
+
+		[Fact]
 		public void AlarmScreenListsAcknowledgesAndFilters()
 		{
 			Open();
@@ -323,6 +344,29 @@ namespace HMI.Tests
 			}
 
 			public int Queued { get { return requests.Count; } }
+		}
+
+		[Fact]
+		public void LostConnectionFailsTheCurrentRequestAndDropsItsMessages()
+		{
+			TestApp.Start();
+			QueueCountingDevice device = new QueueCountingDevice();
+			CoreStruct levelStruct = new CoreStruct("Level", "Variable");
+			levelStruct.AddMember(new CoreValueString("DataType", "REAL"));
+			RemoteVariable level = new RemoteVariable(levelStruct) { Address = "Level" };
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			// Not connected, a request's send fails and leaves it current until the connection is reset.
+			WriteRequest write = new WriteRequest(level, new CoreValueFloat("Value", 2.5f));
+			SubscribeRequest subscribe = new SubscribeRequest(new List<RemoteVariable> { level }, 1);
+			foreach (Request request in new Request[] { write, subscribe }) {
+				level.IsUnreliable = false;
+				device.EnqueueRequest(request);
+				typeof(DataSharingDevice).GetMethod("ServiceRequestQueue", flags).Invoke(device, null);
+				typeof(DataSharingDevice).GetMethod("ResetConnection", flags).Invoke(device, null);
+				Assert.Equal(RequestState.Failed, request.State);
+				Assert.True(level.IsUnreliable);
+			}
+			Assert.Empty((ICollection)typeof(DataSharingDevice).GetField("pendingMessages", flags).GetValue(device));
 		}
 
 		[Fact]
