@@ -21,8 +21,9 @@ namespace HMI.Tests
             public readonly BlockingCollection<byte[]> Frames = new BlockingCollection<byte[]>();
             public readonly BlockingCollection<ProtocolError> Errors = new BlockingCollection<ProtocolError>();
             public readonly ManualResetEventSlim LoginAsked = new ManualResetEventSlim();
+            public Thread FrameThread;   // the thread that handed on the last frame
             public void OnConnect() { }
-            public void OnFrame(byte[] frameData) => Frames.Add((byte[])frameData.Clone());
+            public void OnFrame(byte[] frameData) { FrameThread = Thread.CurrentThread; Frames.Add((byte[])frameData.Clone()); }
             public void OnError(ProtocolError error, bool willThreadTerminate) => Errors.Add(error);
             public void OnLoginRequired() { LoginAsked.Set(); Protocol.SetCredentials(User, Password); }
 
@@ -166,8 +167,15 @@ namespace HMI.Tests
             using (Session s = new Session())
             {
                 s.Listener.NextFrame();
+                Thread firstFrameThread = s.Listener.FrameThread;
                 s.Server.Stop();
                 Assert.Equal(ProtocolError.StreamReadTimeOut, s.Listener.NextError());
+
+                // Back again, the client reconnects; the first connection's frame thread ends
+                s.Server.Start();
+                while (s.Listener.Frames.TryTake(out _)) { }
+                s.Listener.NextFrame();
+                Assert.True(firstFrameThread.Join(Wait));
             }
         }
     }

@@ -234,13 +234,19 @@ namespace RemoteViewer.Protocol
 
       private void DecodeBufferData()
       {
-          while (!isStopRequested)
+          // Serves the connection it was started for: it ends on a stop or once a new connection
+          // has made its own semaphores, which the wait's timeout lets it see.
+          Semaphore frameAvailable = FrameAvailable, frameComplete = FrameComplete;
+          while (!isStopRequested && frameAvailable == FrameAvailable)
           {
-              FrameAvailable.WaitOne();
+              if (!frameAvailable.WaitOne(RequestTimeoutMS))
+              {
+                  continue;
+              }
 
               NotifyNewFrame(frameData);
 
-              FrameComplete.Release();
+              frameComplete.Release();
           }
       }
 
@@ -675,7 +681,11 @@ namespace RemoteViewer.Protocol
                           {
                               if (requests.Count > 0)
                               {
-                                  Request request = requests.Dequeue();
+                                  Request request;
+                                  lock (requests)
+                                  {
+                                      request = requests.Dequeue();
+                                  }
 
                                   request.Execute(stream);
                               }
