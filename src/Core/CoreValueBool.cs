@@ -256,8 +256,8 @@ namespace HMI.Core
     /// </summary>
     public override bool IsGreaterThan(IValue newValue)
     {
-      // Returns true only when this value is false and the operand is true.
-      return (!Value && newValue.ValueAsBool());
+      // Returns true only when this value is true and the operand is false.
+      return (Value && !newValue.ValueAsBool());
     }
 
     /// <summary>
@@ -265,9 +265,7 @@ namespace HMI.Core
     /// </summary>
     public override bool IsGreaterThanOrEqualTo(IValue newValue)
     {
-      // The result depends only on the operand: true whenever the operand is true, whatever this
-      // value is.
-      return (newValue.ValueAsBool());
+      return (Value || !newValue.ValueAsBool());
     }
 
     /// <summary>
@@ -275,7 +273,7 @@ namespace HMI.Core
     /// </summary>
     public override bool IsLessThan(IValue newValue)
     {
-      return (Value && !newValue.ValueAsBool());
+      return (!Value && newValue.ValueAsBool());
     }
 
     /// <summary>
@@ -283,8 +281,7 @@ namespace HMI.Core
     /// </summary>
     public override bool IsLessThanOrEqualTo(IValue newValue)
     {
-      // The result depends only on the operand: true whenever the operand is false.
-      return !newValue.ValueAsBool();
+      return !Value || newValue.ValueAsBool();
     }
 
     /// <summary>
