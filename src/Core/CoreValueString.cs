@@ -62,9 +62,11 @@ namespace HMI.Core
         }
         public override bool ValueAsBool()
         {
-            // The empty and "false" checks come first because double.Parse would throw on either.
-            // Any other text must parse as a number. The int check truncates, so "0.5" reads as
-            // false.
+            // The empty, "false" and "true" (as SetBoolValue writes) checks come first because
+            // double.Parse would throw on each. Any other text must parse as a number. The int
+            // check truncates, so "0.5" reads as false.
+            if (Value.ToLower() == "true")
+                return true;
             if (Value.Length == 0 || Value.ToLower() == "false" || ValueAsInt() == 0.0 || ValueAsFloat() == 0)
                 return false;
             return true;
@@ -73,8 +75,9 @@ namespace HMI.Core
         public override void SetStringValue(string newValue) { Value = newValue; }
         public override void SetIntValue(int newValue) { Value = newValue.ToString(); }
         public override void SetLongValue(long newValue) { Value = newValue.ToString(); }
-        public override void SetFloatValue(float newValue) { Value = newValue.ToString(); }
-        public override void SetDoubleValue(double newValue) { Value = newValue.ToString(); }
+        // Written with '.' as the decimal point, as the ValueAs readers parse it.
+        public override void SetFloatValue(float newValue) { Value = newValue.ToString(System.Globalization.NumberFormatInfo.InvariantInfo); }
+        public override void SetDoubleValue(double newValue) { Value = newValue.ToString(System.Globalization.NumberFormatInfo.InvariantInfo); }
         public override void SetBoolValue(bool newValue) { Value = newValue.ToString(); }
 
         public override void SetValue(IValue otherValue)
@@ -139,7 +142,7 @@ namespace HMI.Core
         public override void Multiply(IValue operand)
         {
             // Both sides are read as double, so "2" times "3" is stored as "6".
-            Value = (ValueAsDouble() * operand.ValueAsDouble()).ToString();
+            Value = (ValueAsDouble() * operand.ValueAsDouble()).ToString(System.Globalization.NumberFormatInfo.InvariantInfo);
         }
         public override void SetTrue()
         {
