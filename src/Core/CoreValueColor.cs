@@ -95,9 +95,15 @@ namespace HMI.Core
                 {
                     return "<Invalid Color>";
                 }
-                // Layout is the type letter, then start point, end point, colours and positions,
-                // with sections separated by '|'.
-                String colorString = typeIdentifier + ":" + GradientStart[0] + "," + GradientStart[1] + "|" + GradientEnd[0] + "," + GradientEnd[1] + "|";
+                // Layout is the type letter, then start point, end point (linear only), colours and
+                // positions, with sections separated by '|'. Numbers are written as ParseColor reads
+                // them, with '.' as the decimal point.
+                IFormatProvider inv = System.Globalization.NumberFormatInfo.InvariantInfo;
+                String colorString = typeIdentifier + ":" + GradientStart[0].ToString(inv) + "," + GradientStart[1].ToString(inv) + "|";
+                if (GradientType == GradientType.Linear)
+                {
+                    colorString = colorString + GradientEnd[0].ToString(inv) + "," + GradientEnd[1].ToString(inv) + "|";
+                }
 
                 for (int i=0; i < GradientColors.Length; i++)
                 {
@@ -114,7 +120,7 @@ namespace HMI.Core
                     {
                         colorString = colorString + ",";
                     }
-                    colorString = colorString + "0x" + GradientPositions[i];
+                    colorString = colorString + GradientPositions[i].ToString(inv);
                 }
                 return colorString;
             }
@@ -305,6 +311,11 @@ namespace HMI.Core
             else if (colorStr.StartsWith("A:"))
             {
                 GradientType = GradientType.Angular;
+            }
+            else
+            {
+                // Not a colour: the caller keeps or defaults the value.
+                return false;
             }
 
             // Substring(2) drops the two-character type prefix. Linear has four sections
