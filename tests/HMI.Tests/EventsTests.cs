@@ -60,6 +60,8 @@ namespace HMI.Tests
 			if (panelBody != null)
 				File.WriteAllText(folder + "/panels/main1.xml", "<Panel>" + panelBody + "</Panel>");
 
+			// As in a new process: project.xml's references do not resolve against an earlier test's project
+			Global.Project = null;
 			project = new Project("events-tests", uuid, "1");
 			Global.Project = project;
 			project.ScanPanels();
@@ -278,6 +280,44 @@ namespace HMI.Tests
 			Assert.Empty(shownPanels);
 			project.Variables["Level"].SetIntValue(20);
 			Assert.Equal(new[] { "Alarm" }, shownPanels);
+		}
+
+		[Theory]
+		[InlineData("GreaterThan", "false", true, 1)]
+		[InlineData("GreaterThan", "true", false, 0)]
+		[InlineData("GreaterThanOrEqualTo", "false", false, 1)]
+		[InlineData("GreaterThanOrEqualTo", "true", false, 0)]
+		[InlineData("LessThan", "true", false, 1)]
+		[InlineData("LessThanOrEqualTo", "true", true, 1)]
+		[InlineData("LessThanOrEqualTo", "false", true, 0)]
+		public void ConditionalEventOnABoolComparesItAsZeroOrOne(string condition, string value, bool set, int runs)
+		{
+			Open("<Array name=\"Variables\">" + Var("Flag", "BOOL") + Var("Runs", "INT") + "</Array>" +
+				"<Array name=\"Events\"><ConditionalEvent name=\"E\"><Bool name=\"Variable\">@Var:Flag</Bool><String name=\"Condition\">" + condition +
+				"</String><Bool name=\"Value\">" + value + "</Bool><Actions>" + Inc("Runs") + "</Actions></ConditionalEvent></Array>");
+
+			project.Variables["Flag"].SetBoolValue(set);
+			Assert.Equal(runs, Value("Runs"));
+		}
+
+		[Fact]
+		public void StringVariableReadsBackTheBoolsAndFractionsWrittenToIt()
+		{
+			Open("<Array name=\"Variables\">" + Var("S", "STRING") + Var("T", "STRING") + "</Array>");
+			project.Variables["S"].SetBoolValue(true);
+			Run("<ToggleAction name=\"Flip\"><String name=\"Result\">@Var:S</String></ToggleAction>");
+			Assert.Equal("0", project.Variables["S"].ValueAsString());
+
+			System.Globalization.CultureInfo saved = System.Globalization.CultureInfo.CurrentCulture;
+			try {
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				project.Variables["T"].SetStringValue("0");
+				for (int i = 0; i < 3; i++)
+					Run("<AddAction name=\"Add\"><String name=\"Result\">@Var:T</String><Float name=\"Operand\">0.5</Float></AddAction>");
+				Assert.Equal(1.5, project.Variables["T"].ValueAsDouble());
+			} finally {
+				System.Globalization.CultureInfo.CurrentCulture = saved;
+			}
 		}
 	}
 }

@@ -55,6 +55,7 @@ namespace HMI.Tests
 			+ W("Part", "Themed", 380, 380, 100, 100, S("Theme", "Dark") + "<Array name=\"Children\">"
 				+ W("Image", "ThemedImage", 0, 0, 100, 100, S("Source", "@Var:Pic") + "<Bool name=\"ScaleToFit\">true</Bool>") + "</Array>")
 			+ W("SlicedImage", "Sliced", 500, 380, 280, 100, S("Source", "@Var:Frame") + "<Array name=\"Slices\" of=\"Int\">2,2,2,2</Array>")
+			+ W("Rectangle", "Named", 600, 140, 60, 40, C("Color", "Blue"))
 			+ W("Rectangle", "Recoloured", 680, 20, 100, 30, C("Color", "@Var:Fill") + C("StrokeColor", "@Var:Edge") + F("StrokeWidth", "2"))
 			+ W("Image", "Rebound", 680, 60, 100, 40, S("Source", "@Var:Pic2") + "<Bool name=\"ScaleToFit\">@Var:Fit</Bool>" + S("Flip", "@Var:FlipTo") + F("ImageRotation", "@Var:Turn"));
 
@@ -137,6 +138,7 @@ namespace HMI.Tests
 		[InlineData(162, 60, 0xFFFC0003)]	// linear gradient, red end
 		[InlineData(278, 60, 0xFF0300FC)]	// blue end
 		[InlineData(360, 60, 0xFFFFFFFF)]	// radial gradient centre
+		[InlineData(630, 160, 0xFF000000)]	// a colour name, which is no colour: black
 		[InlineData(620, 60, 0xFF2020A0)]	// half-transparent blue
 		[InlineData(80, 190, 0xFFFFFF00)]	// line
 		[InlineData(200, 141, 0xFF000000)]	// polyline vertex
@@ -152,6 +154,24 @@ namespace HMI.Tests
 		public void ShapesDrawTheirFillStrokeAndGradient(float x, float y, uint argb)
 		{
 			Check(screen.Draw(), x, y, argb);
+		}
+
+		[Fact]
+		public void GradientsCopyWholeInAnyCulture()
+		{
+			System.Globalization.CultureInfo saved = System.Globalization.CultureInfo.CurrentCulture;
+			try {
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				foreach (string name in new[] { "Linear", "Radial" }) {
+					HMI.Core.CoreValueColor color = (HMI.Core.CoreValueColor)View(name).coreStruct.GetMemberValue("Color");
+					HMI.Core.CoreValueColor copy = (HMI.Core.CoreValueColor)color.Duplicate();
+					Assert.Equal(color.ValueAsString(), copy.ValueAsString());
+					Assert.Equal(color.GradientStart, copy.GradientStart);
+					Assert.Equal(color.GradientPositions, copy.GradientPositions);
+				}
+			} finally {
+				System.Globalization.CultureInfo.CurrentCulture = saved;
+			}
 		}
 
 		[Theory]
