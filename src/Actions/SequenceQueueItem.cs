@@ -67,7 +67,7 @@ namespace HMI.Actions
 
         private void RebuildCallbackList()
         {
-            lock (mActions)
+            lock (mOnFinishActions)
             {
                 mOnFinishActions.Clear();
                 CoreArray actions = mCoreStruct.GetMember(PROP_ONFINISH_ACTIONS) as CoreArray;
