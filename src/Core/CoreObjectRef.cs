@@ -13,7 +13,7 @@ namespace HMI.Core
 		public CoreStruct Part { get; set; }
 
 		public override string Type {
-			get { return this.ReferencedObject.Type; }
+			get { return this.ReferencedObject != null ? this.ReferencedObject.Type : base.Type; }
 			set { base.Type = value; }
 		}
 

@@ -398,31 +398,31 @@ namespace HMI.Core
 
         /// <summary>
         /// The target's own comparison decides how the operand is converted, so an int target
-        /// truncates a double operand.
+        /// truncates a double operand. With no target, every comparison is false.
         /// </summary>
         public override bool IsEqualTo(IValue newValue)
         {
-            return ReferencedObject.IsEqualTo(newValue);
+            return ReferencedObject != null && ReferencedObject.IsEqualTo(newValue);
         }
         public override bool IsNotEqualTo(IValue newValue)
         {
-            return ReferencedObject.IsNotEqualTo(newValue);
+            return ReferencedObject != null && ReferencedObject.IsNotEqualTo(newValue);
         }
         public override bool IsGreaterThan(IValue newValue)
         {
-            return ReferencedObject.IsGreaterThan(newValue);
+            return ReferencedObject != null && ReferencedObject.IsGreaterThan(newValue);
         }
         public override bool IsGreaterThanOrEqualTo(IValue newValue)
         {
-            return ReferencedObject.IsGreaterThanOrEqualTo(newValue);
+            return ReferencedObject != null && ReferencedObject.IsGreaterThanOrEqualTo(newValue);
         }
         public override bool IsLessThan(IValue newValue)
         {
-            return ReferencedObject.IsLessThan(newValue);
+            return ReferencedObject != null && ReferencedObject.IsLessThan(newValue);
         }
         public override bool IsLessThanOrEqualTo(IValue newValue)
         {
-            return ReferencedObject.IsLessThanOrEqualTo(newValue);
+            return ReferencedObject != null && ReferencedObject.IsLessThanOrEqualTo(newValue);
         }
 
         /// <summary>
@@ -527,7 +527,7 @@ namespace HMI.Core
 
         public override String DebugString()
         {
-            return String.Format("{0}\n", ReferencedObject.ValueAsString());
+            return String.Format("{0}\n", ValueAsString());
         }
     }
 }
