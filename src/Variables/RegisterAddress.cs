@@ -5,7 +5,7 @@ namespace HMI.Variables
     /// <summary>
     /// Base for device-specific register addresses. The capability flags below default to false,
     /// and only subclasses can set them. A subclass that never sets them reports no address
-    /// calculations and not read-only.
+    /// calculations and not read-only, so writable.
     /// </summary>
     public abstract class RegisterAddress
     {
@@ -19,7 +19,7 @@ namespace HMI.Variables
         protected bool isReadOnly;
         public bool IsReadOnly { get { return isReadOnly; } }
         protected bool isWriteOnly;
-        public bool IsWritable { get { return isWriteOnly; } }
+        public bool IsWritable { get { return !isReadOnly; } }
 
         public RegisterAddress(string address, DataType dataType)
         {
