@@ -93,9 +93,9 @@ namespace HMI.Actions
         protected override void CommitExecute()
         {            
 			currentFrameTime = DateTime.Now;
-            // TimeSpan.Milliseconds is the 0-999 component of the gap, not TotalMilliseconds.
-            fpsAdjustment = previousFrameTime == DateTime.MinValue ? 0 : (currentFrameTime - previousFrameTime).Milliseconds - FRAME_PERIOD_MS;
-            deltaTimeMillis = firstIteration ? 0 : (currentFrameTime - previousFrameTime).Milliseconds;
+            // The whole gap counts, so a frame late by a second or more still moves the animation on.
+            fpsAdjustment = previousFrameTime == DateTime.MinValue ? 0 : (long)(currentFrameTime - previousFrameTime).TotalMilliseconds - FRAME_PERIOD_MS;
+            deltaTimeMillis = firstIteration ? 0 : (long)(currentFrameTime - previousFrameTime).TotalMilliseconds;
 
             ellapsedTimeMillis += deltaTimeMillis;
             // Example: 500 ms elapsed of a 2000 ms duration gives 0.25. The value is capped at 1

@@ -474,11 +474,14 @@ namespace HMI.Core
 							partsStack.Push(theStruct);
 						}
 
-						if(r.NodeType == XmlNodeType.Element) 		// <Struct></Struct> isn't skipped in a
-							ParseObjectMembers(r, theStruct); 		// config file without this check (solvable with a <Struct/>)
-
-						if(IsPartType(kind)) {
-							partsStack.Pop();
+						try {
+							if(r.NodeType == XmlNodeType.Element) 		// <Struct></Struct> isn't skipped in a
+								ParseObjectMembers(r, theStruct); 		// config file without this check (solvable with a <Struct/>)
+						} finally {
+							// Popped also when a member fails, so no later parse finds this part.
+							if(IsPartType(kind)) {
+								partsStack.Pop();
+							}
 						}
 						obj = theStruct;
 					}
