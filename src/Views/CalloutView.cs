@@ -68,10 +68,10 @@ namespace HMI.Views
 		public override void PostUpdate()
 		{
 			base.PostUpdate();
-			// Caps the corner radius at half the smaller of the pointer's length and depth. Screen
-			// sizes 30 and 10 cap it at 5.
+			// Caps the corner radius at half the smaller of the pointer's length and depth. Lengths
+			// 30 and 10 cap it at 5; radius stays in project units, as CreatePath converts it.
 			if (Util.ConvertToScreenSize(radius) > System.Math.Min(Util.ConvertToScreenSize(calloutLength), Util.ConvertToScreenSize(calloutDepth)) / 2.0)
-				radius = (float)System.Math.Min(Util.ConvertToScreenSize(calloutLength), Util.ConvertToScreenSize(calloutDepth)) / 2.0f;
+				radius = (float)System.Math.Min(calloutLength, calloutDepth) / 2.0f;
 
 		}
 		#endregion
