@@ -60,9 +60,10 @@ namespace HMI.Views
 
         protected override void CreatePath()
         {
-            // With no sweep nothing is rebuilt, and any path built earlier is left as it was.
+            // With no sweep there is nothing to draw, so any path built earlier is dropped.
             if (sweepAngle == 0.0)
             {
+                path = null;
                 return;
             }
 

@@ -105,9 +105,8 @@ namespace HMI.Views
                 float lineLength = (float)(borderWidth / Math.Sin(Util.DegreesToRadians(separationAngle / 2.0f)));
                 if (borderWidth > radiusX || lineLength > radiusX || innerRadius + borderWidth > radiusX)
                 {
-                    // Setting the flag keeps later rebuilds on the oval until MeterShape is
-                    // received again.
-                    isFullCircle = true;
+                    // The oval stands in for this build only; a later valid size builds the arc
+                    // again.
                     path.AddOval(new RectF(0, 0, Util.ConvertToScreenSize(width), Util.ConvertToScreenSize(height)), Path.Direction.Cw);
                 }
                 else

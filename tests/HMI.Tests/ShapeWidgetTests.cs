@@ -56,7 +56,8 @@ namespace HMI.Tests
 				+ W("Image", "ThemedImage", 0, 0, 100, 100, S("Source", "@Var:Pic") + "<Bool name=\"ScaleToFit\">true</Bool>") + "</Array>")
 			+ W("SlicedImage", "Sliced", 500, 380, 280, 100, S("Source", "@Var:Frame") + "<Array name=\"Slices\" of=\"Int\">2,2,2,2</Array>")
 			+ W("Rectangle", "Recoloured", 680, 20, 100, 30, C("Color", "@Var:Fill") + C("StrokeColor", "@Var:Edge") + F("StrokeWidth", "2"))
-			+ W("Image", "Rebound", 680, 60, 100, 40, S("Source", "@Var:Pic2") + "<Bool name=\"ScaleToFit\">@Var:Fit</Bool>" + S("Flip", "@Var:FlipTo") + F("ImageRotation", "@Var:Turn"));
+			+ W("Image", "Rebound", 680, 60, 100, 40, S("Source", "@Var:Pic2") + "<Bool name=\"ScaleToFit\">@Var:Fit</Bool>" + S("Flip", "@Var:FlipTo") + F("ImageRotation", "@Var:Turn"))
+			+ W("Sector", "Swept", 690, 190, 60, 60, C("Color", "0xFF80FF00") + F("StartAngle", "0") + F("SweepAngle", "@Var:Angle") + F("ThresholdThicknessPercent", "100"));
 
 		static readonly Dictionary<string, string> Files = new Dictionary<string, string> {
 			{ "project.xml", "<Project Version=\"3\"><String name=\"FirstPanel\">main1</String><Int name=\"ScreenWidth\">800</Int><Int name=\"ScreenHeight\">500</Int>"
@@ -187,6 +188,10 @@ namespace HMI.Tests
 			Set("Angle", v => v.SetFloatValue(-180));
 			Check(screen.Draw(), 35, 275, 0xFFFF00FF);
 			Check(screen.Draw(), 105, 345, Back);
+			// a sector on the same angle, and nothing of it at no sweep
+			Check(screen.Draw(), 730, 210, 0xFF80FF00);
+			Set("Angle", v => v.SetFloatValue(0));
+			Check(screen.Draw(), 730, 210, Back);
 		}
 
 		[Theory]
