@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using HMI.Layouts;
 using HMI.Utils;
 using HMI.Core;
@@ -407,10 +408,10 @@ namespace HMI.Views
 					switch (barVertAlignment)
 					{
 						case VertAlign.Top:
-							baseLayout += "-" + markerOffset;
+							baseLayout += "-" + markerOffset.ToString(CultureInfo.InvariantCulture);
 							break;
 						case VertAlign.Bottom:
-							baseLayout += "+" + markerOffset;
+							baseLayout += "+" + markerOffset.ToString(CultureInfo.InvariantCulture);
 							break;
 					}
 					coreMarkerLayout.SetMemberStringValue("Y", baseLayout);
@@ -481,10 +482,10 @@ namespace HMI.Views
 					switch (barHorizAlignment)
 					{
 						case HorizAlign.Left:
-							baseLayout += "-" + markerOffset;
+							baseLayout += "-" + markerOffset.ToString(CultureInfo.InvariantCulture);
 							break;
 						case HorizAlign.Right:
-							baseLayout += "+" + markerOffset;
+							baseLayout += "+" + markerOffset.ToString(CultureInfo.InvariantCulture);
 							break;
 					}
 					coreMarkerLayout.SetMemberStringValue("X", baseLayout);

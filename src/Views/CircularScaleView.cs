@@ -233,8 +233,9 @@ namespace HMI.Views
 				float y1 = 0;
 				float nextY1 = 0;
 
-				// Don't create minor ticks at the i % minorTickDivisions division lines
-				if (i % minorTickDivisions == 0) {
+				// Don't create minor ticks at the i % minorTickDivisions division lines, nor any
+				// when there are no minor divisions
+				if (minorTickDivisions == 0 || i % minorTickDivisions == 0) {
 					// Do nothing. All rows already default to <x,y,x,y> = <0,0,0,0>
 				} else {
 					// create the ticks at the next position.
@@ -254,10 +255,10 @@ namespace HMI.Views
 						totalTickLengthPercent /= 2;
 						// The tick is centred on the band. Outer 90, inner 70 and a half-length of
 						// 5 span 85 to 75.
-						x1 = ((outerRadiusPercent - halfTickLengthPercent) / 100 * radiusPercent) * cosTick;
-						y1 = ((outerRadiusPercent - halfTickLengthPercent) / 100 * radiusPercent) * sinTick;
-						nextX1 = ((innerRadiusPercent + halfTickLengthPercent) / 100 * radiusPercent) * cosTick;
-						nextY1 = ((innerRadiusPercent + halfTickLengthPercent) / 100 * radiusPercent) * sinTick;
+						x1 = (((outerRadiusPercent + innerRadiusPercent) / 2 + halfTickLengthPercent) / 100 * radiusPercent) * cosTick;
+						y1 = (((outerRadiusPercent + innerRadiusPercent) / 2 + halfTickLengthPercent) / 100 * radiusPercent) * sinTick;
+						nextX1 = (((outerRadiusPercent + innerRadiusPercent) / 2 - halfTickLengthPercent) / 100 * radiusPercent) * cosTick;
+						nextY1 = (((outerRadiusPercent + innerRadiusPercent) / 2 - halfTickLengthPercent) / 100 * radiusPercent) * sinTick;
 						break;
 					case CircularVertAlign.Outer:
 						x1 = ((outerRadiusPercent) / 100 * radiusPercent) * cosTick; // outer

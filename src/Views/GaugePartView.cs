@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.ExceptionServices;
 using System.Xml.Schema;
 using Android.Graphics;
@@ -132,7 +133,7 @@ namespace HMI.Views
 		/// </summary>
 		protected string BuildSizeString(float percent)
 		{
-			return (percent * 100) + "%";
+			return (percent * 100).ToString(CultureInfo.InvariantCulture) + "%";
 		}
 
 		/// <summary>

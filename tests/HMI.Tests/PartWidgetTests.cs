@@ -42,7 +42,7 @@ namespace HMI.Tests
 			Arr("Children", El("Shell", "Shell", Box(0, 0, 300, 300), C("Color", "0xFF33414F"), F("SweepAngle", 270), F("InnerRadius", 20), F("BorderWidth", 8), S("MeterShape", "Pie")),
 				Band("LoLo"), Band("Lo"), Band("Normal"), Band("Hi"), Band("HiHi"),
 				El("CircularScale", "Scale", Box(0, 0, 300, 300), F("SweepAngle", 270), F("InnerRadius", 0), F("OuterRadius", 0), I("MajorTickDivisions", "10"), I("MinorTickDivisions", "5"),
-					F("MajorTickStrokeWidth", 3), C("MajorTickStrokeColor", "0xFFFFFFFF"), F("MinorTickStrokeWidth", 1), C("MinorTickStrokeColor", "0xFFCCCCCC"), F("MinorTickStrokeLength", 50)),
+					F("MajorTickStrokeWidth", 3), C("MajorTickStrokeColor", "0xFFFFFFFF"), F("MinorTickStrokeWidth", 1), C("MinorTickStrokeColor", "0xFFCCCCCC"), F("MinorTickStrokeLength", 50), S("MinorTickAlignment", "Outer")),
 				El("CircularScaleLabels", "Labels", Box(0, 0, 300, 300), C("Color", "0xFFFFFFFF"), F("TextSize", 14), I("NumLabels", "10"), F("MinValue", 0), F("MaxValue", 100), F("SweepAngle", 270), F("Radius", 0), F("LabelOffset", 0)),
 				El("LayerGroup", "Needle", Box(0, 0, 300, 300), F("Rotation", 0), F("Scale", 100), Arr("Children",
 					El("Polygon", "Hand", Box(0, 0, 300, 300), C("Color", "0xFFFF5050"), "<Array name=\"Points\" of=\"Float\">150,145,288,150,150,155</Array>")))));
@@ -74,7 +74,7 @@ namespace HMI.Tests
 			El("LinearScale", "LScale", Box(520, 170, 420, 30), S("Orientation", "Horizontal"), I("MajorTickDivisions", "5"), I("MinorTickDivisions", "4"), F("MajorTickStrokeWidth", 3),
 				C("MajorTickStrokeColor", "0xFFFFFFFF"), F("MinorTickStrokeWidth", 1), C("MinorTickStrokeColor", "0xFFAAAAAA"), F("MinorTickStrokeLength", 50), S("MinorTickAlignment", "Top")),
 			El("LinearScaleLabels", "LLabels", Box(520, 205, 420, 30), C("Color", "0xFFFFFFFF"), F("TextSize", 16), S("Orientation", "Horizontal"), I("NumLabels", "5"), F("MinValue", 0), F("MaxValue", 500)),
-			El("Shell", "Shell2", Box(980, 20, 280, 280), C("Color", "0xFF445566"), F("SweepAngle", 240), F("InnerRadius", 40), F("BorderWidth", 10), S("MeterShape", "Pie")),
+			El("Shell", "Shell2", Box(980, 20, 280, 280), C("Color", "0xFF445566"), F("SweepAngle", 240), F("InnerRadius", 40), "<Float name=\"BorderWidth\">@Var:Border</Float>", S("MeterShape", "Pie")),
 			Switch("Switch", 520, 260, F("ImageScale", 60)), Switch("Switch2", 520, 390, ""),
 			El("Selector", "Sel", Box(760, 260, 200, 120), I("SelectedIndex", "@Var:Sel"), Arr("Selections",
 				Rect("S0", 0, 0, 200, 120, "0xFFC03030"), Rect("S1", 0, 0, 200, 120, "0xFF30A040"), Rect("S2", 0, 0, 200, 120, "0xFF3050C0"))),
@@ -94,7 +94,7 @@ namespace HMI.Tests
 
 		static readonly string Project = "<Project Version=\"3\">" + S("FirstPanel", "main1") + I("ScreenWidth", "1280") + I("ScreenHeight", "800") + Arr("Variables",
 			El("Variable", "Level", S("DataType", "INT"), I("Value", "40")), El("Variable", "Sel", S("DataType", "INT"), I("Value", "1")),
-			El("Variable", "Sw", S("DataType", "INT")), El("Variable", "Url", S("DataType", "STRING"), S("Value", "http://example.test/a"))) + "</Project>";
+			El("Variable", "Sw", S("DataType", "INT")), El("Variable", "Border", S("DataType", "INT"), I("Value", "10")), El("Variable", "Url", S("DataType", "STRING"), S("Value", "http://example.test/a"))) + "</Project>";
 
 		readonly Screen screen = TestApp.Open(new Dictionary<string, string> { { "project.xml", Project }, { "panels/main1.xml", Panel } });
 
@@ -178,6 +178,48 @@ namespace HMI.Tests
 			Assert.Equal(new[] { 0f, 84, 168, 252, 336, 420 }, Enumerable.Range(0, 6).Select(i => (float)Math.Round(ticks[i * 4], 3)));
 			Assert.Equal(new[] { 0f, 30f }, new[] { ticks[1], ticks[3] });
 			Assert.Equal(new[] { "0", "100", "200", "300", "400", "500" }, (List<string>)Field(Find("LLabels"), "mLayoutList"));
+		}
+
+		[Fact]
+		public void BarMarkerOffsetAndScaleTicksKeepTheirSizes()
+		{
+			// A marker 64.8 high on a bar 43.2 high sits a quarter of the difference above the top, in any culture
+			DisplayObjectView bar = Find("HBar");
+			TestApp.OnUi(() => {
+				System.Globalization.CultureInfo saved = System.Globalization.CultureInfo.CurrentCulture;
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				try {
+					bar.coreStruct.SetMemberStringValue("BarPosition", "Top");
+					bar.GetType().GetMethod("UpdateElementLayouts", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bar, null);
+				} finally {
+					System.Globalization.CultureInfo.CurrentCulture = saved;
+				}
+			});
+			screen.Draw();
+			Assert.Equal(-5.4f, Find("HBar.Inset.Marker").y, 2);
+
+			// Centred minor ticks of full length span the band, 70-82 % of the 150 radius; no minor divisions, no minor ticks
+			DisplayObjectView scale = Find("Gauge.Scale");
+			TestApp.OnUi(() => {
+				scale.coreStruct.SetMemberStringValue("MinorTickAlignment", "Center");
+				scale.coreStruct.SetMemberFloatValue("MinorTickStrokeLength", 100);
+			});
+			object tick = ((Array)Field(scale, "minorTicks")).GetValue(1);
+			float[] ends = new[] { "X1", "Y1", "X2", "Y2" }.Select(p => (float)tick.GetType().GetProperty(p).GetValue(tick)).ToArray();
+			Assert.Equal(new[] { 123.0, 105.0 }, new[] { Math.Sqrt(ends[0] * ends[0] + ends[1] * ends[1]), Math.Sqrt(ends[2] * ends[2] + ends[3] * ends[3]) }.Select(r => Math.Round(r, 2)));
+			TestApp.OnUi(() => scale.coreStruct.SetMemberIntValue("MinorTickDivisions", 0));
+			Assert.Single((Array)Field(scale, "minorTicks"));
+			screen.Draw();
+		}
+
+		[Fact]
+		public void ShellOpensItsGapAgainAfterABorderTooWideForIt()
+		{
+			Assert.Equal(0xFF1E2A36u, Pixel(screen.Draw(), 1120, 290));
+			Set("Border", 200);
+			Assert.Equal(0xFF445566u, Pixel(screen.Draw(), 1120, 290));
+			Set("Border", 10);
+			Assert.Equal(0xFF1E2A36u, Pixel(screen.Draw(), 1120, 290));
 		}
 
 		[Fact]
