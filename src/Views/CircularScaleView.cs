@@ -289,6 +289,9 @@ namespace HMI.Views
 		/// </summary>
 		protected void DrawTicks(Canvas canvas, TickPoint[] tickArray, Paint paint)
 		{
+			// Ticks with neither a stroke width nor a colour set have no paint and are not drawn.
+			if (paint == null)
+				return;
 			canvas.Save();
 			// translate the center of the object to 0,0 to make the dial calculations easier
 			canvas.Translate(Util.ConvertToScreenSize(centerX), Util.ConvertToScreenSize(centerY));

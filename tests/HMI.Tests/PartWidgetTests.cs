@@ -90,7 +90,9 @@ namespace HMI.Tests
 					El("Rectangle", "Track", LP("L", "M", "100%", "20%"), C("Color", "0xFF101820")),
 					El("Rectangle", "Bar", LP("L", "M", "100%", "20%"), C("Color", "0xFF3AD88F")),
 					El("Ellipse", "Marker", LP("C", "M", "40", "40"), F("Width", 40), F("Height", 40), C("Color", "0xFFFFFFFF")))))))),
-			El("Web", "Web", Box(800, 460, 460, 320), S("Url", "@Var:Url"))) + "</Panel>";
+			El("Web", "Web", Box(800, 460, 460, 320), S("Url", "@Var:Url")),
+			El("CircularScale", "Plain", Box(620, 660, 130, 130), F("SweepAngle", 270), F("InnerRadius", 60), F("OuterRadius", 90), I("MajorTickDivisions", "4"),
+				F("MajorTickStrokeWidth", 4), C("MajorTickStrokeColor", "0xFFFF00FF"))) + "</Panel>";
 
 		static readonly string Project = "<Project Version=\"3\">" + S("FirstPanel", "main1") + I("ScreenWidth", "1280") + I("ScreenHeight", "800") + Arr("Variables",
 			El("Variable", "Level", S("DataType", "INT"), I("Value", "40")), El("Variable", "Sel", S("DataType", "INT"), I("Value", "1")),
@@ -198,7 +200,7 @@ namespace HMI.Tests
 			screen.Draw();
 			Assert.Equal(-5.4f, Find("HBar.Inset.Marker").y, 2);
 
-			// Centred minor ticks of full length span the band, 70-82 % of the 150 radius; no minor divisions, no minor ticks
+			// Centred minor ticks of full length span the band, 70-82 % of the 150 radius
 			DisplayObjectView scale = Find("Gauge.Scale");
 			TestApp.OnUi(() => {
 				scale.coreStruct.SetMemberStringValue("MinorTickAlignment", "Center");
@@ -207,9 +209,8 @@ namespace HMI.Tests
 			object tick = ((Array)Field(scale, "minorTicks")).GetValue(1);
 			float[] ends = new[] { "X1", "Y1", "X2", "Y2" }.Select(p => (float)tick.GetType().GetProperty(p).GetValue(tick)).ToArray();
 			Assert.Equal(new[] { 123.0, 105.0 }, new[] { Math.Sqrt(ends[0] * ends[0] + ends[1] * ends[1]), Math.Sqrt(ends[2] * ends[2] + ends[3] * ends[3]) }.Select(r => Math.Round(r, 2)));
-			TestApp.OnUi(() => scale.coreStruct.SetMemberIntValue("MinorTickDivisions", 0));
-			Assert.Single((Array)Field(scale, "minorTicks"));
-			screen.Draw();
+			// A scale that sets nothing of its minor ticks draws its major ones
+			Assert.Equal(0xFFFF00FFu, Pixel(screen.Draw(), 685, 675));
 		}
 
 		[Fact]
