@@ -361,7 +361,7 @@ namespace HMI.Views
 						}
 
 						// In live mode the remote variable is locked for the duration of the drag;
-						// the Up branch unlocks it.
+						// the Up and Cancel branches unlock it.
 						if (realtimeUpdate) {
 							LockRemoteVariable();
 						}
@@ -438,6 +438,9 @@ namespace HMI.Views
 
 				// A cancel ends the drag without writing a value.
 				case MotionEventActions.Cancel:
+					if (realtimeUpdate && ThumbIsPressed) {
+						UnlockRemoteVariable ();
+					}
 					Global.Activity.currPanelView.nativeView.RemoveTouchObject ();
 					ThumbIsPressed = false;
 					break;

@@ -231,8 +231,8 @@ namespace HMI.Views
         /// </summary>
         public void BeforeHide()
         {
-            // Only periodic events and triggers are stopped here. The subscriptions queued in
-            // BeforeShow are not touched by this method.
+            // Periodic events, triggers and animations are stopped here. The subscriptions
+            // queued in BeforeShow are not touched by this method.
             StopPeriodicActions();
 
             if (ActionTriggerManager != null)
@@ -568,6 +568,13 @@ namespace HMI.Views
                                                        TouchEventAction.Down);
                 DisplayObjectView view = null;
 
+                // A first finger starts a new touch: views still bound from one the system
+                // cancelled get their cancel now, and the pointer is hit-tested afresh.
+                if ((motionEvent.Action & MotionEventActions.Mask) == MotionEventActions.Down && displayObjectViewDictionary.Count > 0)
+                {
+                    ClearPanelTouchActivity();
+                }
+
                 // Once a pointer is bound to a view, that view receives all of the pointer's
                 // events, even after it slides off the view.
                 if (displayObjectViewDictionary.ContainsKey(motionEvent.GetPointerId(motionEvent.ActionIndex)))
@@ -688,8 +695,9 @@ namespace HMI.Views
                         mIsGesturing = false;
                         break;
                     case MotionEventActions.Cancel:
-                        // Cancel clears the flags but keeps the pointer bindings.
-                        // ClearPanelTouchActivity is what drops them.
+                        // Cancel clears the flags but keeps the pointer bindings, as the pager
+                        // still hands a swipe's later events on; the next first-finger Down
+                        // drops them through ClearPanelTouchActivity.
                         mIsGestureLocked = false;
                         mIsGesturing = false;
                         isTouchStateFresh = false;

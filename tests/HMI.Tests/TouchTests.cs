@@ -163,18 +163,22 @@ namespace HMI.Tests
 			screen.Touch("up", 0, toX, 400);
 		}
 
-		[Fact]
-		public void SliderFollowsTheFingerAndWritesTheSnappedValue()
+		// A 400 x 100 slider at (0, 0) over 0..100 in steps of 10; its 40 px thumb travels 360 px.
+		static string Slider(string variable, string members = "")
 		{
-			// A 400 x 100 slider at (0, 0) over 0..100 in steps of 10; its 40 px thumb travels 360 px.
-			screen = TestApp.Open(Project(Panel("0xFF000000",
-				"<SliderPart name=\"Slider\"><Float name=\"X\">0</Float><Float name=\"Y\">0</Float><Float name=\"Width\">400</Float><Float name=\"Height\">100</Float>"
-				+ "<String name=\"Variable\">@Var:A</String><Float name=\"Min\">0</Float><Float name=\"Max\">100</Float><String name=\"Orientation\">Horizontal</String>"
+			return "<SliderPart name=\"Slider\"><Float name=\"X\">0</Float><Float name=\"Y\">0</Float><Float name=\"Width\">400</Float><Float name=\"Height\">100</Float>"
+				+ "<String name=\"Variable\">" + variable + "</String><Float name=\"Min\">0</Float><Float name=\"Max\">100</Float><String name=\"Orientation\">Horizontal</String>" + members
 				+ "<Float name=\"SnapInterval\">10</Float><Path name=\"MarkerPath\">#Part:Children.Inset.Children.Marker</Path><Path name=\"BarPath\">#Part:Children.Inset.Children.Bar</Path>"
 				+ "<Path name=\"InsetPath\">#Part:Children.Inset</Path><Array name=\"Children\"><Group name=\"Inset\"><Float name=\"X\">0</Float><Float name=\"Y\">0</Float>"
 				+ "<Float name=\"Width\">400</Float><Float name=\"Height\">100</Float><Array name=\"Children\"><Rectangle name=\"Bar\"><Color name=\"Color\">0xFF3AD88F</Color></Rectangle>"
 				+ "<Ellipse name=\"Marker\"><Float name=\"Width\">40</Float><Float name=\"Height\">40</Float><Color name=\"Color\">0xFFFFFFFF</Color></Ellipse>"
-				+ "</Array></Group></Array></SliderPart>")));
+				+ "</Array></Group></Array></SliderPart>";
+		}
+
+		[Fact]
+		public void SliderFollowsTheFingerAndWritesTheSnappedValue()
+		{
+			screen = TestApp.Open(Project(Panel("0xFF000000", Slider("@Var:A"))));
 			screen.Touch("down", 0, 20, 50);
 			screen.Touch("move", 0, 120, 50);
 			screen.Touch("move", 0, 200, 50);
@@ -184,6 +188,21 @@ namespace HMI.Tests
 			screen.Touch("up", 0, 200, 50);
 			// 180 px of 360 is 50.
 			Assert.Equal(50, Var("A"));
+		}
+
+		[Fact]
+		public void ATouchTheSystemCancelsLeavesNoViewBoundAndNoVariableLocked()
+		{
+			screen = TestApp.Open(Project(Panel("0xFF000000", Slider("@Part:Target", "<String name=\"Target\">@Var:A</String><Bool name=\"RealtimeUpdate\">true</Bool>") + Button("Add", 500, "<AddAction name=\"a\"><Int name=\"Result\">@Var:C</Int><Int name=\"Operand\">5</Int></AddAction>"))));
+			// a live slider's thumb held down (its variable given through a member of the part), then the system
+			// cancels the touch
+			screen.Touch("down", 0, 20, 50);
+			Assert.True(Global.Project.Variables["A"].IsLocked);
+			TestApp.OnUi(() => Global.Activity.currPanelView.nativeView.OnTouchEvent(
+				Android.Views.MotionEvent.Obtain(0, 0, Android.Views.MotionEventActions.Cancel, 20, 50, Android.Views.MetaKeyStates.None)));
+			screen.Tap(550, 50);
+			Assert.Equal(5, Var("C"));
+			Assert.False(Global.Project.Variables["A"].IsLocked);
 		}
 
 		[Fact]
