@@ -161,7 +161,7 @@ namespace HMI.Views
 			}
 
 			bool rotated = false;
-			if (rotate == 90)
+			if (rotate == 270)
 			{
 				// Rotating by 270 maps x into negative y, so shifting by the bitmap width brings
 				// the image back on screen. For 90, a shift by the height does the same on x.
@@ -169,7 +169,7 @@ namespace HMI.Views
 				m.PostTranslate(0f, bitmap.Width);
 				rotated = true;
 			}
-			else if (rotate == 270)
+			else if (rotate == 90)
 			{
 				m.PostRotate(90);
 				m.PostTranslate(bitmap.Height, 0f);

@@ -67,7 +67,12 @@ namespace HMI.Views {
           // the previous fillColor but still marks it dirty.
           var cf = CoreValueRef.DereferenceValue((CoreValue) member);
           if(cf is CoreValueColor) {
+            // An Alpha that came before the first color is applied to it now
+            bool alphaWaits = fillColor == null && coreStruct.GetMember("Alpha") != null;
             fillColor = cf as CoreValueColor;
+            if(alphaWaits) {
+              UpdateMemberByName("Alpha");
+            }
           }
           isFillColorDirty = true;
           NeedsRedraw = true;
@@ -76,11 +81,13 @@ namespace HMI.Views {
           alpha = ((CoreValue) member).ValueAsFloat();
   				AllocateFillPaint();
           // copy colors to new shaders with alpha...
-  				var alphaScaleFactor = (int) (alpha * 255.0f);
-  				var f1 = (fillColor.SolidColor >> 16) & 255; //RED
-  				var f2 = (fillColor.SolidColor >> 8) & 255;  //GREEN
-  				var f3 = (fillColor.SolidColor >> 0) & 255;  //BLUE          
-  				fillColor.SolidColor = (int) Android.Graphics.Color.Argb(alphaScaleFactor,f1,f2,f3);        
+          if(fillColor != null) {
+  				  var alphaScaleFactor = (int) (alpha * 255.0f);
+  				  var f1 = (fillColor.SolidColor >> 16) & 255; //RED
+  				  var f2 = (fillColor.SolidColor >> 8) & 255;  //GREEN
+  				  var f3 = (fillColor.SolidColor >> 0) & 255;  //BLUE          
+  				  fillColor.SolidColor = (int) Android.Graphics.Color.Argb(alphaScaleFactor,f1,f2,f3);        
+          }
 
   				isFillColorDirty = true;
   			}
@@ -169,16 +176,17 @@ namespace HMI.Views {
                 float xoffset = 0;
                 float yoffset = 0;
                 // A stroked line with zero height or width uses the stroke width as its extent,
-                // and the half offset centers the gradient on the line. For example, stroke 4 with
-                // height 0 gives height 4 and yoffset 2.
+                // and the half offset centers the gradient on the line. For example, a 4 px stroke
+                // with height 0 spans 4 px with yoffset 2. The stroke width is in screen pixels
+                // already, so the extent is taken back to design units.
                 if(paint.StrokeWidth > 0) {
                   if(height == 0) {
-                    height = paint.StrokeWidth;
-                    yoffset = height / 2f;
+                    height = Util.ConvertFromScreenSize(paint.StrokeWidth);
+                    yoffset = paint.StrokeWidth / 2f;
                   }
                   if(width == 0) {
-                    width = paint.StrokeWidth;
-                    xoffset = width / 2f;
+                    width = Util.ConvertFromScreenSize(paint.StrokeWidth);
+                    xoffset = paint.StrokeWidth / 2f;
                   }
                 }
                 // Fractions are multiplied by the converted size; for example, a start x of 0.5

@@ -141,13 +141,14 @@ namespace HMI.Views
             int size = 1;
             Rect bounds = new Rect();
             bool isOk = false;
-            while (!isOk)
+            // Past 90 the result is capped anyway, so a text that never grows wider (an empty
+            // one) ends the loop there.
+            while (!isOk && size <= 90)
             {
                 paint.TextSize = size;
                 paint.GetTextBounds(text, 0, text.Length, bounds);
                 int width = bounds.Width();
-                // The loop ends only once the text grows wider than desiredWidth; the result can
-                // be 0 if size 1 is already too wide.
+                // The result can be 0 if size 1 is already too wide.
                 if (desiredWidth < width)
                 {
                     size--;

@@ -39,6 +39,7 @@ namespace HMI.Tests
 			+ W("Ellipse", "Radial", 300, 20, 120, 80, C("Color", "R:0.5,0.5|0xFFFFFFFF,0xFF008000|0,1") + Stroke)
 			+ W("Rectangle", "Turned", 460, 20, 80, 80, C("Color", "0xFF00C000") + F("Rotation", "45") + F("Scale", "50"))
 			+ W("Ellipse", "Faint", 580, 20, 80, 80, C("Color", "0xFF0000FF") + F("Alpha", "0.5"))
+			+ W("Ellipse", "FaintFirst", 600, 150, 50, 50, F("Alpha", "0.5") + C("Color", "0xFF0000FF"))
 			+ W("Line", "Line", 0, 0, 0, 0, P("20,140,140,240") + C("StrokeColor", "0xFFFFFF00") + F("StrokeWidth", "6"))
 			+ W("PolyLine", "PolyLine", 0, 0, 0, 0, P("160,240,200,140,240,240,280,140") + Stroke)
 			+ W("Polygon", "Polygon", 0, 0, 0, 0, P("300,240,360,140,420,240") + C("Color", "0xFFFF8000") + Stroke)
@@ -138,6 +139,7 @@ namespace HMI.Tests
 		[InlineData(278, 60, 0xFF0300FC)]	// blue end
 		[InlineData(360, 60, 0xFFFFFFFF)]	// radial gradient centre
 		[InlineData(620, 60, 0xFF2020A0)]	// half-transparent blue
+		[InlineData(625, 175, 0xFF2020A0)]	// the same with Alpha given before Color
 		[InlineData(80, 190, 0xFFFFFF00)]	// line
 		[InlineData(200, 141, 0xFF000000)]	// polyline vertex
 		[InlineData(240, 160, Back)]	// polyline, open between its legs
@@ -253,17 +255,28 @@ namespace HMI.Tests
 			Check(screen.Draw(), 45, 405, Back);
 			ShowImages();
 			Bitmap shot = screen.Draw();
-			// a test image pixel spans 25 units; rows: plain with its border, flipped, turned 90 (the view turns it
-			// anticlockwise), themed, sliced
+			// a test image pixel spans 25 units; rows: plain with its border, flipped, turned 90 clockwise, themed, sliced
 			(float x, float y, uint argb)[] expected = {
 				(45, 405, 0xFFFF0000), (95, 405, 0xFF0000FF), (45, 455, 0xFF00FF00), (95, 455, 0xFFFFFF00), (20, 430, 0xFF000000),
 				(165, 405, 0xFF0000FF), (215, 405, 0xFFFF0000), (165, 455, 0xFFFFFF00),
-				(285, 405, 0xFF0000FF), (335, 405, 0xFFFFFF00), (285, 455, 0xFFFF0000),
+				(285, 405, 0xFF00FF00), (335, 405, 0xFFFF0000), (285, 455, 0xFFFFFF00),
 				(430, 430, 0xFF808080),
 				(640, 430, 0xFF000000), (501, 381, 0xFFFFFFFF), (779, 479, 0xFFFFFFFF), (640, 380.2f, 0xFFFFFFFF),
 			};
 			foreach ((float x, float y, uint argb) in expected)
 				Check(shot, x, y, argb);
+		}
+
+		[Fact]
+		public void OutlinedWatermarkWithNoTextDraws()
+		{
+			// off the UI thread, so a draw that never ends holds up only this test
+			System.Threading.Tasks.Task draw = System.Threading.Tasks.Task.Run(() => {
+				WaterMark mark = new WaterMark(Global.Activity, 2f, true, 0, 0);
+				mark.Text = "";
+				mark.Draw(new Canvas(Bitmap.CreateBitmap(100, 100, Bitmap.Config.Argb8888)));
+			});
+			Assert.True(draw.Wait(5000));
 		}
 	}
 }
