@@ -90,7 +90,7 @@ namespace HMI.Views
                         {
                             this.renderIndexQueue.Enqueue(this.selectedIndex);
                             // Only the first queued entry requests a redraw. The rest are drained
-                            // one per update, starting from Draw.
+                            // one per draw, starting from Draw.
                             if (this.renderIndexQueue.Count == 1)
                             {
                                 FireRedraw();
@@ -170,9 +170,9 @@ namespace HMI.Views
                 if (this.usesQueue)
                 {
                     // A new Handler posts to the current thread's looper. With zero delay, the
-                    // next entry is taken on a later pass instead of recursively.
+                    // posted redraw asks for the next draw, which takes the next entry.
                     Handler handler = new Handler();
-                    handler.PostDelayed(this.UpdateRenderIndex, 0);
+                    handler.PostDelayed(this.FireRedraw, 0);
                 }
                 else
                 {

@@ -78,6 +78,8 @@ namespace HMI.Tests
 			Switch("Switch", 520, 260, F("ImageScale", 60)), Switch("Switch2", 520, 390, ""),
 			El("Selector", "Sel", Box(760, 260, 200, 120), I("SelectedIndex", "@Var:Sel"), Arr("Selections",
 				Rect("S0", 0, 0, 200, 120, "0xFFC03030"), Rect("S1", 0, 0, 200, 120, "0xFF30A040"), Rect("S2", 0, 0, 200, 120, "0xFF3050C0"))),
+			El("Selector", "Queued", Box(760, 390, 200, 60), "<Bool name=\"UsesQueue\">true</Bool>", I("SelectedIndex", "@Var:Q"), Arr("Selections",
+				Rect("Q0", 0, 0, 200, 60, "0xFFC03030"), Rect("Q1", 0, 0, 200, 60, "0xFF30A040"), Rect("Q2", 0, 0, 200, 60, "0xFF3050C0"))),
 			El("Callout", "Call", Box(980, 320, 280, 120), C("Color", "0xFFFFF0B0"), F("Radius", 10), S("PointsTo", "Bottom"), F("CalloutLength", 30), F("CalloutDepth", 20)),
 			El("Group", "Grp", Box(20, 360, 300, 140), Arr("Children", Rect("G1", 0, 0, 300, 140, "0xFF504070"), El("Ellipse", "G2", Box(100, 20, 100, 100), C("Color", "0xFFE0E0FF")))),
 			El("LayerGroup", "Layers", Box(340, 360, 160, 140), Arr("Children", Rect("L1", 0, 0, 160, 140, "0xFF705040"), Rect("L2", 30, 30, 100, 80, "0xFFFF9060"))),
@@ -93,7 +95,7 @@ namespace HMI.Tests
 			El("Web", "Web", Box(800, 460, 460, 320), S("Url", "@Var:Url"))) + "</Panel>";
 
 		static readonly string Project = "<Project Version=\"3\">" + S("FirstPanel", "main1") + I("ScreenWidth", "1280") + I("ScreenHeight", "800") + Arr("Variables",
-			El("Variable", "Level", S("DataType", "INT"), I("Value", "40")), El("Variable", "Sel", S("DataType", "INT"), I("Value", "1")),
+			El("Variable", "Level", S("DataType", "INT"), I("Value", "40")), El("Variable", "Sel", S("DataType", "INT"), I("Value", "1")), El("Variable", "Q", S("DataType", "INT")),
 			El("Variable", "Sw", S("DataType", "INT")), El("Variable", "Url", S("DataType", "STRING"), S("Value", "http://example.test/a"))) + "</Project>";
 
 		readonly Screen screen = TestApp.Open(new Dictionary<string, string> { { "project.xml", Project }, { "panels/main1.xml", Panel } });
@@ -201,6 +203,26 @@ namespace HMI.Tests
 			Set("Sel", 0);
 			Assert.Equal(new[] { true, false, false }, new[] { "Sel.S0", "Sel.S1", "Sel.S2" }.Select(p => Find(p).isVisible));
 			Assert.Equal(0xFFC03030u, Pixel(screen.Draw(), 860, 320));
+		}
+
+		[Fact]
+		public void QueuedSelectorShowsEachSelectionForADraw()
+		{
+			SelectorView sel = (SelectorView)Find("Queued");
+			screen.Draw();
+			TestApp.OnUi(() => {
+				foreach (int i in new[] { 2, 1, 0, 1, 2 })
+					Global.Project.Variables["Q"].Value.SetIntValue(i);
+			});
+			// A draw of the stand-in takes up to three frames, one entry each; the last two wait for
+			// the next draw instead of passing unseen in between.
+			List<int> shown = new List<int>();
+			for (int draw = 0; draw < 2; draw++) {
+				screen.Draw();
+				System.Threading.Thread.Sleep(100);
+				TestApp.OnUi(() => shown.Add(sel.renderIndex));
+			}
+			Assert.Equal(new[] { 0, 2 }, shown);
 		}
 
 		[Fact]
