@@ -73,7 +73,7 @@ namespace HMI.Views
 
         /// <summary>
         /// Builds child views from the members of a struct, in the order that Members.Values
-        /// enumerates them.
+        /// enumerates them. As for an array, only the views actually added are counted.
         /// </summary>
         static public void CreateChildViewsFromStruct(GroupView parentView, CoreStruct coreStruct)
         {
@@ -90,9 +90,9 @@ namespace HMI.Views
                     {
                         Trace.Info("Adding Child view");
                         parentView.AddChildView(childView, childIdx);
+                        ++childIdx;
                     }
                 }
-                ++childIdx;
             }
         }
 
