@@ -589,7 +589,8 @@ namespace HMI.Views
 		/// <summary>
 		/// Centres the track on the marker across the slider axis, as an anchored layout string.
 		/// Example: a marker 30 high at Y 5, a track 10 high and Top alignment give 15 − 5 + 5 =
-		/// 15, so "T+15"; both centres sit at 20.
+		/// 15, so "T+15"; both centres sit at 20. The number is written invariant, as the layout
+		/// reads it, whatever the device's locale.
 		/// </summary>
 		protected void UpdateTrack ()
 		{
@@ -623,7 +624,7 @@ namespace HMI.Views
 								{
 									float mY = markerY.ValueAsFloat();
 									double position = markerDifference - trackDifference + mY;
-									layout.SetMemberStringValue("Y", "T+" + position);
+									layout.SetMemberStringValue("Y", "T+" + position.ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
 								}
 								break;
 
@@ -640,7 +641,7 @@ namespace HMI.Views
 									// bottom edge.
 									float offset = iH - mY - mH;
 									double position = markerDifference - trackDifference + offset;
-									layout.SetMemberStringValue("Y", "B-" + position);
+									layout.SetMemberStringValue("Y", "B-" + position.ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
 								}
 								break;
 
@@ -668,7 +669,7 @@ namespace HMI.Views
 								{
 									float mX = markerX.ValueAsFloat();
 									double position = markerDifference - trackDifference + mX;
-									layout.SetMemberStringValue("X", "L+" + position);
+									layout.SetMemberStringValue("X", "L+" + position.ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
 								}
 								break;
 
@@ -683,7 +684,7 @@ namespace HMI.Views
 									float mX = markerX.ValueAsFloat();
 									float offset = iW - mX - mW;
 									double position = markerDifference - trackDifference + offset;
-									layout.SetMemberStringValue("X", "R-" + position);
+									layout.SetMemberStringValue("X", "R-" + position.ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
 								}
 								break;
 
