@@ -195,6 +195,15 @@ namespace ProjectConvert
             {
                 File.Copy(filePath, "project.xml");
             }
+            // The panels are converted, so the project file carries the current version
+            if (File.Exists("project.xml") && projectVersion < CURRENT_VERSION)
+            {
+                XmlDocument projectXml = new XmlDocument();
+                projectXml.PreserveWhitespace = true;
+                projectXml.Load("project.xml");
+                projectXml.DocumentElement.SetAttribute("Version", CURRENT_VERSION.ToString());
+                projectXml.Save("project.xml");
+            }
 
             filePath = Path.Combine(sourceDir, "tables.xml");
 

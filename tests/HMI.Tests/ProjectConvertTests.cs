@@ -71,8 +71,13 @@ namespace HMI.Tests
 			Assert.Equal("@Part:Format.DigitGrouping", edit.SelectSingleNode("Bool[@name='EnableDigitGrouping']").InnerText);
 			Assert.Equal("@Exp:@Var:Step", doc.SelectSingleNode("//AddAction[@name='Add']/Int[@name='Operand']").InnerText);
 			Assert.Equal("5", doc.SelectSingleNode("//AddAction[@name='Add5']/Int[@name='Operand']").InnerText);
-			Assert.True(File.Exists(Path.Combine(Dst, "project.xml")));
 			Assert.True(File.Exists(Path.Combine(Dst, "tables.xml")));
+
+			// The copied project file carries the current version, as its converted panels do
+			var project = new XmlDocument();
+			project.Load(Path.Combine(Dst, "project.xml"));
+			Assert.Equal(ProjectConverter.CURRENT_VERSION.ToString(), project.DocumentElement.GetAttribute("Version"));
+			Assert.Equal("panel1", project.SelectSingleNode("//String[@name='FirstPanel']").InnerText);
 		}
 
 		[Fact]
