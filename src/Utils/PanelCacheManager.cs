@@ -88,7 +88,7 @@ namespace HMI.Utils
       if (!hashTable.ContainsKey(name))
       {
         // An unknown name is reported to the handler as null, so the caller is not left waiting.
-        NotifyCurrentPanelLoaded(default(V));
+        NotifyCurrentPanelLoaded(default(V), currentSequence);
         return;
       }
 
@@ -106,7 +106,7 @@ namespace HMI.Utils
         // not report the same panel a second time.
         lock (this.notificationMutex)
         {
-          NotifyCurrentPanelLoaded(currentPanel);
+          NotifyCurrentPanelLoaded(currentPanel, currentSequence);
           notification = null;
         }
       }
@@ -127,7 +127,7 @@ namespace HMI.Utils
 
       if (!hashTable.ContainsKey(name))
       {
-        NotifyCurrentPanelLoaded(default(V));
+        NotifyCurrentPanelLoaded(default(V), currentSequence);
         return;
       }
 
@@ -135,13 +135,14 @@ namespace HMI.Utils
       // The CacheThread will notify the notification handler of its loading.
     }
 
-    private void NotifyCurrentPanelLoaded(V currentPanel)
+    private void NotifyCurrentPanelLoaded(V currentPanel, int seq)
     {
       // When called from the cache thread, the handler runs there, not on the caller's thread, and
-      // it runs while this lock is held.
+      // it runs while this lock is held. A panel loaded for an older request (seq) is not
+      // reported, since the handler now belongs to the newer one.
       lock (notificationMutex)
       {
-        if (notification != null)
+        if (notification != null && seq == currentSequence)
           notification(currentPanel);
       }
     }
@@ -365,7 +366,8 @@ namespace HMI.Utils
       public void StopCacheThread()
       {
         // Raised priority lets the cache thread reach the exit task sooner and release its panels.
-        thread.Priority = ThreadPriority.Highest;
+        if (thread.IsAlive)
+          thread.Priority = ThreadPriority.Highest;
         SetAsynchronousTask(() => 
         {
           state = ThreadState.EXITING;
@@ -390,9 +392,13 @@ namespace HMI.Utils
       }
       public void SetSequence(int seq, string panelName)
       {
-        ClearCacheQueue();
-        this.sequence = seq;
-        this.currentPanel = panelName;
+        // The queue and current panel belong to the cache thread, so they change there.
+        SetAsynchronousTask(() =>
+        {
+          ClearCacheQueue();
+          this.sequence = seq;
+          this.currentPanel = panelName;
+        });
       }
       private void threadCycle()
       {
@@ -421,6 +427,9 @@ namespace HMI.Utils
                 {
                   Trace.Debug(e.StackTrace);
                   Trace.Debug("Exception caught in PanelCacheManager.threadCycle(). ThreadState.LOADINGCURRENTPANEL");
+                  // The panel that failed is reported as null, and is not loaded again every cycle.
+                  state = ThreadState.INACTIVE;
+                  parent.NotifyCurrentPanelLoaded(default(V), sequence);
                 }
               }
               break;
@@ -437,7 +446,12 @@ namespace HMI.Utils
                   Trace.Debug("Exception caught in PanelCacheManager.threadCycle(). ThreadState.PRECACHING");
                 }
                 if (status == false)
+                {
+                  // The next inactive check waits, so a panel that failed to load is not tried
+                  // again at once.
                   state = ThreadState.INACTIVE;
+                  controller.Reset();
+                }
               }
               break;
             case ThreadState.BULKCACHING:
@@ -449,6 +463,8 @@ namespace HMI.Utils
                 catch
                 {
                   Trace.Debug("Exception caught in PanelCacheManager.threadCycle(). ThreadState.BULKCACHING");
+                  state = ThreadState.INACTIVE;
+                  parent.NotifyCurrentPanelLoaded(default(V), sequence);
                 }
               }
               break;
@@ -699,7 +715,7 @@ namespace HMI.Utils
           status = ServiceCacheQueue();
         }
         state = ThreadState.INACTIVE;
-        parent.NotifyCurrentPanelLoaded(priority.PanelViewObject);
+        parent.NotifyCurrentPanelLoaded(priority.PanelViewObject, sequence);
         
         Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
       }
@@ -769,7 +785,7 @@ namespace HMI.Utils
           }
         }
         // A panel that failed to load is reported as null.
-        parent.NotifyCurrentPanelLoaded(priority.PanelViewObject);
+        parent.NotifyCurrentPanelLoaded(priority.PanelViewObject, sequence);
         Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
         BuildCacheQueue();
       }

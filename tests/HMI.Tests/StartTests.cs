@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Device;
 using HMI.Utils;
+using HMI.Views;
 using RemoteDevice;
 using Xunit;
 
@@ -61,6 +63,64 @@ namespace HMI.Tests
 			// A zip the server does not have ends the activity.
 			Assert.Equal(0u, Start("missing.zip", "1", port, Guid.NewGuid().ToString()));
 			server.Stop();
+		}
+
+		// main1, main2, a panel that fails to build (its Contents is no array) and one slow to build
+		static Screen OpenForCache()
+		{
+			Dictionary<string, string> files = Project("0xFF000000");
+			files["panels/main2.xml"] = files["panels/main1.xml"];
+			files["panels/main1.xml"] = "<Panel><Array name=\"Contents\">"
+				+ TouchTests.Button("Go", 0, "<ChangePanelAction name=\"g\"><String name=\"PanelName\">bad1</String></ChangePanelAction>") + "</Array></Panel>";
+			files["panels/bad1.xml"] = "<Panel><String name=\"Contents\">none</String></Panel>";
+			string rects = "";
+			for (int i = 0; i < 1500; i++)
+				rects += "<Rectangle name=\"R" + i + "\"><Float name=\"X\">" + i % 40 * 20 + "</Float><Float name=\"Y\">" + i / 40 * 20 + "</Float><Float name=\"Width\">10</Float><Float name=\"Height\">10</Float></Rectangle>";
+			files["panels/slow1.xml"] = "<Panel><Array name=\"Contents\">" + rects + "</Array></Panel>";
+			return TestApp.Open(files);
+		}
+
+		static PanelCacheManager<PanelView>.CurrentPanelNotificationHandler Record(List<string> shown, string request)
+		{
+			return pv => { lock (shown) shown.Add(request + ":" + (pv == null ? "null" : pv.coreStruct.Name)); };
+		}
+
+		[Fact]
+		public void PanelCacheGetsPastAFailingPanelAndReportsEachPanelToItsOwnRequest()
+		{
+			Screen screen = OpenForCache();
+			PanelCacheManager<PanelView> cache = new PanelCacheManager<PanelView>();
+			List<string> shown = new List<string>();
+			TextWriter console = Console.Out;
+			StringWriter log = new StringWriter();
+			try {
+				// The app's preloading tries the failing panel that main1 links to again only after a wait
+				Console.SetOut(TextWriter.Synchronized(log));
+				Thread.Sleep(1000);
+				Console.SetOut(console);
+				Assert.InRange(log.ToString().Split("ThreadState.PRECACHING").Length, 2, 6);
+
+				cache.SetCurrentPanel("bad1", Record(shown, "bad"));
+				TestApp.WaitFor(() => { lock (shown) return shown.Contains("bad:null"); });
+				cache.SetInitialPanel("bad1", true, Record(shown, "bulk"));
+				TestApp.WaitFor(() => { lock (shown) return shown.Contains("bulk:null"); });
+
+				// A second request while the first panel is still loading: its handler hears of its own panel only
+				cache.SetCurrentPanel("slow1", Record(shown, "first"));
+				Thread.Sleep(50);
+				cache.SetCurrentPanel("main2", Record(shown, "second"));
+				TestApp.WaitFor(() => { lock (shown) return shown.Contains("second:main2"); });
+				Thread.Sleep(500);
+				lock (shown)
+					Assert.DoesNotContain("second:slow1", shown);
+
+				// Disposing after the cache thread has stopped
+				cache.StopCacheThread();
+				Thread.Sleep(500);
+			} finally {
+				cache.Dispose();
+				screen.Quit();
+			}
 		}
 
 		[Fact]
