@@ -85,7 +85,7 @@ namespace HMI.Utils
         {
             // Tag grammar: var:Name or var:Name,[N][0]T.D. N turns on grouping, a leading 0 pads
             // with zeros, T is total digits and D is decimal digits, e.g. var:Speed,N05.2.
-            if (innerTxt [0] == 'v' && innerTxt [1] == 'a' && innerTxt [2] == 'r' && innerTxt [3] == ':')
+            if (innerTxt.StartsWith ("var:", StringComparison.Ordinal))
             {
                 bool formatNumber = false;
                 bool leadingZeros = false;
@@ -99,16 +99,16 @@ namespace HMI.Utils
                     string[] parts = varName.Substring (indexOfFirstComma + 1).Split ('.');
                     if (parts.Length > 1)
                     {
-                        formatNumber = parts [0] [0] == 'N';
+                        formatNumber = parts [0].StartsWith ('N');
 
                         if (formatNumber)
                         {
-                            leadingZeros = (parts [0] [1] == '0');
+                            leadingZeros = (parts [0].Length > 1 && parts [0] [1] == '0');
                             parts [0] = parts [0].Substring (1);
                         }
                         else
                         {
-                            leadingZeros = (parts [0] [0] == '0');
+                            leadingZeros = parts [0].StartsWith ('0');
                         }
 
                         // A count that does not parse stays 0.
@@ -169,7 +169,7 @@ namespace HMI.Utils
                 else
                     return ErrorString;
             }
-            else if (innerTxt [0] == 't' && innerTxt.StartsWith ("timestamp:"))
+            else if (innerTxt.StartsWith ("timestamp:"))
             {
                 // Everything after the 10-character prefix is a .NET date format applied to local
                 // time, e.g. <timestamp:HH:mm> shows 14:05.

@@ -198,6 +198,8 @@ namespace HMI.Tests
 			string text = Exp("DynamicText.Expand(\"<var:Temp,5.1>|<var:Count,5.2>|<var:Count>|<var:Name>|<var:Nope>\")").ValueAsString();
 
 			Assert.Equal(12.5.ToString("####.0") + "|" + 12.34m.ToString("###.0#") + "|1234|Tank A|??", text);
+			// An empty or short tag, or a format without its digits, is no tag: the rest of the text still shows
+			Assert.Equal("a??b??c1234", Exp("DynamicText.Expand(\"a<>b<va>c<var:Count,N.2>\")").ValueAsString());
 		}
 
 		[Theory]
