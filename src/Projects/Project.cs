@@ -129,16 +129,16 @@ namespace HMI.Projects
 			DeviceUuid = deviceUuid;
 			ProjectUuid = projectUuid;
 			Version = version;
-			LoadProject(deviceUuid, projectUuid, version);
-			// This runs after loading, so Protocols, Devices and Variables end up as new empty
-			// dictionaries even if entries were added while the XML was instantiated.
+			// This runs before loading, so Protocols, Devices and Variables exist even if the
+			// load fails, and entries added while the XML is instantiated are kept.
 			InitializeLocalMembers();
+			LoadProject(deviceUuid, projectUuid, version);
 		}
 
 		public Project(string xmlPath)
 		{
-			LoadProjectFromXML(xmlPath);
 			InitializeLocalMembers();
+			LoadProjectFromXML(xmlPath);
 		}
 		
 		private void InitializeLocalMembers()
@@ -329,7 +329,7 @@ namespace HMI.Projects
 			try
 			{
 				CoreStruct projectStruct = null;
-				XmlTextReader reader = new XmlTextReader(filePath);
+				using XmlTextReader reader = new XmlTextReader(filePath);
 				reader.XmlResolver = null;
 				reader.WhitespaceHandling = WhitespaceHandling.None;
 				// This skips the declaration and comments so the check below sees the root
@@ -728,7 +728,7 @@ namespace HMI.Projects
 			try
 			{
 				CoreStruct panelStruct = null;
-				XmlTextReader reader = new XmlTextReader(filePath);
+				using XmlTextReader reader = new XmlTextReader(filePath);
 				reader.XmlResolver = null;
 				reader.WhitespaceHandling = WhitespaceHandling.None;
 				reader.MoveToContent();

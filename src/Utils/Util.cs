@@ -124,7 +124,7 @@ namespace HMI.Utils
             // Extract zip file using the DotNetZip library
             try
             {
-                Ionic.Zip.ZipFile zipfile = Ionic.Zip.ZipFile.Read(zippath);
+                using Ionic.Zip.ZipFile zipfile = Ionic.Zip.ZipFile.Read(zippath);
                 string basePath = Path.GetFullPath(testpath);
                 // The trailing separator makes the prefix test exact. With base /p/a/, an entry
                 // resolving to /p/ab/x is rejected instead of matching /p/a.

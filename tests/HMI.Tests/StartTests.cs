@@ -124,6 +124,19 @@ namespace HMI.Tests
 		}
 
 		[Fact]
+		public void OpeningTheProjectAndAPanelLeavesNoFileOpen()
+		{
+			Screen screen = TestApp.Open(Project("0xFF000000"));
+			try {
+				Global.Project.LoadPanel("main1");
+				foreach (string file in new[] { "project.xml", "panels/main1.xml" })
+					using (new FileStream(Path.Combine(Global.Project.GetProjectPath(), file), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+			} finally {
+				screen.Quit();
+			}
+		}
+
+		[Fact]
 		public void ExtractUnzipsIntoTheProjectFolderAndRefusesEntriesOutsideIt()
 		{
 			TestApp.Start();
@@ -131,6 +144,7 @@ namespace HMI.Tests
 			TestApp.Zip(zip, Project("0xFF000000"));
 			Assert.True(Util.Extract(zip, "dev", "proj"));
 			Assert.True(File.Exists(Util.GetProjectFolder() + "/dev/proj/panels/main1.xml"));
+			using (new FileStream(zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
 
 			TestApp.Zip(zip, new Dictionary<string, string> { { "../escape.xml", "x" } });
 			Assert.False(Util.Extract(zip, "dev", "proj"));
