@@ -167,6 +167,11 @@ namespace HMI.Utils
         {
             try
             {
+                // The player replaced is released first.
+                if (mediaPlayer != null)
+                {
+                    mediaPlayer.Release();
+                }
                 // MediaPlayer.Create returns an already prepared player, so Prepare is not called.
                 // A null result throws on the next line and yields false.
                 mediaPlayer = MediaPlayer.Create(context, idSound);
@@ -184,6 +189,10 @@ namespace HMI.Utils
         {
             try
             {
+                if (mediaPlayer != null)
+                {
+                    mediaPlayer.Release();
+                }
                 mediaPlayer = MediaPlayer.Create(context, uri);
                 mediaPlayer.SetAudioStreamType(Android.Media.Stream.Music);
                 mediaPlayer.Start();

@@ -276,7 +276,7 @@ namespace HMI.Utils
 						ExtractWithinFolder (zip, cacheFolder);
 					}
 					// The record stores the uncompressed size, not the download size.
-					projectCache [app.UniqueKey] = new ProjectCacheRecord (app, totalExtractSize);
+					lock (projectCache) { projectCache [app.UniqueKey] = new ProjectCacheRecord (app, totalExtractSize); }
 					cacheChanged = true;
 					app.Status = CacheStatus.Available;
 					return SyncResultStatus.OK;
@@ -355,7 +355,7 @@ namespace HMI.Utils
 						};
 						ExtractWithinFolder (zip, cacheFolder);
 					}
-					projectCache [app.UniqueKey] = new ProjectCacheRecord (app, projectDownloadSize);
+					lock (projectCache) { projectCache [app.UniqueKey] = new ProjectCacheRecord (app, projectDownloadSize); }
 					cacheChanged = true;
 					app.Status = CacheStatus.Available;
 					// A Cancel during extraction keeps the installed files and record. Only the
