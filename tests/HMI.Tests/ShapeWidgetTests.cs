@@ -39,7 +39,7 @@ namespace HMI.Tests
 			+ W("Ellipse", "Radial", 300, 20, 120, 80, C("Color", "R:0.5,0.5|0xFFFFFFFF,0xFF008000|0,1") + Stroke)
 			+ W("Rectangle", "Turned", 460, 20, 80, 80, C("Color", "0xFF00C000") + F("Rotation", "45") + F("Scale", "50"))
 			+ W("Ellipse", "Faint", 580, 20, 80, 80, C("Color", "0xFF0000FF") + F("Alpha", "0.5"))
-			+ W("Ellipse", "FaintFirst", 600, 150, 50, 50, F("Alpha", "0.5") + C("Color", "0xFF0000FF"))
+			+ W("Ellipse", "FaintFirst", 700, 120, 50, 50, F("Alpha", "0.5") + C("Color", "0xFF0000FF"))
 			+ W("Line", "Line", 0, 0, 0, 0, P("20,140,140,240") + C("StrokeColor", "0xFFFFFF00") + F("StrokeWidth", "6"))
 			+ W("PolyLine", "PolyLine", 0, 0, 0, 0, P("160,240,200,140,240,240,280,140") + Stroke)
 			+ W("Polygon", "Polygon", 0, 0, 0, 0, P("300,240,360,140,420,240") + C("Color", "0xFFFF8000") + Stroke)
@@ -142,7 +142,7 @@ namespace HMI.Tests
 		[InlineData(360, 60, 0xFFFFFFFF)]	// radial gradient centre
 		[InlineData(630, 160, 0xFF000000)]	// a colour name, which is no colour: black
 		[InlineData(620, 60, 0xFF2020A0)]	// half-transparent blue
-		[InlineData(625, 175, 0xFF2020A0)]	// the same with Alpha given before Color
+		[InlineData(725, 145, 0xFF2020A0)]	// the same with Alpha given before Color
 		[InlineData(80, 190, 0xFFFFFF00)]	// line
 		[InlineData(200, 141, 0xFF000000)]	// polyline vertex
 		[InlineData(240, 160, Back)]	// polyline, open between its legs
