@@ -57,8 +57,7 @@ namespace HMI.Core
             // The copy is rebuilt by parsing the string form again. It gets no parent.
             string strval = this.ValueAsString(false);
             // Copy name as a reference to the original name, just in case.
-            CoreValue CV = new CoreValueColor(this.Name, strval);
-            return CV;
+            return new CoreValueColor(this.Name, strval);
         }
 
         public bool IsGradient

@@ -41,8 +41,7 @@ namespace HMI.Core
         public override CoreValue Duplicate()
         {
             // Copy name as a reference to the original name, just in case.
-            CoreValue CV = new CoreValueDouble(this.Name, this.Value);
-            return CV;
+            return new CoreValueDouble(this.Name, this.Value);
         }
 
         /// <summary>

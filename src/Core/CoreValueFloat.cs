@@ -40,8 +40,7 @@ namespace HMI.Core
         public override CoreValue Duplicate()
         {
             // Copy name as a reference to the original name, just in case.
-            CoreValue CV = new CoreValueFloat(this.Name, this.Value);
-            return CV;
+            return new CoreValueFloat(this.Name, this.Value);
         }
 
         /// <summary>

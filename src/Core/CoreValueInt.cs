@@ -39,8 +39,7 @@ namespace HMI.Core
         public override CoreValue Duplicate()
         {
             // Copy name as a reference to the original name, just in case.
-            CoreValue CV = new CoreValueInt(this.Name, this.Value);
-            return CV;
+            return new CoreValueInt(this.Name, this.Value);
         }
         
         /// <summary>
