@@ -410,7 +410,6 @@ namespace HMI.Core
 					// moves the reader to the end tag.
 					if(IsArray(kind)) {
 						if(elementsTypeIsValid) {
-							string arrayContents = memberName;
 							// r.Value is the whole text node; splitting it is left to the Util
 							// parse functions.
 							memberContents = r.Value;
@@ -418,38 +417,38 @@ namespace HMI.Core
 							switch(arrayElementsType) {
 								case "Float":
 									float[] floatArr = Util.ParseFloatArray(memberContents);
-									CoreArray floatArray = new CoreArray(arrayContents);
+									CoreArray floatArray = new CoreArray(memberName);
 									floatArray.AppendFloatValues(floatArr);
 									obj = floatArray;
 									break;
 								case "Double":
 									double[] doubleArr = Util.ParseDoubleArray(memberContents);
-									CoreArray doubleArray = new CoreArray(arrayContents);
+									CoreArray doubleArray = new CoreArray(memberName);
 									doubleArray.AppendDoubleValues(doubleArr);
 									obj = doubleArray;
 									break;
 								case "Bool":
 									bool[] boolArr = Util.ParseBoolArray(memberContents);
-									CoreArray boolArray = new CoreArray(arrayContents);
+									CoreArray boolArray = new CoreArray(memberName);
 									boolArray.AppendBoolValues(boolArr);
 									obj = boolArray;
 									break;
 								case "Int":
 									int[] intArr = Util.ParseIntArray(memberContents);
-									CoreArray intArray = new CoreArray(arrayContents);
+									CoreArray intArray = new CoreArray(memberName);
 									intArray.AppendIntValues(intArr);
 									obj = intArray;
 									break;
 								case "Long":
 									long[] longArr = Util.ParseLongArray(memberContents);
-									CoreArray longArray = new CoreArray(arrayContents);
+									CoreArray longArray = new CoreArray(memberName);
 									longArray.AppendLongValues(longArr);
 									obj = longArray;
 									break;
 								case "Color":
 									// Color arrays are stored as ints parsed from hex text.
 									int[] colorArr = Util.ParseHexIntArray(memberContents);
-									CoreArray colorArray = new CoreArray(arrayContents);
+									CoreArray colorArray = new CoreArray(memberName);
 									colorArray.AppendIntValues(colorArr);
 									obj = colorArray;
 									break;
@@ -457,17 +456,15 @@ namespace HMI.Core
 									throw new XmlParserException(r);
 							}
 						} else {
-							string arrayContents = memberName;
-							CoreArray theArray = new CoreArray(arrayContents);
+							CoreArray theArray = new CoreArray(memberName);
 							ParseArrayElements(r, theArray);
 							obj = theArray;
 						}
 					} else {
 						// The member is an element with child elements - a CoreStruct
-						string structContents = memberName;
 
-						Trace.Info("Creating CoreObject: name=" + structContents + " type=" + kind);
-						CoreStruct theStruct = new CoreStruct(structContents, kind);
+						Trace.Info("Creating CoreObject: name=" + memberName + " type=" + kind);
+						CoreStruct theStruct = new CoreStruct(memberName, kind);
 						// A part stays pushed while its members are parsed, so @Part: and #Part:
 						// references inside it resolve against the nearest enclosing part.
 						if(IsPartType(kind)) {
