@@ -661,26 +661,26 @@ namespace HMI.DataHandling
 
         public DateTime DecodeUnixTimestamp(ByteOrder byteOrder)
         {
-            // The uint is widened to long so that ticks * TicksPerSecond cannot overflow; the
+            // The uint is widened to long so that seconds * TicksPerSecond cannot overflow; the
             // largest value, 4294967295 * 10^7, is about 4.3e16.
-            long ticks = this.DecodeUint(byteOrder);
+            long seconds = this.DecodeUint(byteOrder);
 
             // Zero means no timestamp and maps to default(DateTime), not to the epoch.
-            if (ticks == 0) {
+            if (seconds == 0) {
                 return new DateTime();
             }
 
             // For example, 86400 gives one day after UTCBaseTime.
-            return UTCBaseTime.Add(new TimeSpan(ticks * TimeSpan.TicksPerSecond));
+            return UTCBaseTime.Add(new TimeSpan(seconds * TimeSpan.TicksPerSecond));
         }
 
         public bool EncodeUnixTimestamp(DateTime value, ByteOrder byteOrder)
         {
             // DateTime subtraction ignores Kind, so value must already be UTC. Fractional seconds
             // are truncated, and the result must fit in a uint count of seconds from the base.
-            var ticks = (uint)(value - this.UTCBaseTime).TotalSeconds;
+            var seconds = (uint)(value - this.UTCBaseTime).TotalSeconds;
 
-            return this.EncodeUint(ticks, byteOrder);
+            return this.EncodeUint(seconds, byteOrder);
         }
     }
 }
