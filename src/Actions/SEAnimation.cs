@@ -106,14 +106,14 @@ namespace HMI.Actions
             {
                 foreach (HMIAction action in mActions)
                 {
-                    SetAnimationFrameValueAction setPropertyAction = action as SetAnimationFrameValueAction;
-                    if (setPropertyAction != null)
+                    SetAnimationFrameValueAction frameValueAction = action as SetAnimationFrameValueAction;
+                    if (frameValueAction != null)
                     {
                         // Frame values reach the action through its core struct, not as Execute
                         // arguments.
-                        setPropertyAction.coreStruct.SetMemberFloatValue(SetAnimationFrameValueAction.PERCENT_COMPLETE, percentComplete);
-                        setPropertyAction.coreStruct.SetMemberBoolValue(SetAnimationFrameValueAction.FIRST_ITERATION, firstIteration);
-                        setPropertyAction.Execute(mCoreStruct);
+                        frameValueAction.coreStruct.SetMemberFloatValue(SetAnimationFrameValueAction.PERCENT_COMPLETE, percentComplete);
+                        frameValueAction.coreStruct.SetMemberBoolValue(SetAnimationFrameValueAction.FIRST_ITERATION, firstIteration);
+                        frameValueAction.Execute(mCoreStruct);
                     }
                 }
             }
