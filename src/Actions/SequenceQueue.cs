@@ -55,10 +55,10 @@ namespace HMI.Actions
 
 		int GetMsToNextExecute()
 		{
-			PriorityNode<DateTime, SequenceQueueItem> lastNode = mSchedulingQueue.Peek();
-			if (lastNode == null) {return 5000;}
+			PriorityNode<DateTime, SequenceQueueItem> nextNode = mSchedulingQueue.Peek();
+			if (nextNode == null) {return 5000;}
 			// The result is negative when the head is overdue, which ends the wait at once.
-			return (int)(lastNode.Key - DateTime.Now).TotalMilliseconds;
+			return (int)(nextNode.Key - DateTime.Now).TotalMilliseconds;
 		}
 		
 		// call from other thread
