@@ -100,7 +100,7 @@ namespace HMI.Actions
             ellapsedTimeMillis += deltaTimeMillis;
             // Example: 500 ms elapsed of a 2000 ms duration gives 0.25. The value is capped at 1
             // so the last frame lands on the end value.
-            percentComplete = (float)Math.Min(ellapsedTimeMillis / durationMillis, 1);
+            percentComplete = Math.Min(ellapsedTimeMillis / durationMillis, 1);
 
             lock (mActions)
             {

@@ -121,7 +121,7 @@ namespace HMI.Actions
             // the latched start.
             fixedEndValue = endValue;
 
-            float easingValue = (float)Easing.GetEasingValue(easeType, percentComplete);
+            float easingValue = Easing.GetEasingValue(easeType, percentComplete);
             // Example: start 10, end 50, eased fraction 0.25 gives 20.
             float newValue = fixedStartValue + (fixedEndValue - fixedStartValue) * easingValue;
 

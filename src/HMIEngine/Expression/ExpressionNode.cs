@@ -2385,7 +2385,7 @@ namespace HMIEngine.Expression
 								// and EXP_INVALID_OPERATION.
 								if (idx < Global.Platform.GetSensorValuesCount(type))
 								{
-									result = (double)Global.Platform.GetSensorValue(type, idx);
+									result = Global.Platform.GetSensorValue(type, idx);
 									code = (ushort)Error.NO_ERROR;
 									break;
 								}
@@ -2414,7 +2414,7 @@ namespace HMIEngine.Expression
 								int type = -1;
 
 								int.TryParse(typeObj.ToString(), out type);
-								result = (double)Global.Platform.GetSensorMaxValue(type);
+								result = Global.Platform.GetSensorMaxValue(type);
 								code = (ushort)Error.NO_ERROR;
 								break;
 							}
