@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using HMI.Core;
 using HMI.Variables;
 using HMIEngine.Expression;
+using HMIEngine.Expression.Contract;
 
 namespace HMI.Expressions
 {
@@ -86,7 +87,7 @@ namespace HMI.Expressions
             uint resultCode = expressionRoot.Parse();
             // Only this result code counts as a successful parse. Any other code turns reference
             // building, symbol lookup and change handling into no-ops.
-            IsExpressionReliable = (resultCode == 0x0000FFFF);
+            IsExpressionReliable = (resultCode == (uint)Error.NO_ERROR);
 
 
             // References that cannot be resolved yet leave the dictionary unbuilt, and Update
