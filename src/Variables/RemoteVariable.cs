@@ -432,7 +432,7 @@ namespace HMI.Variables
             {
                 // The first request in a window opens it before the request is enqueued.
                 if (queueTimerEnabled) { ScheduleQueueTimer(); }
-                Device.EnqueueRequest(actionWriteRequest, 10);
+                Device.EnqueueRequest(actionWriteRequest, RequestPriority.Normal);
             }
         }
         /// <summary>
