@@ -178,8 +178,7 @@ namespace HMI.Expressions
             if (!IsExpressionReliable) return null;
 
             // Extract of list of references broken up by operands to the result by our Regex
-            var matches = Regex.Matches(expression, @"[@$](Var.|Project.|Panel.|Part.)[^()|&=!><+\-*/?~%\^,:\s]+([\.][^()|&=!><+\-*/?~%\^,:\s]+)*");
-            return matches;
+            return Regex.Matches(expression, @"[@$](Var.|Project.|Panel.|Part.)[^()|&=!><+\-*/?~%\^,:\s]+([\.][^()|&=!><+\-*/?~%\^,:\s]+)*");
         }
 
         private CoreValue CreateCoreValueReference(string referenceStr)
@@ -269,9 +268,8 @@ namespace HMI.Expressions
 
             var pattern = "([@$](?:Var|Project|Panel|Part))[:]";
             var replacement = "$1.";
-            var result = Regex.Replace(expression, pattern, replacement);
 
-            return result;
+            return Regex.Replace(expression, pattern, replacement);
         }
 
         private string ParseExpressionAddColon(string expression)
@@ -279,9 +277,8 @@ namespace HMI.Expressions
 
             var pattern = "([@$](?:Var|Project|Panel|Part))[\\.]";
             var replacement = "$1:";
-            var result = Regex.Replace(expression, pattern, replacement);
 
-            return result;
+            return Regex.Replace(expression, pattern, replacement);
         }
 
         public void Update()
