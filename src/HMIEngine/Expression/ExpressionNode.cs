@@ -865,7 +865,7 @@ namespace HMIEngine.Expression
 			this.opValue = opPos;
 
 			// Assume unary operator
-			int leftIdx;
+			int rightIdx;
 			
 			// IF has OpCount UNARY in operators but is parsed with two children: the condition on
 			// the left and the "x : y" part on the right.
@@ -895,13 +895,13 @@ namespace HMIEngine.Expression
 				}
 
 				// Fnd the right hand side (the rest part of the expression)
-				leftIdx = 1;
+				rightIdx = 1;
 			}
 			else
 			{
 				// For unary operator, only right hand side is involved.
 				this.childrenNode = new ExpressionNode[1];
-				leftIdx = 0;
+				rightIdx = 0;
 			}
 
 			// The processing of other values should be identical
@@ -915,9 +915,9 @@ namespace HMIEngine.Expression
 				return (uint)Error.EXP_SYNTAX_OPERATOR_OPERAND | (ushort)(this.startPos - opStrIdx);
 			}
 
-			this.childrenNode[leftIdx] = new ExpressionNode(rightStr);
-			this.childrenNode[leftIdx].startPos = opLen + this.startPos + opStrIdx + operators[opPos].OpText.Length;
-			code = this.childrenNode[leftIdx].Parse(dict);
+			this.childrenNode[rightIdx] = new ExpressionNode(rightStr);
+			this.childrenNode[rightIdx].startPos = opLen + this.startPos + opStrIdx + operators[opPos].OpText.Length;
+			code = this.childrenNode[rightIdx].Parse(dict);
 			if (code != (ushort)Error.NO_ERROR)
 			{
 				return code;
@@ -925,15 +925,15 @@ namespace HMIEngine.Expression
 
 			// After '?', the right side must itself have split at ':'. "c ? a" fails with
 			// EXP_SYNTAX_CONDITIONAL.
-			if (this.opValue == (ushort)Ops.IF && this.childrenNode[leftIdx].opValue != (ushort)Ops.ELSE)
+			if (this.opValue == (ushort)Ops.IF && this.childrenNode[rightIdx].opValue != (ushort)Ops.ELSE)
 			{
 				return (uint)Error.EXP_SYNTAX_CONDITIONAL | (ushort)this.startPos;
 			}
 
 			// An ELSE under any operator other than IF is rejected, as in "x + (a : b)".
-			if (this.opValue != (ushort)Ops.IF && this.childrenNode[leftIdx].opValue == (ushort)Ops.ELSE)
+			if (this.opValue != (ushort)Ops.IF && this.childrenNode[rightIdx].opValue == (ushort)Ops.ELSE)
 			{
-				return (uint)Error.EXP_SYNTAX_COLON | (ushort)this.childrenNode[leftIdx].startPos;
+				return (uint)Error.EXP_SYNTAX_COLON | (ushort)this.childrenNode[rightIdx].startPos;
 			}
 
 			// ASSIGN needs a plain variable on its left. Because equal priorities split at the
