@@ -907,7 +907,7 @@ namespace HMIEngine.Expression
 			// The processing of other values should be identical
 			this.startPos += opStrIdx;
 			string rightStr = expression.Substring(opStrIdx + operators[opPos].OpText.Length);
-			int opLen = CountLeadingWhiteSpace(rightStr);
+			int leadingBlanks = CountLeadingWhiteSpace(rightStr);
 
 			rightStr = RemoveBracket(rightStr.Trim());
 			if (string.IsNullOrEmpty(rightStr))
@@ -916,7 +916,7 @@ namespace HMIEngine.Expression
 			}
 
 			this.childrenNode[rightIdx] = new ExpressionNode(rightStr);
-			this.childrenNode[rightIdx].startPos = opLen + this.startPos + opStrIdx + operators[opPos].OpText.Length;
+			this.childrenNode[rightIdx].startPos = leadingBlanks + this.startPos + opStrIdx + operators[opPos].OpText.Length;
 			code = this.childrenNode[rightIdx].Parse(dict);
 			if (code != (ushort)Error.NO_ERROR)
 			{
