@@ -21,10 +21,10 @@ namespace HMI.DataHandling
 		{
 		    // This early return comes first because BitConverter already yields host order, so a
 		    // wire order matching the host needs no rearranging for any length.
-		    bool typeIsLittleEndian = BitConverter.IsLittleEndian;
+		    bool hostIsLittleEndian = BitConverter.IsLittleEndian;
 
-			if ((byteOrder == ByteOrder.LittleEndian && typeIsLittleEndian)	||
-				(byteOrder == ByteOrder.BigEndian && !typeIsLittleEndian)) {
+			if ((byteOrder == ByteOrder.LittleEndian && hostIsLittleEndian)	||
+				(byteOrder == ByteOrder.BigEndian && !hostIsLittleEndian)) {
 				return true;
 			}
 
@@ -84,7 +84,7 @@ namespace HMI.DataHandling
 			    // Writes b1..b4 back in host order. For example, wire bytes 12 34 56 78 marked
 			    // BigEndian become 78 56 34 12 on a little-endian host, and BitConverter then
 			    // reads 0x12345678.
-			    if (typeIsLittleEndian) {
+			    if (hostIsLittleEndian) {
 					b[0] = b4;
 					b[1] = b3;
 					b[2] = b2;
@@ -148,7 +148,7 @@ namespace HMI.DataHandling
 					return false;
 				}
 
-                if (typeIsLittleEndian) {
+                if (hostIsLittleEndian) {
 					b[0] = b8;
 					b[1] = b7;
 					b[2] = b6;

@@ -249,10 +249,10 @@ namespace HMI.DataHandling
         {
             // Same rearrangement as ByteOrderConverter.ReorderBytes; the two must be changed
             // together to stay in step.
-            bool typeIsLittleEndian = BitConverter.IsLittleEndian;
+            bool hostIsLittleEndian = BitConverter.IsLittleEndian;
 
-            if ((byteOrder == ByteOrder.LittleEndian && typeIsLittleEndian) ||
-               (byteOrder == ByteOrder.BigEndian && !typeIsLittleEndian)) {
+            if ((byteOrder == ByteOrder.LittleEndian && hostIsLittleEndian) ||
+               (byteOrder == ByteOrder.BigEndian && !hostIsLittleEndian)) {
                 return true;
             }
 
@@ -304,7 +304,7 @@ namespace HMI.DataHandling
                         return false;
                 }
 
-                if (typeIsLittleEndian) {
+                if (hostIsLittleEndian) {
                     b[0] = b4;
                     b[1] = b3;
                     b[2] = b2;
@@ -368,7 +368,7 @@ namespace HMI.DataHandling
                         return false;
                 }
 
-                if (typeIsLittleEndian) {
+                if (hostIsLittleEndian) {
                     b[0] = b8;
                     b[1] = b7;
                     b[2] = b6;
