@@ -100,20 +100,20 @@ namespace HMI.Actions
             ellapsedTimeMillis += deltaTimeMillis;
             // Example: 500 ms elapsed of a 2000 ms duration gives 0.25. The value is capped at 1
             // so the last frame lands on the end value.
-            percentComplete = (float)Math.Min(ellapsedTimeMillis / durationMillis, 1);
+            percentComplete = Math.Min(ellapsedTimeMillis / durationMillis, 1);
 
             lock (mActions)
             {
                 foreach (HMIAction action in mActions)
                 {
-                    SetAnimationFrameValueAction setPropertyAction = action as SetAnimationFrameValueAction;
-                    if (setPropertyAction != null)
+                    SetAnimationFrameValueAction frameValueAction = action as SetAnimationFrameValueAction;
+                    if (frameValueAction != null)
                     {
                         // Frame values reach the action through its core struct, not as Execute
                         // arguments.
-                        setPropertyAction.coreStruct.SetMemberFloatValue(SetAnimationFrameValueAction.PERCENT_COMPLETE, percentComplete);
-                        setPropertyAction.coreStruct.SetMemberBoolValue(SetAnimationFrameValueAction.FIRST_ITERATION, firstIteration);
-                        setPropertyAction.Execute(mCoreStruct);
+                        frameValueAction.coreStruct.SetMemberFloatValue(SetAnimationFrameValueAction.PERCENT_COMPLETE, percentComplete);
+                        frameValueAction.coreStruct.SetMemberBoolValue(SetAnimationFrameValueAction.FIRST_ITERATION, firstIteration);
+                        frameValueAction.Execute(mCoreStruct);
                     }
                 }
             }

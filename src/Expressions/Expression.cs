@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using HMI.Core;
 using HMI.Variables;
 using HMIEngine.Expression;
+using HMIEngine.Expression.Contract;
 
 namespace HMI.Expressions
 {
@@ -86,7 +87,7 @@ namespace HMI.Expressions
             uint resultCode = expressionRoot.Parse();
             // Only this result code counts as a successful parse. Any other code turns reference
             // building, symbol lookup and change handling into no-ops.
-            IsExpressionReliable = (resultCode == 0x0000FFFF);
+            IsExpressionReliable = (resultCode == (uint)Error.NO_ERROR);
 
 
             // References that cannot be resolved yet leave the dictionary unbuilt, and Update
@@ -177,8 +178,7 @@ namespace HMI.Expressions
             if (!IsExpressionReliable) return null;
 
             // Extract of list of references broken up by operands to the result by our Regex
-            var matches = Regex.Matches(expression, @"[@$](Var.|Project.|Panel.|Part.)[^()|&=!><+\-*/?~%\^,:\s]+([\.][^()|&=!><+\-*/?~%\^,:\s]+)*");
-            return matches;
+            return Regex.Matches(expression, @"[@$](Var.|Project.|Panel.|Part.)[^()|&=!><+\-*/?~%\^,:\s]+([\.][^()|&=!><+\-*/?~%\^,:\s]+)*");
         }
 
         private CoreValue CreateCoreValueReference(string referenceStr)
@@ -268,9 +268,8 @@ namespace HMI.Expressions
 
             var pattern = "([@$](?:Var|Project|Panel|Part))[:]";
             var replacement = "$1.";
-            var result = Regex.Replace(expression, pattern, replacement);
 
-            return result;
+            return Regex.Replace(expression, pattern, replacement);
         }
 
         private string ParseExpressionAddColon(string expression)
@@ -278,9 +277,8 @@ namespace HMI.Expressions
 
             var pattern = "([@$](?:Var|Project|Panel|Part))[\\.]";
             var replacement = "$1:";
-            var result = Regex.Replace(expression, pattern, replacement);
 
-            return result;
+            return Regex.Replace(expression, pattern, replacement);
         }
 
         public void Update()
