@@ -260,7 +260,7 @@ namespace HMI.CustomViews
 
             // Setup the list adapter for the ListView.
             mAdapter = new AlarmListAdapter(this);
-            ((ListView)FindViewById<ListView>(Resource.Id.list_of_alarms)).Adapter = mAdapter;
+            FindViewById<ListView>(Resource.Id.list_of_alarms).Adapter = mAdapter;
 
             // Init the display mode dialog with the single-choice click handler.
             displayModeDialog = new AlertDialog.Builder(Context);

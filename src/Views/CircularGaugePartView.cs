@@ -352,8 +352,8 @@ namespace HMI.Views
             // example, 12.34 px on a width of 200 gives round(61.7) / 10 = 6.2, which becomes
             // "C+6.2%". It is written relative to centre (C) and middle (M), so the designer can
             // edit it. Only non-negative values get an explicit "+".
-            double newXPercent = Math.Round(1000.0 * labelXPos / (float)width) / 10.0;
-            double newYPercent = Math.Round(1000.0 * labelYPos / (float)height) / 10.0;
+            double newXPercent = Math.Round(1000.0 * labelXPos / width) / 10.0;
+            double newYPercent = Math.Round(1000.0 * labelYPos / height) / 10.0;
 
             CoreStruct labelLayout = GetLayout(coreLabel);
 

@@ -130,7 +130,7 @@ namespace HMI.Views
 			// The native view is attached only when both views already exist.
 			if (View != null && newChildView.View != null)
 			{
-				((ViewGroup)View).AddView(newChildView.View, ((ViewGroup)View).ChildCount);
+				View.AddView(newChildView.View, View.ChildCount);
 			}
 		}
 		

@@ -19,7 +19,7 @@ namespace HMI.Views {
     public override void Dispose()
     {
       if(ninePatchImage != null)
-        ((Java.Lang.Object)ninePatchImage).Dispose();
+        ninePatchImage.Dispose();
       ninePatchImage = null;
   		base.Dispose();
     }

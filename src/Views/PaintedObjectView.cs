@@ -34,10 +34,10 @@ namespace HMI.Views {
     public override void Dispose()
     {
       if(fillPaint != null)
-        ((Java.Lang.Object)fillPaint).Dispose();
+        fillPaint.Dispose();
       fillPaint = null;
       if(strokePaint != null)
-        ((Java.Lang.Object)strokePaint).Dispose();
+        strokePaint.Dispose();
       strokePaint = null;
   		base.Dispose();
     }

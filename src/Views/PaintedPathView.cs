@@ -39,7 +39,7 @@ namespace HMI.Views {
     public override void Dispose()
     {
       if(path != null)
-        ((Java.Lang.Object)path).Dispose();
+        path.Dispose();
       path = null;
   		base.Dispose();
     }

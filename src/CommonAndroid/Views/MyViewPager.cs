@@ -36,7 +36,7 @@ namespace HMI.CommonAndroid.Views
             // logic decides.
             try
             {
-                ((ViewGroup)activity.currPanelView.nativeView).OnInterceptTouchEvent(ev);
+                activity.currPanelView.nativeView.OnInterceptTouchEvent(ev);
                 return base.OnInterceptTouchEvent(ev);
             }
             catch (Exception ex)
@@ -55,7 +55,7 @@ namespace HMI.CommonAndroid.Views
             }
             try
             {
-                ((View)activity.currPanelView.nativeView).OnTouchEvent(ev);
+                activity.currPanelView.nativeView.OnTouchEvent(ev);
                 return base.OnTouchEvent(ev);
             }
             catch (Exception ex)
