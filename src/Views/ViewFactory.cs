@@ -241,7 +241,6 @@ namespace HMI.Views
         /// </summary>
         private static void ConfigureDemoAlarms()
         {
-            var p = Global.Project;
             CoreStruct da = Global.Project.coreStruct.GetMember("DemoAlarms") as CoreStruct;
             if (da == null) return;
 
