@@ -15,9 +15,6 @@ using HMI.Events;
 using System.Threading;
 using Android.App;
 
-using DispatcherTimer = System.Timers.Timer;
-using DispatcherPriority = System.Threading.SynchronizationContext;
-
 
 namespace HMI.Views
 {
