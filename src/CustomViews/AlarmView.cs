@@ -344,7 +344,7 @@ namespace HMI.CustomViews
             
             // Every inflate resets the view to mode 0. ackAllButton and viewSpinner must already
             // be set, because SelectDisplayMode uses them.
-            SelectDisplayMode(0);
+            SelectDisplayMode(DsRemoteAlarmConstants.ACTIVE_DISP_MODE);
         }
 
         /// <summary>
@@ -430,7 +430,7 @@ namespace HMI.CustomViews
         {
             DsRemoteAlarmGroupManager.CurrentDisplayMode = p;
             // Mode index 2 hides the ACK ALL button; every other mode shows it.
-            ackAllButton.Visibility = p == 2 ? ViewStates.Gone : ViewStates.Visible;
+            ackAllButton.Visibility = p == DsRemoteAlarmConstants.LOG_DISP_MODE ? ViewStates.Gone : ViewStates.Visible;
             // p must be a valid index into display_modes, or this throws.
             viewSpinner.SetLabelText(Resources.GetStringArray(Resource.Array.display_modes)[p]);
             DsRemoteAlarmGroupManager.UpdateDisplayList();

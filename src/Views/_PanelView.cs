@@ -279,7 +279,7 @@ namespace HMI.Views
                 // resolve when the panel is shown.
                 Devices.Device             device   = Devices.Device.FindDeviceByName(deviceName);
 
-                device.EnqueueRequest(request, 10);
+                device.EnqueueRequest(request, Requests.RequestPriority.Normal);
             }
         }
 
