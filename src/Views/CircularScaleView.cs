@@ -197,13 +197,13 @@ namespace HMI.Views
 				float posPercent = (float)i / (float)majorTickDivisions; // the percentage along the circumference of the entire gauge
 
 				float tickAngleRadians = startAngleRadians + (sweepRadians * posPercent);
-				float sinTick = (float)Math.Cos(tickAngleRadians);             // The sin and cos used to position the needle need to be flipped
-				float cosTick = (float)Math.Sin(tickAngleRadians);
+				float cosTick = (float)Math.Cos(tickAngleRadians);             // The sin and cos used to position the needle need to be flipped
+				float sinTick = (float)Math.Sin(tickAngleRadians);
 
-				float tickInnerPosX = innerPercentRadius * sinTick;
-				float tickInnerPosY = innerPercentRadius * cosTick;
-				float tickOuterPosX = outerPercentRadius * sinTick;
-				float tickOuterPosY = outerPercentRadius * cosTick;
+				float tickInnerPosX = innerPercentRadius * cosTick;
+				float tickInnerPosY = innerPercentRadius * sinTick;
+				float tickOuterPosX = outerPercentRadius * cosTick;
+				float tickOuterPosY = outerPercentRadius * sinTick;
 
 				majorTicks[i] = new TickPoint(tickInnerPosX, tickOuterPosX, tickInnerPosY, tickOuterPosY);
 			}
@@ -224,7 +224,7 @@ namespace HMI.Views
 			float totalTickLengthPercent = (outerRadiusPercent - innerRadiusPercent) * (minorTickLengthPercent / 100);
 			float halfTickLengthPercent = totalTickLengthPercent / 2;
 
-			float radiusPercent = Util.ConvertToScreenSize(width) / 2;
+			float radiusInPixels = Util.ConvertToScreenSize(width) / 2;
 
 			int totalTicks = (majorTickDivisions * minorTickDivisions) + 1;
 			for (int i = 0; i < totalTicks; i++) {
@@ -246,25 +246,25 @@ namespace HMI.Views
 
 					switch (minorTickVertAlign) {
 					case CircularVertAlign.Inner:			// |
-						x1 = (innerRadiusPercent / 100 * radiusPercent) * cosTick;
-						y1 = (innerRadiusPercent / 100 * radiusPercent) * sinTick;
-						nextX1 = ((innerRadiusPercent + totalTickLengthPercent) / 100 * radiusPercent) * cosTick;
-						nextY1 = ((innerRadiusPercent + totalTickLengthPercent) / 100 * radiusPercent) * sinTick;
+						x1 = (innerRadiusPercent / 100 * radiusInPixels) * cosTick;
+						y1 = (innerRadiusPercent / 100 * radiusInPixels) * sinTick;
+						nextX1 = ((innerRadiusPercent + totalTickLengthPercent) / 100 * radiusInPixels) * cosTick;
+						nextY1 = ((innerRadiusPercent + totalTickLengthPercent) / 100 * radiusInPixels) * sinTick;
 						break;
 					case CircularVertAlign.Center:      // |
 						totalTickLengthPercent /= 2;
 						// The tick is centred on the band. Outer 90, inner 70 and a half-length of
 						// 5 span 85 to 75.
-						x1 = (((outerRadiusPercent + innerRadiusPercent) / 2 + halfTickLengthPercent) / 100 * radiusPercent) * cosTick;
-						y1 = (((outerRadiusPercent + innerRadiusPercent) / 2 + halfTickLengthPercent) / 100 * radiusPercent) * sinTick;
-						nextX1 = (((outerRadiusPercent + innerRadiusPercent) / 2 - halfTickLengthPercent) / 100 * radiusPercent) * cosTick;
-						nextY1 = (((outerRadiusPercent + innerRadiusPercent) / 2 - halfTickLengthPercent) / 100 * radiusPercent) * sinTick;
+						x1 = (((outerRadiusPercent + innerRadiusPercent) / 2 + halfTickLengthPercent) / 100 * radiusInPixels) * cosTick;
+						y1 = (((outerRadiusPercent + innerRadiusPercent) / 2 + halfTickLengthPercent) / 100 * radiusInPixels) * sinTick;
+						nextX1 = (((outerRadiusPercent + innerRadiusPercent) / 2 - halfTickLengthPercent) / 100 * radiusInPixels) * cosTick;
+						nextY1 = (((outerRadiusPercent + innerRadiusPercent) / 2 - halfTickLengthPercent) / 100 * radiusInPixels) * sinTick;
 						break;
 					case CircularVertAlign.Outer:
-						x1 = ((outerRadiusPercent) / 100 * radiusPercent) * cosTick; // outer
-						y1 = ((outerRadiusPercent) / 100 * radiusPercent) * sinTick;
-						nextX1 = ((outerRadiusPercent - totalTickLengthPercent) / 100 * radiusPercent) * cosTick;
-						nextY1 = ((outerRadiusPercent - totalTickLengthPercent) / 100 * radiusPercent) * sinTick;
+						x1 = ((outerRadiusPercent) / 100 * radiusInPixels) * cosTick; // outer
+						y1 = ((outerRadiusPercent) / 100 * radiusInPixels) * sinTick;
+						nextX1 = ((outerRadiusPercent - totalTickLengthPercent) / 100 * radiusInPixels) * cosTick;
+						nextY1 = ((outerRadiusPercent - totalTickLengthPercent) / 100 * radiusInPixels) * sinTick;
 						break;
 					default:
 						return;
