@@ -25,7 +25,7 @@ namespace HMI.Views
 		public bool LabelViewIsDirty;
 
 		List<PointF> mLabelPositionList;
-		List<string> mLayoutList;
+		List<string> mLabelTextList;
 
 		public LinearScaleLabelsView(CoreStruct coreStruct, DisplayObjectView theParentView = null)
 			: base(coreStruct, theParentView)
@@ -104,7 +104,7 @@ namespace HMI.Views
 			fillPaint.AntiAlias = true;
 
 			mLabelPositionList = new List<PointF>();
-			mLayoutList = new List<string>();
+			mLabelTextList = new List<string>();
 
 			switch (orientation)
 			{
@@ -141,7 +141,7 @@ namespace HMI.Views
 
 				String textToDisplay;
 				Rect textDimensions = GetLabelDimensions(value, out textToDisplay);
-				mLayoutList.Add(textToDisplay);
+				mLabelTextList.Add(textToDisplay);
 
 				float y = 0;
 				switch (vertAlignment)
@@ -206,7 +206,7 @@ namespace HMI.Views
 				
 				String textToDisplay;
 				Rect textDimensions = GetLabelDimensions(value, out textToDisplay);
-				mLayoutList.Add(textToDisplay);
+				mLabelTextList.Add(textToDisplay);
 
 				float yOffset = 0;
 				switch (vertAlignment)
@@ -255,7 +255,7 @@ namespace HMI.Views
 			for (int i = 0; i < mLabelPositionList.Count; ++i)
 			{
 				var pair = mLabelPositionList[i];
-				var textToDisplay = mLayoutList[i];
+				var textToDisplay = mLabelTextList[i];
 				// The translations add up; after the loop, the canvas stays shifted by the last
 				// label's absolute position.
 				canvas.Translate(pair.X, pair.Y);

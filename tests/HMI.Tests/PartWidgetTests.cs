@@ -181,7 +181,7 @@ namespace HMI.Tests
 			float[] ticks = (float[])Field(Find("LScale"), "mMajorTickPointList");
 			Assert.Equal(new[] { 0f, 84, 168, 252, 336, 420 }, Enumerable.Range(0, 6).Select(i => (float)Math.Round(ticks[i * 4], 3)));
 			Assert.Equal(new[] { 0f, 30f }, new[] { ticks[1], ticks[3] });
-			Assert.Equal(new[] { "0", "100", "200", "300", "400", "500" }, (List<string>)Field(Find("LLabels"), "mLayoutList"));
+			Assert.Equal(new[] { "0", "100", "200", "300", "400", "500" }, (List<string>)Field(Find("LLabels"), "mLabelTextList"));
 		}
 
 		[Fact]
