@@ -88,14 +88,14 @@ namespace HMI.Views
 		protected Path CreateCalloutPath(RectF rectF, float calloutLength, float calloutDepth, Side pointsTo)
 		{
 			// The pointer side is pulled in by the padding, leaving room for the tip inside rectF.
-			// width and height hold right and bottom edges here and become sizes on the next line.
+			// right and bottom are edges here and become sizes on the next line.
 			var padding = Util.ConvertToScreenSize(20);
 			var left = pointsTo == Side.Left ? rectF.Left + padding : rectF.Left;
 			var top = pointsTo == Side.Top ? rectF.Top + padding : rectF.Top;
-			var width = pointsTo == Side.Right ? rectF.Right - padding : rectF.Right;
-			var height = pointsTo == Side.Bottom ? rectF.Bottom - padding : rectF.Bottom;
+			var right = pointsTo == Side.Right ? rectF.Right - padding : rectF.Right;
+			var bottom = pointsTo == Side.Bottom ? rectF.Bottom - padding : rectF.Bottom;
 
-			RectangleF internalRect = new RectangleF(left, top, width - left, height - top);
+			RectangleF internalRect = new RectangleF(left, top, right - left, bottom - top);
 
 
 			// Start of the pointer base, so that it is centred on its side. Height 100 and length
@@ -144,10 +144,10 @@ namespace HMI.Views
 			var padding = Util.ConvertToScreenSize(20);
 			var left = pointsTo == Side.Left ? rectF.Left + padding : rectF.Left;
 			var top = pointsTo == Side.Top ? rectF.Top + padding : rectF.Top;
-			var width = pointsTo == Side.Right ? rectF.Right - padding : rectF.Right;
-			var height = pointsTo == Side.Bottom ? rectF.Bottom - padding : rectF.Bottom;
+			var right = pointsTo == Side.Right ? rectF.Right - padding : rectF.Right;
+			var bottom = pointsTo == Side.Bottom ? rectF.Bottom - padding : rectF.Bottom;
 
-			RectangleF internalRect = new RectangleF(left, top, width - left, height - top);
+			RectangleF internalRect = new RectangleF(left, top, right - left, bottom - top);
 
 			// Centred on the straight part between the corners. Height 100, radius 10 and length
 			// 20 give 30, so the base runs from Y+40 to Y+60.
