@@ -703,10 +703,10 @@ namespace HMI.Views
 					for (int i = 0; i < actions.Count; i++) {
 						HMIAction action = actions[i];
 						if (action != null) {
-							var type = action.GetType() == typeof(ChangePanelAction);
+							var isChangePanel = action.GetType() == typeof(ChangePanelAction);
 							// A panel change during a panel switch ends the whole list, and
 							// actions after it do not run either.
-							if (type) {
+							if (isChangePanel) {
 								if (Global.Activity.switchingPanel) {
 									return;
 								}
