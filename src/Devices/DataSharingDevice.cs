@@ -173,9 +173,9 @@ namespace HMI.Devices
             AlarmDeleteAllRequest request = currentRequest as AlarmDeleteAllRequest;
             // Same layout as an acknowledge with operation 1, except that the four bytes before -1
             // are skipped instead of written.
-            DataBuffer buffer = CreateTemplateBuffer(request.Group, 3, 17);
+            DataBuffer buffer = CreateTemplateBuffer(request.Group, DsRemoteAlarmConstants.OPERATION, 17);
             buffer.Advance(2);
-            buffer.SetByte(1);
+            buffer.SetByte(DsRemoteAlarmConstants.OPERATION_DELETE);
             buffer.EncodeInt(request.DisplayMode, ByteOrder.BigEndian);
             buffer.Advance(4);
             buffer.EncodeInt(-1, ByteOrder.BigEndian);
@@ -199,9 +199,9 @@ namespace HMI.Devices
             AlarmAckRequest request = currentRequest as AlarmAckRequest;
             // After the 18-byte template: 2 bytes skipped, operation 0, display mode, -1 and the
             // entry id. The last two of the 17 extra bytes are not written.
-            DataBuffer buffer = CreateTemplateBuffer(request.Group, 3, 17);
+            DataBuffer buffer = CreateTemplateBuffer(request.Group, DsRemoteAlarmConstants.OPERATION, 17);
             buffer.Advance(2);
-            buffer.SetByte(0);
+            buffer.SetByte(DsRemoteAlarmConstants.OPERATION_ACK);
             buffer.EncodeInt(request.DisplayMode, ByteOrder.BigEndian);
             buffer.EncodeInt(-1, ByteOrder.BigEndian);
             buffer.EncodeInt(request.Entry.EntryId, ByteOrder.BigEndian);
@@ -222,9 +222,9 @@ namespace HMI.Devices
         {
             AlarmAckAllRequest request = currentRequest as AlarmAckAllRequest;
             // Operation 3 with display mode and the following int both skipped.
-            DataBuffer buffer = CreateTemplateBuffer(request.Group, 3, 17);
+            DataBuffer buffer = CreateTemplateBuffer(request.Group, DsRemoteAlarmConstants.OPERATION, 17);
             buffer.Advance(2);
-            buffer.SetByte(3);
+            buffer.SetByte(DsRemoteAlarmConstants.OPERATION_ACK_ALL);
             buffer.Advance(8);
             buffer.EncodeInt(-1, ByteOrder.BigEndian);
             currentRequest = null;
@@ -246,7 +246,7 @@ namespace HMI.Devices
             short nameLen = (short)group.ClientGroupName.Length;
             // The extra bytes cover the 2-byte client name length, the name and the 4-byte message
             // id.
-            DataBuffer buffer = CreateTemplateBuffer(group, 6, bytes.Length + 6);
+            DataBuffer buffer = CreateTemplateBuffer(group, DsRemoteAlarmConstants.RECEIVED, bytes.Length + 6);
             buffer.EncodeShort(nameLen, ByteOrder.BigEndian);
             buffer.SetBytes(bytes);
             buffer.EncodeInt(msgId, ByteOrder.BigEndian);
@@ -302,7 +302,7 @@ namespace HMI.Devices
             buffer.SetByte(0);       // session
             // The first chunk carries action 5 and the second action 0. Both name the same server
             // and client groups, and the server receives them in this order within one message.
-            buffer.SetByte(5);
+            buffer.SetByte(DsRemoteAlarmConstants.RESET_ALARM_DB);
             buffer.EncodeUshort(serverGroupNameLen, ByteOrder.BigEndian);
             buffer.SetBytes(serverInBytes);
             buffer.EncodeUshort(clientGroupNameLen, ByteOrder.BigEndian);
@@ -310,7 +310,7 @@ namespace HMI.Devices
             buffer.EncodeUshort(chunkSize, ByteOrder.BigEndian);
             buffer.SetByte((int)EDsObjects.REMOTE_ALARM_OBJECT);
             buffer.SetByte(0);      // session
-            buffer.SetByte(0);
+            buffer.SetByte(DsRemoteAlarmConstants.ADD_GROUP);
             buffer.EncodeUshort(serverGroupNameLen, ByteOrder.BigEndian);
             buffer.SetBytes(serverInBytes);
             buffer.EncodeUshort(clientGroupNameLen, ByteOrder.BigEndian);
@@ -446,7 +446,7 @@ namespace HMI.Devices
             msg.AddRange(buff.Buffer);
 
             // populate time
-            submit = new CDsTransSubmit(15);
+            submit = new CDsTransSubmit((byte)EDsTransactionMethods.eDsTransMethod_End);
             msg.AddRange(submit.GetByteArray());
 
             if (!Send(msg.ToArray()))
@@ -583,7 +583,7 @@ namespace HMI.Devices
             }
 
             // End the subscription request
-            if (!Send(new byte[] { 15 }))
+            if (!Send(new byte[] { (byte)EDsTransactionMethods.eDsTransMethod_End }))
             {
                 return false;
             }
@@ -612,7 +612,7 @@ namespace HMI.Devices
             }
 
             // End the subscription request
-            if (!Send(new byte[] { 15 }))
+            if (!Send(new byte[] { (byte)EDsTransactionMethods.eDsTransMethod_End }))
                 return false;
 
             // wait for a Transaction reply
@@ -643,7 +643,7 @@ namespace HMI.Devices
                 // No need to send a new heartbeat yet
                 return true;
             }
-            return Send(new byte[] { 33 });
+            return Send(new byte[] { (byte)EDSMessageTypes.DS_HEARTBEAT });
         }
 
         private bool Connect()
@@ -745,7 +745,7 @@ namespace HMI.Devices
         {
             // Nine bytes: message type, the client version 0x130004 and the proposed heartbeat
             // interval, both little-endian.
-            byte[] message = new byte[9];
+            byte[] message = new byte[InitializeLen];
             message[0] = (byte)EDSMessageTypes.DS_INITIALIZE_REQUEST;
             Array.Copy(
                 ByteOrderConverter.EncodeUint(0x130004u, ByteOrder.LittleEndian), 0,
@@ -774,23 +774,23 @@ namespace HMI.Devices
             uint status = buff.DecodeUint(ByteOrder.LittleEndian);
             // Only status 0 continues. The other listed codes set a user-visible state, and every
             // false return makes Connect reset the connection.
-            switch (status)
+            switch ((EDsOperationStatus)status)
             {
-                case 8:
+                case EDsOperationStatus.AIR_CONNECTED:
                     mNotification.SetState(DsErrorState.AIR_CONNECTED);
                     return false;
-                case 9:
+                case EDsOperationStatus.AIRPLUS_CONNECTED:
                     mNotification.SetState(DsErrorState.AIRPLUS_CONNECTED);
                     return false;
-                case 7:
+                case EDsOperationStatus.AIRPLUS_DISABLED:
                     mNotification.SetState(DsErrorState.AIRPLUS_DISABLED);
                     return false;
-                case 6:
+                case EDsOperationStatus.SERVER_MAX_CONNECTIONS:
                     mNotification.SetState(DsErrorState.MAXCONNECTIONS);
                     return false;
-                case 0:
+                case EDsOperationStatus.SUCCESS:
                     break;
-                case 3:
+                case EDsOperationStatus.VERSION_NOT_SAME:
                     mNotification.SetState(DsErrorState.DIFFERENT_VERSION);
                     return false;
 
@@ -798,7 +798,7 @@ namespace HMI.Devices
                     return false;
             }
             uint version = buff.DecodeUint(ByteOrder.LittleEndian);
-            if (version < 0x130000u)
+            if (version < DsConstants.DS_VERSION)
             {
                 mNotification.SetState(DsErrorState.DIFFERENT_VERSION);
                 return false;
@@ -1149,7 +1149,7 @@ namespace HMI.Devices
                 return false;
             }
             uint index = buff.DecodeUint(ByteOrder.LittleEndian);
-            while (index != uint.MaxValue) // end of update has been reached
+            while (index != DsConstants.DS_DELIMITER_ID) // end of update has been reached
             {
                 // Per-item header: a 2-byte data size, a quality byte and a 4-byte time, seven
                 // bytes in all.
