@@ -558,7 +558,7 @@ namespace HMI.Devices
         {
             // Sends the head entry without removing it. ParseSubscribeTransactionReply reads one
             // status per entry in the same order and only then dequeues it.
-            List<VarRefCounter> subscribeList = ((DsMessageInfo)pendingMessages.Peek()).VarRefs;
+            List<VarRefCounter> subscribeList = pendingMessages.Peek().VarRefs;
 
             // Build and send header
             if (!Send(new byte[] { (byte)EDSMessageTypes.DS_TRANSACTION_SUBMIT }))
@@ -595,7 +595,7 @@ namespace HMI.Devices
 
         private bool SendUnsubscribeMessage()
         {
-            List<VarRefCounter> unsubscribeList = ((DsMessageInfo)pendingMessages.Peek()).VarRefs;
+            List<VarRefCounter> unsubscribeList = pendingMessages.Peek().VarRefs;
 
             // Build and send header
             if (!Send(new byte[] { (byte)EDSMessageTypes.DS_TRANSACTION_SUBMIT }))
@@ -1279,7 +1279,7 @@ namespace HMI.Devices
         private bool ParseUnsubscribeTransactionReply()
         {
             // The statuses are read to keep the stream in step but are not acted on.
-            foreach (VarRefCounter v in ((DsMessageInfo)pendingMessages.Peek()).VarRefs)
+            foreach (VarRefCounter v in pendingMessages.Peek().VarRefs)
             {
                 DataBuffer buff = new DataBuffer(sizeof(int));
                 if (!Receive(buff.Buffer))
@@ -1302,7 +1302,7 @@ namespace HMI.Devices
         {
             // One 4-byte status per variable, in the order the records were sent. A failed status
             // flags only that entry and marks its variable unreliable.
-            foreach (VarRefCounter v in ((DsMessageInfo)pendingMessages.Peek()).VarRefs)
+            foreach (VarRefCounter v in pendingMessages.Peek().VarRefs)
             {
                 DataBuffer buff = new DataBuffer(sizeof(int));
                 if (!Receive(buff.Buffer))
