@@ -166,19 +166,19 @@ namespace HMI.Communications
 			{
 				switch (operation)
 				{
-					case 1: // Add
+					case DsRemoteAlarmConstants.ADD: // Add
 						entry = new DsRemoteAlarmEntry(database, mode, this);
 						ary.Add(entry);
 						if (ary.Count > maxSize)
 							ary.RemoveAt(0);
 						break;
-					case 3: // Update
+					case DsRemoteAlarmConstants.CHANGE: // Update
 						entry = new DsRemoteAlarmEntry(database, mode, this);
 						// Update and Remove throw ArgumentOutOfRangeException if index is outside
 						// the list.
 						ary[index] = entry;
 						break;
-					case 2: // Remove
+					case DsRemoteAlarmConstants.DELETE: // Remove
 						ary.RemoveAt(index);
 						break;
 					default:
@@ -208,16 +208,16 @@ namespace HMI.Communications
 			// An unknown state throws and aborts the whole display rebuild.
 			switch (entry.State)
 			{
-				case 1:
+				case DsRemoteAlarmConstants.ALRM:
 					stateMsg = stateAct;
 					break;
-				case 2:
+				case DsRemoteAlarmConstants.ACK:
 					stateMsg = stateAck;
 					break;
-				case 4:
+				case DsRemoteAlarmConstants.UNACK:
 					stateMsg = stateUnack;
 					break;
-				case 3:
+				case DsRemoteAlarmConstants.RTN:
 					stateMsg = stateRTN;
 					break;
 				default:

@@ -111,7 +111,7 @@ namespace HMI.Communications
 									int operation = buff.DecodeInt();
 									int index = buff.DecodeInt();
 									// A Remove carries no entry payload.
-									byte[] buffer = (operation == 2 ? null : DataSharingProtocol.GetByteArray(buff));
+									byte[] buffer = (operation == DsRemoteAlarmConstants.DELETE ? null : DataSharingProtocol.GetByteArray(buff));
 									group.UpdateAlarmBuffer(mode, operation, index, buffer);
 								}
 								else if (dataType == 1) // Version or counter data.
