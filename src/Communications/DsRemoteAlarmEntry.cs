@@ -184,7 +184,7 @@ namespace HMI.Communications
 				return;
 			// State is only set when the record is parsed, so the check above stops only entries
 			// that were not ackable then.
-			Group.Target.EnqueueRequest(new AlarmAckRequest(Group, DsRemoteAlarmGroupManager.CurrentDisplayMode, this), 10);
+			Group.Target.EnqueueRequest(new AlarmAckRequest(Group, DsRemoteAlarmGroupManager.CurrentDisplayMode, this), RequestPriority.Normal);
 		}
 		internal string GetDynamicString(string msg)
 		{

@@ -103,7 +103,7 @@ namespace HMI.Devices
 		/// <returns><c>true</c> if succeeds, <c>false</c> otherwise.</returns>
 		/// <param name="request">Request.</param>
 		/// <param name="priority">Priority.</param>
-		public bool EnqueueRequest(Request request, int priority=10)
+		public bool EnqueueRequest(Request request, int priority=RequestPriority.Normal)
 		{
 			// Priority defaults to 10.
 			requests.Enqueue(new RequestPriority(priority), request);
