@@ -159,21 +159,21 @@ namespace HMI.Communications
 			int maxSize = alarmDBsizes[mode];
 			DsRemoteAlarmEntry entry = null;
 
-			DataBuffer database = null;
+			DataBuffer entryBuffer = null;
 			if (buffer != null)
-				database = new DataBuffer(buffer);
+				entryBuffer = new DataBuffer(buffer);
 			lock (ary)
 			{
 				switch (operation)
 				{
 					case DsRemoteAlarmConstants.ADD: // Add
-						entry = new DsRemoteAlarmEntry(database, mode, this);
+						entry = new DsRemoteAlarmEntry(entryBuffer, mode, this);
 						ary.Add(entry);
 						if (ary.Count > maxSize)
 							ary.RemoveAt(0);
 						break;
 					case DsRemoteAlarmConstants.CHANGE: // Update
-						entry = new DsRemoteAlarmEntry(database, mode, this);
+						entry = new DsRemoteAlarmEntry(entryBuffer, mode, this);
 						// Update and Remove throw ArgumentOutOfRangeException if index is outside
 						// the list.
 						ary[index] = entry;
