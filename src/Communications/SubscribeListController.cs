@@ -190,12 +190,12 @@ namespace HMI.Communications
 			return subscriptionVariables.FindAll(pred);
 		}
 
-		public void SetDataUnreliable(bool quality)
+		public void SetDataUnreliable(bool unreliable)
 		{
 			foreach (var v in subscriptionVariables)
 			{
 				// Applies to every variable ever registered, including those with a zero count.
-				v.TheVariable.IsUnreliable = quality;
+				v.TheVariable.IsUnreliable = unreliable;
 			}
 		}
 	}
