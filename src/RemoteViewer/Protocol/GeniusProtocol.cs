@@ -112,10 +112,10 @@ namespace RemoteViewer.Protocol
           {
               fpsStopwatch.Stop();
 
-              float messElapsedMS = ((float)fpsStopwatch.ElapsedMilliseconds / 1000);
+              float elapsedSeconds = ((float)fpsStopwatch.ElapsedMilliseconds / 1000);
               fpsStopwatch.Restart();
 
-              float frameRate = framesThisInterval / messElapsedMS;
+              float frameRate = framesThisInterval / elapsedSeconds;
               framesThisInterval = 0;
 
               return frameRate;
