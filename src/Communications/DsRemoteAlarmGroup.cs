@@ -265,8 +265,7 @@ namespace HMI.Communications
 				}
 				// A copy is returned so callers can use it outside the lock while updates
 				// continue.
-				var res = new List<DsRemoteAlarmDisplayItem>(displayDBs[mode]);
-				return res;
+				return new List<DsRemoteAlarmDisplayItem>(displayDBs[mode]);
 			}
 		}
 

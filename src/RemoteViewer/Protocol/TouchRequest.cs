@@ -25,7 +25,6 @@ namespace RemoteViewer.Protocol
       {
           ByteOrder byteOrder = ByteOrder.LittleEndian;
           DataBuffer dataBuffer = new DataBuffer(TOUCH_REQUEST_LENGTH);
-          ProtocolStream protocolStream = stream;
 
           dataBuffer.EncodeUshort(TOUCH_REQUEST_ID, byteOrder);      // Message ID
           dataBuffer.EncodeUshort(0, byteOrder);                   // Reserved
@@ -40,7 +39,7 @@ namespace RemoteViewer.Protocol
           dataBuffer.EncodeUshort((UInt16)X, byteOrder);       // X coordinate
           dataBuffer.EncodeUshort((UInt16)Y, byteOrder);       // Y coordinate
 
-          protocolStream.WriteBytes(dataBuffer);
+          stream.WriteBytes(dataBuffer);
       }
   }
 }
