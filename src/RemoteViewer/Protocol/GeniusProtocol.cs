@@ -16,13 +16,13 @@ namespace RemoteViewer.Protocol
       // Supported protocol version number
       protected static ushort SUPPORTED_VERSION_NUMBER = 6;
 
-      // Initialize [534]
+      // Initialize
       protected static ushort INITIALIZE_REQUEST_ID = 1;
       protected static ushort INITIALIZE_RESPONSE_ID = 257;
       protected static int INITIALIZE_REQUEST_LENGTH = 16;
       protected static int INITIALIZE_RESPONSE_LENGTH = 16;
 
-      // Login [539]
+      // Login
       protected static ushort LOGIN_REQUEST_ID = 2;
       protected static ushort LOGIN_RESPONSE_ID = 258;
       protected static int LOGIN_RESPONSE_LENGTH = 4;
