@@ -16,20 +16,20 @@ namespace HMI.Communications
 		//
 		// General fields
 		//
-		List<DsRemoteAlarmEntry>[] alarmDBs = new List<DsRemoteAlarmEntry>[3];
-		List<DsRemoteAlarmDisplayItem>[] displayDBs = new List<DsRemoteAlarmDisplayItem>[3];
-		int[] alarmDBsizes = new int[3];
+		List<DsRemoteAlarmEntry>[] alarmDBs = new List<DsRemoteAlarmEntry>[DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES];
+		List<DsRemoteAlarmDisplayItem>[] displayDBs = new List<DsRemoteAlarmDisplayItem>[DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES];
+		int[] alarmDBsizes = new int[DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES];
 		/// <summary>
 		/// When a mode's flag is set, UpdateDisplayList rebuilds that mode's display items from
 		/// alarmDBs.
 		/// </summary>
-		bool[] dirty = new bool[3];
+		bool[] dirty = new bool[DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES];
 
 		Dictionary<int, DsRemoteAlarmTag> tags = new Dictionary<int, DsRemoteAlarmTag>();
 		
 		public DsRemoteAlarmGroup(string serverGroupName, string clientGroupName, DataSharingDevice target)
 		{
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES; i++)
 			{
 				alarmDBs[i] = new List<DsRemoteAlarmEntry>();
 				displayDBs[i] = new List<DsRemoteAlarmDisplayItem>();
@@ -45,7 +45,7 @@ namespace HMI.Communications
 			// Cleared before the lists so GroupLabel shows the loading suffix and
 			// UpdateDisplayList returns null until InitializeComplete runs again.
 			IsInitialized = false;
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES; i++)
 			{
 				lock (alarmDBs[i])
 				{
@@ -101,7 +101,7 @@ namespace HMI.Communications
 			this.ackMode = (byte) ackMode;
 			serverGroupId = groupId;
 
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES; i++)
 			{
 				alarmDBs[i].Clear();
 				displayDBs[i].Clear();

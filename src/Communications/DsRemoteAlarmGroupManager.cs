@@ -260,7 +260,7 @@ namespace HMI.Communications
 			set
 			{
 				// Out-of-range values are ignored. Setting the current mode again does no rebuild.
-				if ((value >= 0) && (value < 3))
+				if ((value >= 0) && (value < DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES))
 				{
 					if (value != _currentDisplayMode)
 					{
