@@ -16,20 +16,20 @@ namespace HMI.Communications
 		//
 		// General fields
 		//
-		List<DsRemoteAlarmEntry>[] alarmDBs = new List<DsRemoteAlarmEntry>[3];
-		List<DsRemoteAlarmDisplayItem>[] displayDBs = new List<DsRemoteAlarmDisplayItem>[3];
-		int[] alarmDBsizes = new int[3];
+		List<DsRemoteAlarmEntry>[] alarmDBs = new List<DsRemoteAlarmEntry>[DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES];
+		List<DsRemoteAlarmDisplayItem>[] displayDBs = new List<DsRemoteAlarmDisplayItem>[DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES];
+		int[] alarmDBsizes = new int[DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES];
 		/// <summary>
 		/// When a mode's flag is set, UpdateDisplayList rebuilds that mode's display items from
 		/// alarmDBs.
 		/// </summary>
-		bool[] dirty = new bool[3];
+		bool[] dirty = new bool[DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES];
 
 		Dictionary<int, DsRemoteAlarmTag> tags = new Dictionary<int, DsRemoteAlarmTag>();
 		
 		public DsRemoteAlarmGroup(string serverGroupName, string clientGroupName, DataSharingDevice target)
 		{
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES; i++)
 			{
 				alarmDBs[i] = new List<DsRemoteAlarmEntry>();
 				displayDBs[i] = new List<DsRemoteAlarmDisplayItem>();
@@ -45,7 +45,7 @@ namespace HMI.Communications
 			// Cleared before the lists so GroupLabel shows the loading suffix and
 			// UpdateDisplayList returns null until InitializeComplete runs again.
 			IsInitialized = false;
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES; i++)
 			{
 				lock (alarmDBs[i])
 				{
@@ -101,7 +101,7 @@ namespace HMI.Communications
 			this.ackMode = (byte) ackMode;
 			serverGroupId = groupId;
 
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES; i++)
 			{
 				alarmDBs[i].Clear();
 				displayDBs[i].Clear();
@@ -159,26 +159,26 @@ namespace HMI.Communications
 			int maxSize = alarmDBsizes[mode];
 			DsRemoteAlarmEntry entry = null;
 
-			DataBuffer database = null;
+			DataBuffer entryBuffer = null;
 			if (buffer != null)
-				database = new DataBuffer(buffer);
+				entryBuffer = new DataBuffer(buffer);
 			lock (ary)
 			{
 				switch (operation)
 				{
-					case 1: // Add
-						entry = new DsRemoteAlarmEntry(database, mode, this);
+					case DsRemoteAlarmConstants.ADD: // Add
+						entry = new DsRemoteAlarmEntry(entryBuffer, mode, this);
 						ary.Add(entry);
 						if (ary.Count > maxSize)
 							ary.RemoveAt(0);
 						break;
-					case 3: // Update
-						entry = new DsRemoteAlarmEntry(database, mode, this);
+					case DsRemoteAlarmConstants.CHANGE: // Update
+						entry = new DsRemoteAlarmEntry(entryBuffer, mode, this);
 						// Update and Remove throw ArgumentOutOfRangeException if index is outside
 						// the list.
 						ary[index] = entry;
 						break;
-					case 2: // Remove
+					case DsRemoteAlarmConstants.DELETE: // Remove
 						ary.RemoveAt(index);
 						break;
 					default:
@@ -208,16 +208,16 @@ namespace HMI.Communications
 			// An unknown state throws and aborts the whole display rebuild.
 			switch (entry.State)
 			{
-				case 1:
+				case DsRemoteAlarmConstants.ALRM:
 					stateMsg = stateAct;
 					break;
-				case 2:
+				case DsRemoteAlarmConstants.ACK:
 					stateMsg = stateAck;
 					break;
-				case 4:
+				case DsRemoteAlarmConstants.UNACK:
 					stateMsg = stateUnack;
 					break;
-				case 3:
+				case DsRemoteAlarmConstants.RTN:
 					stateMsg = stateRTN;
 					break;
 				default:
@@ -265,8 +265,7 @@ namespace HMI.Communications
 				}
 				// A copy is returned so callers can use it outside the lock while updates
 				// continue.
-				var res = new List<DsRemoteAlarmDisplayItem>(displayDBs[mode]);
-				return res;
+				return new List<DsRemoteAlarmDisplayItem>(displayDBs[mode]);
 			}
 		}
 

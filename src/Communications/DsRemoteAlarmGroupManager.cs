@@ -111,7 +111,7 @@ namespace HMI.Communications
 									int operation = buff.DecodeInt();
 									int index = buff.DecodeInt();
 									// A Remove carries no entry payload.
-									byte[] buffer = (operation == 2 ? null : DataSharingProtocol.GetByteArray(buff));
+									byte[] buffer = (operation == DsRemoteAlarmConstants.DELETE ? null : DataSharingProtocol.GetByteArray(buff));
 									group.UpdateAlarmBuffer(mode, operation, index, buffer);
 								}
 								else if (dataType == 1) // Version or counter data.
@@ -260,7 +260,7 @@ namespace HMI.Communications
 			set
 			{
 				// Out-of-range values are ignored. Setting the current mode again does no rebuild.
-				if ((value >= 0) && (value < 3))
+				if ((value >= 0) && (value < DsRemoteAlarmConstants.NUMBER_OF_DISP_MODES))
 				{
 					if (value != _currentDisplayMode)
 					{
