@@ -429,11 +429,11 @@ namespace HMI.Projects
 		 * themselves. Returns -1 if it is not in any groups. Returns
 		 * the panelGroup if it is found in a group. 
 		 */
-		public int GetPanelIndexFromGroup(string panelName, out int panelIndex, out ArrayList panelGroup)
+		public int GetPanelIndexFromGroup(string panelName, out int groupIndex, out ArrayList panelGroup)
 		{
-			// Returns the position inside the group; panelIndex receives the group's index. For
+			// Returns the position inside the group; groupIndex receives the group's index. For
 			// example, with groups [[main1,main2,main3],[alarmpanel]], "main3" returns 2 with
-			// panelIndex 0.
+			// groupIndex 0.
 			int panelID;
 			
 			for (int j = 0; j < Panelgroups.Count; j++)
@@ -443,14 +443,14 @@ namespace HMI.Projects
 				if (panelID != -1)
 				{
 					panelGroup = (ArrayList)Panelgroups[j];
-					panelIndex = j;
+					groupIndex = j;
 					return panelID;
 				}
 			}
 			
 			panelGroup = null;
-			panelIndex = -1;
-			return panelIndex;
+			groupIndex = -1;
+			return groupIndex;
 		}
 
 		/* PanelGroups
