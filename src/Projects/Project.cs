@@ -598,9 +598,9 @@ namespace HMI.Projects
 			int currentPanelId = ParsePanelID(panelName);
 			string panelFamilyName = ParsePanelName(panelName);
 			
-			int returnPanel = isNext ? 1 : -1;
+			int step = isNext ? 1 : -1;
 			
-			string adjacentPanel = panelFamilyName + (currentPanelId + returnPanel);
+			string adjacentPanel = panelFamilyName + (currentPanelId + step);
 			
 			// To ensure the new panel actually exists, check it
 			if (HasPanel(adjacentPanel))
