@@ -89,7 +89,7 @@ namespace HMI.Utils
             {
                 bool formatNumber = false;
                 bool leadingZeros = false;
-                bool subtractBaseValue = false;
+                bool hasFormat = false;
                 int totalDigits = 0;
                 int decimalDigits = 0;
                 string varName = innerTxt.Substring (4);
@@ -114,7 +114,7 @@ namespace HMI.Utils
                         // A count that does not parse stays 0.
                         Int32.TryParse (parts [0], out totalDigits);
                         Int32.TryParse (parts [1], out decimalDigits);
-                        subtractBaseValue = true;
+                        hasFormat = true;
                     }
 
                     // The name is what lies before the comma: offset 4 skips "var:", and the
@@ -134,7 +134,7 @@ namespace HMI.Utils
                         else
                         {
                             string formatString = BuildFormatString (formatNumber, leadingZeros, totalDigits, decimalDigits);
-                            if (subtractBaseValue && totalDigits > 0)
+                            if (hasFormat && totalDigits > 0)
                             {
                                 // Float and Double values carry their own fraction and are formatted directly.
                                 if (varVal.Type == "Float" || varVal.Type == "Double")
