@@ -104,12 +104,12 @@ namespace HMI.Utils
         {
             // The target is rebuilt from scratch. Any earlier extraction is deleted before the zip
             // is checked, so a missing zip also leaves no folder behind.
-            string testpath = $"{GetProjectFolder()}/{hmifolder}/{projfolder}";
+            string targetPath = $"{GetProjectFolder()}/{hmifolder}/{projfolder}";
 
             // Remove already existing folder
-            if (Directory.Exists(testpath))
+            if (Directory.Exists(targetPath))
             {
-                Directory.Delete(testpath, true);
+                Directory.Delete(targetPath, true);
             }
 
             // Check zip file existence
@@ -119,13 +119,13 @@ namespace HMI.Utils
             }
 
             // Create folder structure
-            Directory.CreateDirectory(testpath);
+            Directory.CreateDirectory(targetPath);
 
             // Extract zip file using the DotNetZip library
             try
             {
                 using Ionic.Zip.ZipFile zipfile = Ionic.Zip.ZipFile.Read(zippath);
-                string basePath = Path.GetFullPath(testpath);
+                string basePath = Path.GetFullPath(targetPath);
                 // The trailing separator makes the prefix test exact. With base /p/a/, an entry
                 // resolving to /p/ab/x is rejected instead of matching /p/a.
                 if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
@@ -142,13 +142,13 @@ namespace HMI.Utils
                         throw new IOException("Zip entry is outside of the target folder: " + entry.FileName);
                     }
                 }
-                zipfile.ExtractAll(testpath);
+                zipfile.ExtractAll(targetPath);
             }
             catch (Exception)
             {
                 // Any failure (unreadable zip, rejected entry, I/O error) removes the partial
                 // folder, so true means a complete extraction.
-                Directory.Delete(testpath, true);
+                Directory.Delete(targetPath, true);
                 return false;
             }
 
