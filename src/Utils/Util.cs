@@ -1049,7 +1049,7 @@ namespace HMI.Utils
                 // Non-REAL values are scaled integers: 1234 with 2 decimal digits shows as 12.34.
                 // REAL values already hold their fraction and are not shifted. The default type
                 // counts as non-REAL.
-                number = (double)value / Math.Pow(10, decimalDigits);
+                number = value / Math.Pow(10, decimalDigits);
             }
 
             char formatChar = 'F';
