@@ -301,21 +301,21 @@ namespace HMI.Utils
 				bool cacheChanged = false;
 
 				try {
-					long projectDownloadSize = -1;
 					long totalExtractSize = -1;
+					long packageSize = -1;
 					int requestSize = 4096;
 					{
 						// OpenFd works only for assets stored uncompressed in the APK. Its length
 						// is the package size.
 						using (var assetDescriptor = Global.Context.Assets.OpenFd (app.ProjectZip + ".mp3"))
-							totalExtractSize = assetDescriptor.Length;
+							packageSize = assetDescriptor.Length;
 					}
 
 					using (Stream inFs = Global.Context.Assets.Open (app.ProjectZip + ".mp3")) {
 						long freeSpace = GetFreeSpace ();
 						long totalProcessedByteSize = 0;
 						// Requires three times the package size plus 100 KB.
-						if (freeSpace > 1 && freeSpace < 3*totalExtractSize + (100/*KB*/*1024/*B*/))
+						if (freeSpace > 1 && freeSpace < 3*packageSize + (100/*KB*/*1024/*B*/))
 							return SyncResultStatus.InsufficientFreeSpace;
 						byte[] requestBytes = new byte[requestSize];
 						using (FileStream outFs = File.Open (tempFile, FileMode.Create)) {
@@ -335,16 +335,16 @@ namespace HMI.Utils
 					OnSyncProgressUpdate (new SyncProgressEventArgs (SyncProgressStatus.Extracting));
 
 					retVal = SyncResultStatus.ExtractFail;
-					projectDownloadSize = -1;
+					totalExtractSize = -1;
 					string destFolder = Util.GetProjectFolder (app);
 					string cacheFolder = Path.Combine (Util.GetProjectFolder (app), app.Version.ToString ());
 					cacheChanged = Clear (destFolder);
 					app.Status = CacheStatus.NoCacheAvailable;
 
 					using (ZipFile zip = ZipFile.Read (tempFile)) {
-						projectDownloadSize = zip.Entries.Sum (z => z.UncompressedSize);
+						totalExtractSize = zip.Entries.Sum (z => z.UncompressedSize);
 						long freeSpace = GetFreeSpace ();
-						if (freeSpace > -1 && freeSpace < projectDownloadSize + (100/*KB*/*1024/*B*/))
+						if (freeSpace > -1 && freeSpace < totalExtractSize + (100/*KB*/*1024/*B*/))
 							return SyncResultStatus.InsufficientFreeSpace;
 						zip.ExtractProgress += (o, e) => {
 							if (percentCurent < 50)
@@ -355,7 +355,7 @@ namespace HMI.Utils
 						};
 						ExtractWithinFolder (zip, cacheFolder);
 					}
-					lock (projectCache) { projectCache [app.UniqueKey] = new ProjectCacheRecord (app, projectDownloadSize); }
+					lock (projectCache) { projectCache [app.UniqueKey] = new ProjectCacheRecord (app, totalExtractSize); }
 					cacheChanged = true;
 					app.Status = CacheStatus.Available;
 					// A Cancel during extraction keeps the installed files and record. Only the
