@@ -215,7 +215,7 @@ namespace HMI.Utils
 							// event, whatever the byte count. After 80 events it still shows 50.
 							if (++percentCurent > HALF_TOTAL_PERCENT)
 								percentCurent = HALF_TOTAL_PERCENT;
-							OnProgressUpdate (new ProgressEventArgs (percentCurent, 100));
+							OnProgressUpdate (new ProgressEventArgs (percentCurent, TOTAL_PERCENT));
 						};
 						wc.DownloadFileCompleted += (o, e) => {
 							if (e.Cancelled)
@@ -271,7 +271,7 @@ namespace HMI.Utils
 								percentCurent = HALF_TOTAL_PERCENT;
 							if (++percentCurent > TOTAL_PERCENT)
 								percentCurent = TOTAL_PERCENT;
-							OnProgressUpdate (new ProgressEventArgs (percentCurent, 100));
+							OnProgressUpdate (new ProgressEventArgs (percentCurent, TOTAL_PERCENT));
 						};
 						ExtractWithinFolder (zip, cacheFolder);
 					}
@@ -325,9 +325,9 @@ namespace HMI.Utils
 								outFs.Write (requestBytes, 0, bytesSize);
 								totalProcessedByteSize += bytesSize;
 
-								if (++percentCurent > 50)
-									percentCurent = 50;
-								OnProgressUpdate (new ProgressEventArgs (percentCurent, 100));
+								if (++percentCurent > HALF_TOTAL_PERCENT)
+									percentCurent = HALF_TOTAL_PERCENT;
+								OnProgressUpdate (new ProgressEventArgs (percentCurent, TOTAL_PERCENT));
 								System.Threading.Thread.Sleep(1);
 							}
 						}
@@ -347,11 +347,11 @@ namespace HMI.Utils
 						if (freeSpace > -1 && freeSpace < totalExtractSize + (100/*KB*/*1024/*B*/))
 							return SyncResultStatus.InsufficientFreeSpace;
 						zip.ExtractProgress += (o, e) => {
-							if (percentCurent < 50)
-								percentCurent = 50;
-							if (++percentCurent > 100)
-								percentCurent = 100;
-							OnProgressUpdate (new ProgressEventArgs (percentCurent, 100));
+							if (percentCurent < HALF_TOTAL_PERCENT)
+								percentCurent = HALF_TOTAL_PERCENT;
+							if (++percentCurent > TOTAL_PERCENT)
+								percentCurent = TOTAL_PERCENT;
+							OnProgressUpdate (new ProgressEventArgs (percentCurent, TOTAL_PERCENT));
 						};
 						ExtractWithinFolder (zip, cacheFolder);
 					}
