@@ -749,16 +749,16 @@ namespace HMI.Utils
           return false;
 
         FuzzyMemoryLevel selectedLevel = levels[0];
-        double level = selectedLevel.Truth(memoryUsage);
+        double selectedTruth = selectedLevel.Truth(memoryUsage);
         for (int i = 1; i < levels.Length; i++)
         {
           double truth = levels[i].Truth(memoryUsage);
           // Strictly greater, so on a tie the lower level wins. At 0.425 both MEMORY_OK and
           // WARNING_0 score 0.5, and MEMORY_OK is kept.
-          if (truth > level)
+          if (truth > selectedTruth)
           {
             selectedLevel = levels[i];
-            level = truth;
+            selectedTruth = truth;
           }
         }
         CurrentFuzzyLevel = selectedLevel;
